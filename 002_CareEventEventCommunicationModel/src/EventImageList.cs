@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace CareEvent.EventCommunication.Model
+{
+	[Serializable]
+	public class EventImageList : List<ImageInfo>
+	{
+	}
+}

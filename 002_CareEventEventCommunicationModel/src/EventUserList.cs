@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace CareEvent.EventCommunication.Model
+{
+	[Serializable]
+	public class EventUserList : List<EventUser>
+	{
+
+	}
+}

@@ -1,0 +1,103 @@
+using System;
+using Android.Views;
+using AndroidX.RecyclerView.Widget;
+using DynamicData;
+using Zentevik.CareTouch.Business;
+using Zentevik.CareTouch.InfoObjects;
+using ReactiveUI;
+using ReactiveUI.AndroidX;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+
+namespace Zentevik.CareTouch.Android
+{
+    /// <summary>
+    /// Shows the assignment column counts as radio rows; tapping a row runs the row's change
+    /// command with its value.
+    /// </summary>
+    public class AssignmentsColumnSettingsListAdapter : ReactiveRecyclerViewAdapter<BedSectorColumnSettingItemViewModel>
+    {
+        /// <summary>
+        /// Holds every view holder this adapter creates, so disposing the adapter also disposes
+        /// their bindings.
+        /// </summary>
+        private readonly CompositeDisposable _disposables = new CompositeDisposable();
+
+        class EventSortListViewHolder : ReactiveRecyclerViewViewHolder<BedSectorColumnSettingItemViewModel>
+        {
+            private readonly global::Android.Widget.RadioButton _radioButton;
+            private readonly global::Android.Widget.ImageView _imageView;
+            private readonly global::Android.Widget.TextView _label;
+            private readonly CompositeDisposable _disposables;
+
+            public EventSortListViewHolder(View view) : base(view)
+            {
+                _disposables = new CompositeDisposable();
+
+                _radioButton = view.FindViewById<global::Android.Widget.RadioButton>(Resource.Id.radioButton);
+                _imageView = view.FindViewById<global::Android.Widget.ImageView>(Resource.Id.imageview);
+                _label = view.FindViewById<global::Android.Widget.TextView>(Resource.Id.typeLabel);
+
+                // Bindings are made before ViewModel is set; they follow ViewModel changes, so a
+                // recycled holder updates when rebound to another item.
+                this.OneWayBind(this.ViewModel, vm => vm.Value, holder => holder._label.Text, view.Context)
+                    .DisposeWith(_disposables);
+
+                this.OneWayBind(this.ViewModel, vm => vm.IsSelected, holder => holder._radioButton.Checked)
+                    .DisposeWith(_disposables);
+
+                // Value drives both the label and the icon, so a rebound holder refreshes both.
+                this.WhenAnyValue(view => view.ViewModel.Value)
+                    .Where(x => _imageView != null)
+                    .Subscribe(x =>
+                    {
+                        int resourceId = ResourceHelper.GetColumnCountImageResource(x);
+                        _imageView.SetImageResource(resourceId);
+                    })
+                    .DisposeWith(_disposables);
+
+                // Selected fires on a tap on the row; the command receives the current item's
+                // value, not a captured one.
+                this.Selected
+                    .Subscribe(x =>
+                    {
+                        // Execute is cold; without Subscribe the command would never run.
+                        this.ViewModel.ChangeColumnSettingCommand.Execute(this.ViewModel.Value).Subscribe();
+                    })
+                    .DisposeWith(_disposables);
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                {
+                    _disposables.Dispose();
+                }
+
+                base.Dispose(disposing);
+            }
+        }
+
+        public AssignmentsColumnSettingsListAdapter(IObservable<IChangeSet<BedSectorColumnSettingItemViewModel>> backingList) : base(backingList)
+        {
+        }
+
+        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
+        {
+            EventSortListViewHolder eslvh = new EventSortListViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.assignment_list_column_row, parent, false));
+            // Tracked here because RecyclerView does not dispose holders itself.
+            _disposables.Add(eslvh);
+            return eslvh;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _disposables.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
+    }
+}

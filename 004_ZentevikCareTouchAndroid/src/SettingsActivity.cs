@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+
+using AndroidX.AppCompat.App;
+using AndroidX.Core.Content;
+using AndroidX.DrawerLayout.Widget;
+using AndroidX.Fragment.App;
+using AndroidX.Lifecycle;
+using AndroidX.RecyclerView.Widget;
+
+using CareEvent.EventCommunication.Client.Android;
+
+using Zentevik.Platform.Core.Extensions;
+using Zentevik.CareTouch.Android.Resources.Resx;
+
+using Zentevik.CareTouch.Business;
+using Zentevik.CareTouch.Business.Resources.Logging;
+using Zentevik.CareTouch.Business.Resources.Resx;
+using Zentevik.CareTouch.Business.Service.Core;
+using Zentevik.CareTouch.Business.Service.Core.Authentication;
+using Zentevik.CareTouch.Business.Service.Core.Device.Registration;
+using Zentevik.CareTouch.Business.Service.Core.Communication;
+using Zentevik.CareTouch.Business.Service.Core.Server.Serialization;
+using Zentevik.CareTouch.Business.Service.Core.Server.Transactions;
+using Zentevik.CareTouch.Business.Service.Core.Network;
+
+using Zentevik.CareTouch.InfoObjects;
+using Zentevik.CareTouch.InfoObjects.InformationObjects;
+using Zentevik.CareTouch.InfoObjects.Resources;
+
+using CareEvent.EventCommunication.Model;
+
+using Convert = System.Convert;
+using File = System.IO.File;
+
+using Zentevik.Platform.Android;
+
+namespace Zentevik.CareTouch.Android
+{
+    /// <summary>
+    /// Orientation, keyboard and screen size changes are handled without restarting the activity.
+    /// SingleTask keeps a single instance of it.
+    /// </summary>
+    [Activity(
+        ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.KeyboardHidden | ConfigChanges.ScreenSize,
+        LaunchMode = LaunchMode.SingleTask)]
+    public class SettingsActivity : BaseCareTouchActivity
+    {
+        protected override void OnCreate (Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            // Change title and display home indicator
+            SupportActionBar.Title = AppResx.SettingsScreenTitle;
+            SupportActionBar.SetDisplayHomeAsUpEnabled(true);
+            SupportActionBar.SetDisplayShowHomeEnabled(true);
+
+            // Load settings fragment
+            SupportFragmentManager.BeginTransaction()
+                                  .Replace(global::Android.Resource.Id.Content, new SettingsFragment())
+                                  .Commit();
+        }
+
+        /// <summary>
+        /// The Up arrow behaves like Back. Returning true reports the navigation as handled.
+        /// </summary>
+        public override bool OnSupportNavigateUp()
+        {
+            OnBackPressed();
+
+            return true;
+        }
+    }
+}
