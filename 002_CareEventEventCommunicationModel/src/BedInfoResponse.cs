@@ -131,9 +131,7 @@ namespace CareEvent.EventCommunication.Model
                 {
                     if ( reader.Name == "Institution" )
                     {
-                        // Only the last Institution element is kept, because each match replaces
-                        // the list.
-                        _institutions = EventXmlParseHelper.ParseInstitutions(reader);
+                        _institutions.AddRange(EventXmlParseHelper.ParseInstitutions(reader));
                     }
                     else
                     {

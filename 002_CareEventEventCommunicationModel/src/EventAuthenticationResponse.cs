@@ -10,7 +10,17 @@ namespace CareEvent.EventCommunication.Model
     public enum ExcludedFeatures
     {
         None = 0,
-        ReadStatus = 1
+        ReadStatus = 1,
+        StaffAssignments = 2,
+        ProviderNoteFeature = 4,
+        Notes = ProviderNoteFeature,
+        MessagingFeature = 8,
+        Messages = MessagingFeature,
+        TextMessaging = MessagingFeature,
+        CommunicationConversation = MessagingFeature,
+        DirectConnect = 16,
+        DisconnectHandlers = 32,
+        CanCreateRemarks = 64
     }
 
     /// <summary>
@@ -116,9 +126,7 @@ namespace CareEvent.EventCommunication.Model
         {
             reader.MoveToContent();
 
-            // Read as an int although the property is long, so sequence ids beyond the int range
-            // cannot be read here.
-            this.CurrentNumericId  = EventXmlParseHelper.GetIntAttribute( reader, "CurrentSeqId", -1 );
+            this.CurrentNumericId  = EventXmlParseHelper.GetLongAttribute( reader, "CurrentSeqId", -1 );
             this.ExcludedFeatures  = (ExcludedFeatures)EventXmlParseHelper.GetIntAttribute(reader, "ExcludedFeatures", 0);
 
             reader.ReadStartElement( "AuthenticationResponse" );

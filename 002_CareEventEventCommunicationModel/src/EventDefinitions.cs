@@ -1,5 +1,4 @@
 using System;
-using Zentevik.Platform.Security;
 
 
 namespace CareEvent.EventCommunication.Model

@@ -1603,6 +1603,14 @@ namespace CareEvent.EventCommunication.Model
 
         #region Convenience Accessors
         /// <summary>
+        /// The bed label shown for the event: MobileLocation, or Location when there is none.
+        /// </summary>
+        public string GetDisplayBedLabel()
+        {
+            return string.IsNullOrEmpty(_mobileLocation) ? _location : _mobileLocation;
+        }
+
+        /// <summary>
         /// This is computed from and written back to the four backing booleans. Setting it
         /// overwrites all four, so any flag not included in the value is cleared.
         /// </summary>

@@ -301,7 +301,7 @@ namespace CareEvent.EventCommunication.Model
 
         /// <summary>
         /// Expects to be positioned on a single Institution element and always returns a list of
-        /// one. Unlike the zone parser, it calls ReadStartElement unconditionally.
+        /// one. It calls ReadStartElement unconditionally and leaves the reader just past the element.
         /// </summary>
         public static EventInstitutionList ParseInstitutions(XmlReader reader)
         {
@@ -333,8 +333,8 @@ namespace CareEvent.EventCommunication.Model
                 }
             }
 
-            // The Institution end tag is not consumed here. After return, the reader is still on
-            // it.
+            // Consumes the Institution end tag, so the caller's loop moves on to the next sibling.
+            reader.Read();
             institutions.Add(eventInstitution);
 
             return institutions;

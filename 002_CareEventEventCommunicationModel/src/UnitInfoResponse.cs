@@ -96,9 +96,7 @@ namespace CareEvent.EventCommunication.Model
 				{
 					if (reader.Name == "Institution")
 					{
-						// Assignment replaces the list; if Institution elements come in more than
-						// one group, only the last group parsed is kept.
-						_institutions = EventXmlParseHelper.ParseInstitutions(reader);
+						_institutions.AddRange(EventXmlParseHelper.ParseInstitutions(reader));
 					}
 					else
 					{

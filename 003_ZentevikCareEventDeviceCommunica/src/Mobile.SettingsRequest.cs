@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Xml;
+using CareEvent.EventCommunication.Model;
 
 namespace Zentevik.CareEvent.DeviceCommunication
 {

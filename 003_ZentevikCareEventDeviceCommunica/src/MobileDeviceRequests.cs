@@ -70,6 +70,10 @@ namespace Zentevik.CareEvent.DeviceCommunication
        Success,
        OldPasswordIncorrect, 
        NewPasswordInvalid, 
-       CannotChangePassword
+       CannotChangePassword,
+
+       // Other names callers use for the values above.
+       IncorrectOriginalPassword = OldPasswordIncorrect,
+       InvalidNewPassword = NewPasswordInvalid
     }
 }

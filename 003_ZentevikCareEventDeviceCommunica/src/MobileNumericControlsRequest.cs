@@ -16,9 +16,9 @@ namespace Zentevik.CareEvent.DeviceCommunication
 		public string BedId { get; set; } = string.Empty;
 		public string NumericId { get; set; } = string.Empty;
 		/// <summary>
-		/// This stays NotSet until a caller assigns a request type.
+		/// This stays Unknown until a caller assigns a request type.
 		/// </summary>
-		public MobileNumericControlRequestTypes RequestType { get; set; } = MobileNumericControlRequestTypes.NotSet;
+		public MobileNumericControlRequestTypes RequestType { get; set; } = MobileNumericControlRequestTypes.Unknown;
 		public List<MobileNumericAction> Actions { get; set; } = new List<MobileNumericAction>();
 
 		public MobileNumericControlsRequest() { }

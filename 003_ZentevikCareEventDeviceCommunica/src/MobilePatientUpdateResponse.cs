@@ -174,6 +174,70 @@ namespace Zentevik.CareEvent.DeviceCommunication
 		}
 
 		/// <summary>
+		/// Writes the elements in the order FromXml reads them.
+		/// </summary>
+		public bool ToXml(XmlWriter writer)
+		{
+			writer.WriteStartElement(Type.ToString());
+			writer.WriteAttributeString("v", Version.ToString("F1", CultureInfo.InvariantCulture));
+			writer.WriteStartElement("Patient");
+
+			writer.WriteStartElement("Bed");
+			writer.WriteElementString("Id", Patient.Bed.Id);
+			writer.WriteElementString("Label", Patient.Bed.Label);
+			writer.WriteElementString("MobileBedLabel", Patient.Bed.MobileBedLabel);
+			writer.WriteStartElement("BedStatus");
+			writer.WriteElementString("Value", ((short)Patient.Bed.Status.Value).ToString());
+			writer.WriteElementString("DisplayValue", Patient.Bed.Status.DisplayValue);
+			writer.WriteEndElement();
+			writer.WriteEndElement();
+
+			MobilePatientInfo info = Patient.Info;
+			writer.WriteStartElement("PatientInfo");
+			writer.WriteElementString("Id", info.Id);
+			writer.WriteElementString("DisplayName", info.DisplayName);
+			writer.WriteElementString("Alias", info.Alias);
+			writer.WriteElementString("FirstName", info.FirstName);
+			writer.WriteElementString("LastName", info.LastName);
+			writer.WriteElementString("MiddleName", info.MiddleName);
+			writer.WriteElementString("PrimaryId", info.PrimaryId);
+			writer.WriteElementString("AlternateId", info.AlternateId);
+			writer.WriteElementString("EncounterId", info.EncounterId);
+			writer.WriteElementString("LifetimeId", info.LifetimeId);
+			writer.WriteElementString("DateOfBirth", info.DateOfBirth.ToString("yyyy-MM-ddTHH:mm:ss.FFFFFFFzzz", CultureInfo.InvariantCulture));
+			writer.WriteElementString("Gender", ((short)info.Gender).ToString());
+			writer.WriteElementString("Height", info.Height.ToString(CultureInfo.InvariantCulture));
+			writer.WriteElementString("HeightUnit", ((short)info.HeightUnit).ToString());
+			writer.WriteElementString("Weight", info.Weight.ToString(CultureInfo.InvariantCulture));
+			writer.WriteElementString("WeightUnit", ((short)info.WeightUnit).ToString());
+			writer.WriteElementString("PressureUnit", ((short)info.PressureUnit).ToString());
+			writer.WriteElementString("AdmitState", ((short)info.AdmitState).ToString());
+			writer.WriteElementString("ConflictState", ((short)info.ConflictState).ToString());
+			writer.WriteElementString("PacedState", ((short)info.PacedState).ToString());
+			writer.WriteElementString("Category", ((short)info.Category).ToString());
+			writer.WriteElementString("ResuscitationStatus", ((short)info.ResuscitationStatus).ToString());
+			writer.WriteElementString("TransportLocation", info.TransportLocation);
+			writer.WriteEndElement();
+
+			writer.WriteStartElement("Equipment");
+			writer.WriteStartElement("EquipmentStatus");
+			writer.WriteElementString("Value", ((short)Patient.Equipment.Status.Value).ToString());
+			writer.WriteElementString("DisplayValue", Patient.Equipment.Status.DisplayValue);
+			writer.WriteEndElement();
+			writer.WriteStartElement("MonitorState");
+			writer.WriteElementString("Value", ((short)Patient.Equipment.MonitorState.Value).ToString());
+			writer.WriteElementString("DisplayValue", Patient.Equipment.MonitorState.DisplayValue);
+			writer.WriteEndElement();
+			writer.WriteElementString("SignalSource", Patient.Equipment.SignalSource);
+			writer.WriteElementString("Battery", Patient.Equipment.BatteryLevel.ToString());
+			writer.WriteEndElement();
+
+			writer.WriteEndElement();
+			writer.WriteEndElement();
+			return true;
+		}
+
+		/// <summary>
 		/// This is null after the parameterless constructor and set by FromXml through the other
 		/// constructor.
 		/// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using CareEvent.EventCommunication.Model;
 using System.Drawing;
 using Zentevik.iX.MobilePhysioData;
 using System.Xml.Serialization;

@@ -185,9 +185,9 @@ namespace Zentevik.CareEvent.DeviceCommunication
             // kept.
             if (reader.Name == "Result")
             {
-                result.ResultSubject = reader.ReadString();
                 result.ResultCode = (MobileResultCodes)Int32.Parse(reader.GetAttribute("ResultCode"));
                 result.ResultText = reader.GetAttribute("Text");
+                result.ResultSubject = reader.ReadString();
             }
 
             MobileRestoreSessionResponse restoreResponse = new MobileRestoreSessionResponse(requestId, result);

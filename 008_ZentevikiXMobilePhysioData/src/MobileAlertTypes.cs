@@ -29,6 +29,16 @@ namespace Zentevik.iX.MobilePhysioData {
         [EnumMember]
         SilentCyan = 5,
         [EnumMember]
-        White = 6        
+        White = 6,
+
+        // Names other callers use for the values above; not part of the contract.
+        CautionYellow = Yellow,
+        CautionYellowLimits = ShortYellow,
+        InformationBlue = Cyan,
+        InformationBlueAlerting = SevereCyan,
+        InformationBlueConfiguration = SilentCyan,
+        LowPriority = Cyan,
+        Green = White,
+        matNone = Unknown        
     }
 }

@@ -18,6 +18,12 @@ namespace Zentevik.iX.MobilePhysioData {
         [EnumMember]
         Ok = 0,
         [EnumMember]
-        NotAssigned = 1
+        NotAssigned = 1,
+
+        // Names other callers use for the values above; not part of the contract.
+        None = Unknown,
+        Undefined = Unknown,
+        mbsOpen = Ok,
+        mbsClosed = NotAssigned
     }
 }

@@ -18,6 +18,10 @@ namespace Zentevik.iX.MobilePhysioData {
         [EnumMember]
         Bar = 0,
         [EnumMember]
-        Stair = 1
+        Stair = 1,
+
+        // Names other callers use for the values above; not part of the contract.
+        MobileCalibrationTypes_WaveCalibration = Bar,
+        MobileCalibrationTypes_StaircaseCalibration = Stair
     }
 }

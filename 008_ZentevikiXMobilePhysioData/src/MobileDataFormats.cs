@@ -42,6 +42,12 @@ namespace Zentevik.iX.MobilePhysioData
         /// Alerts plus Numerics is 1 + 2 = 3; also without EnumMember.
         /// </summary>
         AlertsAndNumerics = 3,
+
+        // Names other callers use for the values above; not part of the contract.
+        mdfNone = None,
+        Wave = Waves,
+        WaveSegment = Waves,
+        PhysioData = All
     }
     
 }

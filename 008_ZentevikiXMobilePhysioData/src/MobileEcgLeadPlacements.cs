@@ -27,6 +27,11 @@ namespace Zentevik.iX.MobilePhysioData
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Hexad = 2,
+
+        // Names other callers use for the values above; not part of the contract.
+        MobileEcgLeadPlacements_Unknown = Unknown,
+        MobileEcgLeadPlacements_Easi = Easi,
+        MobileEcgLeadPlacements_Inverse = Hexad
     }
     
 }

@@ -29,6 +29,12 @@ namespace Zentevik.iX.MobilePhysioData
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         NotAvailable = 3,
+
+        // Names other callers use for the values above; not part of the contract.
+        None = Unknown,
+        Undefined = Unknown,
+        mesReady = Ok,
+        mesBusy = NotAvailable
     }
     
 }

@@ -51,5 +51,8 @@ namespace Zentevik.iX.MobilePhysioData
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         TCPacing = 8,
+
+        // Names other callers use for the values above; not part of the contract.
+        Undefined = Unknown
     }
 }

@@ -36,5 +36,8 @@ namespace Zentevik.iX.MobilePhysioData
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Selection = 4,
+
+        // Names other callers use for the values above; not part of the contract.
+        StartStop = Action
     }
 }

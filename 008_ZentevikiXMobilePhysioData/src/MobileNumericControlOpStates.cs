@@ -27,5 +27,9 @@ namespace Zentevik.iX.MobilePhysioData
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         NotAvailable = 2,
+
+        // Names other callers use for the values above; not part of the contract.
+        On = Enabled,
+        OK = Enabled
     }
 }

@@ -23,5 +23,16 @@ namespace Zentevik.iX.MobilePhysioData
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Invoke = 1,
+
+        /// <summary>
+        /// Asks for every control of the bed rather than those of one numeric.
+        /// </summary>
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        All = 2,
+
+        // Names other callers use for the values above; not part of the contract.
+        mncrtGetControls = Get,
+        ListStartStopControls = Get,
+        mncrtInvokeAction = Invoke
     }
 }

@@ -26,6 +26,10 @@ namespace Zentevik.iX.MobilePhysioData
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Unconfirmed = 2,
+
+        // Names other callers use for the values above; not part of the contract.
+        On = Paced,
+        Off = NotPaced
     }
     
 }

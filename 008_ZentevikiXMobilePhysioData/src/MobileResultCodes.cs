@@ -29,6 +29,12 @@ namespace Zentevik.iX.MobilePhysioData
         UnknownMessage = 1000,
 
         /// <summary>
+        /// The client could not handle what it received, e.g. an empty message.
+        /// </summary>
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        UnexpectedError = 1001,
+
+        /// <summary>
         /// The ten-block covers message decoding and keys.
         /// </summary>
         [System.Runtime.Serialization.EnumMemberAttribute()]
@@ -113,6 +119,12 @@ namespace Zentevik.iX.MobilePhysioData
         SessionRestoreFailed = 1410,
 
         /// <summary>
+        /// The lockdown found this client's session still open; the client carries on with it.
+        /// </summary>
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        LockdownCommunicationSessionAlreadyOpen = 1420,
+
+        /// <summary>
         /// Fifteen hundreds cover permissions and actions on a patient.
         /// </summary>
         [System.Runtime.Serialization.EnumMemberAttribute()]
@@ -123,5 +135,25 @@ namespace Zentevik.iX.MobilePhysioData
 
         [System.Runtime.Serialization.EnumMemberAttribute()]
         AcknowledgeAlarmFailedError = 1520,
+
+        // Names other callers use for the values above; not part of the contract.
+        OK = Success,
+        mrcSuccess = Success,
+        Undefined = Unknown,
+        Uninitialized = Unknown,
+        mrcUnknown = Unknown,
+        BadUserOrPassword = InvalidCredentials,
+        BadSiteOrPassword = InvalidCredentials,
+        InvalidMessage = InvalidJson,
+        InvalidMessageResponse = InvalidXml,
+        UnsupportedProtocolVersion = InvalidMessageVersion,
+        Unavailable = ClientOlderThanServer,
+        NAKMismatchedProductVersion = ClientNewerThanServer,
+        VersionNotCompatible = ClientNewerThanServer,
+        PasswordChangeRequired = UserPasswordChangeRequired,
+        BedNotFound = InvalidBedId,
+        NoPermission = PermissionError,
+        UserHasNoRemoteControlsInvokePermission = PermissionError,
+        ResultInvalidSupervisoryTokenError = PermissionError
     }
 }

@@ -25,6 +25,10 @@ namespace Zentevik.iX.MobilePhysioData
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         ModifiedResuscitation = 2,
+
+        // Names other callers use for the values above; not part of the contract.
+        Dnr = NoResuscitation,
+        Modified = ModifiedResuscitation
     }
     
 }

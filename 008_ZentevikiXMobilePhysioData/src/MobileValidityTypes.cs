@@ -26,5 +26,8 @@ namespace Zentevik.iX.MobilePhysioData
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Questionable = 2,
+
+        // Names other callers use for the values above; not part of the contract.
+        NotAvailable = Invalid
     }
 }

@@ -14,7 +14,7 @@ namespace Zentevik.Platform
       /// position both work.
       /// </summary>
       private readonly KeyedValuePairCollection<TKey,TValue> _keyValuePairs = new KeyedValuePairCollection<TKey, TValue>();	
-      IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator()
+      IEnumerator IEnumerable.GetEnumerator()
       {
          return _keyValuePairs.GetEnumerator();
       }      
@@ -164,7 +164,7 @@ namespace Zentevik.Platform
             return values;
 	 }
       }
-      public IEnumerator GetEnumerator()
+      public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
       {
 	     return _keyValuePairs.GetEnumerator();
       }

@@ -140,7 +140,7 @@ namespace Zentevik.Platform
                 // On a parse failure, such as a block over the accepted size, the connection is
                 // closed and a Forceful close is raised. Blocks consumed before the failure are
                 // still raised afterwards.
-                if (!_parser.Consume(contents, headers)) // consume error
+                if (!_parser.Consume(headers, contents)) // consume error
                 {
                     _byteReceiver.Dispose();              // close connection
                     DelegateHelper.Fire(ConnectionClosed, this, new AsyncTcpConnectionClosedEventArgs(_byteReceiver.EndPoint, TcpDisconnectModes.Forceful));

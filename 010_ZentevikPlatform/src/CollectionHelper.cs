@@ -89,5 +89,26 @@ namespace Zentevik.Platform
 
             foreach (var value in source) target.Add(value);
         }
+
+        /// <summary>
+        /// Inserts at index, or appends when the index is past the end.
+        /// </summary>
+        public static void InsertOrAdd<T>(this IList<T> list, int index, T item)
+        {
+            if (index < list.Count)
+                list.Insert(index, item);
+            else
+                list.Add(item);
+        }
+
+        /// <summary>
+        /// Moves the item at from to position to, shifting the items between.
+        /// </summary>
+        public static void MoveItem<T>(this IList<T> list, int from, int to)
+        {
+            var item = list[from];
+            list.RemoveAt(from);
+            list.Insert(to, item);
+        }
     }
 }

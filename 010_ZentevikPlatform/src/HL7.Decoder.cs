@@ -194,8 +194,7 @@ namespace Zentevik.Platform
                     // Order matters: \E\ is replaced last. If it went first, "\E\S\" would become
                     // "\S\" and then a false separator.
                     subComponents[i] = Replace(subComponents[i], StringHelper.Format("{0}{1}{0}", header.EscapeChar, 'N'), string.Empty);
-                    // \F\ maps to the message end delimiter string, not to the field separator.
-                    subComponents[i] = Replace(subComponents[i], StringHelper.Format("{0}{1}{0}", header.EscapeChar, 'F'), HL7Message.MessageEndDelimeter);
+                    subComponents[i] = Replace(subComponents[i], StringHelper.Format("{0}{1}{0}", header.EscapeChar, 'F'), header.FieldSeparator.ToString());
                     subComponents[i] = Replace(subComponents[i], StringHelper.Format("{0}{1}{0}", header.EscapeChar, 'S'), header.ComponentSeparator.ToString());
                     subComponents[i] = Replace(subComponents[i], StringHelper.Format("{0}{1}{0}", header.EscapeChar, 'T'), header.SubComponentSeparator.ToString());
                     subComponents[i] = Replace(subComponents[i], StringHelper.Format("{0}{1}{0}", header.EscapeChar, 'R'), header.RepetitionSeparator.ToString());

@@ -73,9 +73,9 @@ namespace Zentevik.Platform
                 h();
         }
 
-		public static void AsyncInvoke(MethodInvokerEventHandler h)
+		public static void AsyncInvoke(MethodInvokerEventHandler method)
 		{
-			AsyncCallbackInvoke(h, null);
+			AsyncCallbackInvoke(method, null);
 		}
 
 		public virtual void AsyncInvoke(MethodInvokerEventHandler h, ExceptionEventHandler exHandler)

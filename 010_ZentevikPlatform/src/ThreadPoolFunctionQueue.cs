@@ -25,8 +25,9 @@ namespace Zentevik.Platform {
 					function = Functions.Dequeue();
 				}
 
-				// The action runs outside the lock, so it can enqueue more work without blocking.
-				function.Invoke();
+				// The action runs outside the lock, so it can enqueue more work without blocking. A
+				// throwing action is logged by DoTask and the loop goes on.
+				MyThread.DoTask(function.Invoke);
 			}
 		}
 

@@ -33,7 +33,7 @@ namespace CareEvent.EventCommunication.Client {
             Exception e;
             var message = _dataParser.GetEventObject(messageBlock, out e);
             if (message == null) {
-                DelegateHelper.Fire(InvalidMessageReceived, this, new StringEventArgs(e.Message));
+                DelegateHelper.Fire(InvalidMessageReceived, this, new StringEventArgs(e != null ? e.Message : "Message type has no parser"));
                 return;
             }
 

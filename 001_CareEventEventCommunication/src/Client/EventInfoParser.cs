@@ -406,7 +406,7 @@ namespace CareEvent.EventCommunication.Client
                 case EventMessages.SettingsReply: eventMessage = new EventSettingsResponse(); break;
                 case EventMessages.AudioSyncResponse: eventMessage = new AudioSyncResponse(); break;
                 case EventMessages.GetAudioFileResponse: eventMessage = new GetAudioFileResponse(); break;
-                case EventMessages.SettingsResponse: eventMessage = new EventUserSettingsResponse(); break;
+                case EventMessages.UserSettingsResponse: eventMessage = new EventUserSettingsResponse(); break;
                 case EventMessages.EventInfoXml: eventMessage = new EventInfo(); break;
                 case EventMessages.Error: eventMessage = new EventErrorResponse(); break;
                 case EventMessages.Chat: eventMessage = new ChatMessage(); break;
