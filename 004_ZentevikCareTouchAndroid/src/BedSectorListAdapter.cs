@@ -15,7 +15,6 @@ using Zentevik.Platform.Android;
 using Zentevik.CareTouch.InfoObjects;
 using Zentevik.CareTouch.Business.Resources.Resx;
 using Zentevik.CareTouch.Android.Framework;
-using Zentevik.CareTouch.Android.Framework.ResourceIds;
 
 namespace Zentevik.CareTouch.Android
 {
@@ -95,8 +94,8 @@ namespace Zentevik.CareTouch.Android
             _numericsViewPool.SetMaxRecycledViews(0, 100);
             ViewDisplayType = viewDisplayType;
 
-            _paddingTop = (int)_context.Resources.GetDimension(R.Dimension.listitem_unit_padding_top);
-            _paddingHorizontal = (int)_context.Resources.GetDimension(R.Dimension.listitem_unit_padding_horizontal);
+            _paddingTop = (int)_context.Resources.GetDimension(Resource.Dimension.listitem_unit_padding_top);
+            _paddingHorizontal = (int)_context.Resources.GetDimension(Resource.Dimension.listitem_unit_padding_horizontal);
         }
 
         public void SetViewDisplayType(BedSectorDisplayType viewType)

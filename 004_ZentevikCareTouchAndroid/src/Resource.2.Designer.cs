@@ -9,7 +9,1274 @@ namespace Zentevik.CareTouch.Android {
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.93")]
 	public partial class Resource {
 		
+		public partial class Animation {
+			
+			// aapt resource value: 0x7f010000
+			public const int slide_in_left = 2130771968;
+			
+			// aapt resource value: 0x7f010001
+			public const int slide_in_right = 2130771969;
+			
+			// aapt resource value: 0x7f010002
+			public const int slide_out_left = 2130771970;
+			
+			// aapt resource value: 0x7f010003
+			public const int slide_out_right = 2130771971;
+			
+			static Animation() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Animation() {
+			}
+		}
+		
+		public partial class Color {
+			
+			// aapt resource value: 0x7f050000
+			public const int alarm_yellow = 2131034112;
+			
+			// aapt resource value: 0x7f050004
+			public const int background = 2131034116;
+			
+			// aapt resource value: 0x7f050001
+			public const int colorBlue5 = 2131034113;
+			
+			// aapt resource value: 0x7f050002
+			public const int colorThemeDark = 2131034114;
+			
+			static Color() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Color() {
+			}
+		}
+		
+		public partial class Dimension {
+			
+			// aapt resource value: 0x7f060000
+			public const int alerts_list_item_height = 2131099648;
+			
+			// aapt resource value: 0x7f060001
+			public const int alerts_list_item_text_size = 2131099649;
+			
+			// aapt resource value: 0x7f060002
+			public const int event_scale_factor = 2131099650;
+			
+			// aapt resource value: 0x7f060003
+			public const int listitem_unit_padding_horizontal = 2131099651;
+			
+			// aapt resource value: 0x7f060004
+			public const int listitem_unit_padding_top = 2131099652;
+			
+			// aapt resource value: 0x7f060005
+			public const int medium_padding = 2131099653;
+			
+			// aapt resource value: 0x7f060006
+			public const int msd_touchable_event_size = 2131099654;
+			
+			// aapt resource value: 0x7f060007
+			public const int patient_details_fragment_framelayout_selected_width = 2131099655;
+			
+			// aapt resource value: 0x7f060008
+			public const int patient_details_fragment_framelayout_width = 2131099656;
+			
+			// aapt resource value: 0x7f060009
+			public const int right_bottom_drop_shadow_width = 2131099657;
+			
+			// aapt resource value: 0x7f06000a
+			public const int standard_3x_spacing = 2131099658;
+			
+			// aapt resource value: 0x7f06000b
+			public const int standard_spacing = 2131099659;
+			
+			// aapt resource value: 0x7f06000c
+			public const int too_small_margin = 2131099660;
+			
+			// aapt resource value: 0x7f06000d
+			public const int toolbar_height = 2131099661;
+			
+			static Dimension() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Dimension() {
+			}
+		}
+		
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7f070000
+			public const int busy = 2131165184;
+			
+			// aapt resource value: 0x7f070001
+			public const int cancel_icon = 2131165185;
+			
+			// aapt resource value: 0x7f070002
+			public const int card_background_aqua = 2131165186;
+			
+			// aapt resource value: 0x7f070003
+			public const int card_background_steel_blue_40 = 2131165187;
+			
+			// aapt resource value: 0x7f070004
+			public const int cheveron_down = 2131165188;
+			
+			// aapt resource value: 0x7f070005
+			public const int cheveronup = 2131165189;
+			
+			// aapt resource value: 0x7f070006
+			public const int close_x = 2131165190;
+			
+			// aapt resource value: 0x7f070007
+			public const int down = 2131165191;
+			
+			// aapt resource value: 0x7f070008
+			public const int down_arrow = 2131165192;
+			
+			// aapt resource value: 0x7f070009
+			public const int expand_help = 2131165193;
+			
+			// aapt resource value: 0x7f07000a
+			public const int expander_group_collapsed = 2131165194;
+			
+			// aapt resource value: 0x7f07000b
+			public const int expander_group_expanded = 2131165195;
+			
+			// aapt resource value: 0x7f07000c
+			public const int ic_assignment_collapse = 2131165196;
+			
+			// aapt resource value: 0x7f07000d
+			public const int ic_assignment_expand = 2131165197;
+			
+			// aapt resource value: 0x7f07000e
+			public const int ic_cancel_selection_24dp = 2131165198;
+			
+			// aapt resource value: 0x7f07000f
+			public const int ic_checkmark_24 = 2131165199;
+			
+			// aapt resource value: 0x7f070010
+			public const int ic_connected = 2131165200;
+			
+			// aapt resource value: 0x7f070011
+			public const int ic_disconnected = 2131165201;
+			
+			// aapt resource value: 0x7f070012
+			public const int ic_group_chat = 2131165202;
+			
+			// aapt resource value: 0x7f070013
+			public const int ic_heart = 2131165203;
+			
+			// aapt resource value: 0x7f070014
+			public const int ic_light_blue = 2131165204;
+			
+			// aapt resource value: 0x7f070015
+			public const int ic_light_green = 2131165205;
+			
+			// aapt resource value: 0x7f070016
+			public const int ic_light_grey = 2131165206;
+			
+			// aapt resource value: 0x7f070017
+			public const int ic_live_view = 2131165207;
+			
+			// aapt resource value: 0x7f070018
+			public const int ic_menu_alert = 2131165208;
+			
+			// aapt resource value: 0x7f070019
+			public const int ic_menu_bed_lift = 2131165209;
+			
+			// aapt resource value: 0x7f07001a
+			public const int ic_menu_bedside = 2131165210;
+			
+			// aapt resource value: 0x7f07001b
+			public const int ic_menu_info = 2131165211;
+			
+			// aapt resource value: 0x7f07001c
+			public const int ic_menu_message = 2131165212;
+			
+			// aapt resource value: 0x7f07001d
+			public const int ic_menu_settings = 2131165213;
+			
+			// aapt resource value: 0x7f07001e
+			public const int ic_menu_testtools = 2131165214;
+			
+			// aapt resource value: 0x7f07001f
+			public const int ic_menu_wesee = 2131165215;
+			
+			// aapt resource value: 0x7f070020
+			public const int ic_messages_attach = 2131165216;
+			
+			// aapt resource value: 0x7f070021
+			public const int ic_month_calendar = 2131165217;
+			
+			// aapt resource value: 0x7f070022
+			public const int ic_patient_clipboard = 2131165218;
+			
+			// aapt resource value: 0x7f070023
+			public const int ic_status_away = 2131165219;
+			
+			// aapt resource value: 0x7f070024
+			public const int ic_status_busy = 2131165220;
+			
+			// aapt resource value: 0x7f070025
+			public const int ic_status_offline = 2131165221;
+			
+			// aapt resource value: 0x7f070026
+			public const int ic_status_online = 2131165222;
+			
+			// aapt resource value: 0x7f070027
+			public const int icon_alert = 2131165223;
+			
+			// aapt resource value: 0x7f070028
+			public const int lab_icon = 2131165224;
+			
+			// aapt resource value: 0x7f070029
+			public const int labs_display = 2131165225;
+			
+			// aapt resource value: 0x7f07002a
+			public const int logo = 2131165226;
+			
+			// aapt resource value: 0x7f07002b
+			public const int offline = 2131165227;
+			
+			// aapt resource value: 0x7f07002c
+			public const int online = 2131165228;
+			
+			// aapt resource value: 0x7f07002d
+			public const int option_columnsone = 2131165229;
+			
+			// aapt resource value: 0x7f07002e
+			public const int option_columnsthree = 2131165230;
+			
+			// aapt resource value: 0x7f07002f
+			public const int option_columnstwo = 2131165231;
+			
+			// aapt resource value: 0x7f070030
+			public const int option_horizontal_bedsector = 2131165232;
+			
+			// aapt resource value: 0x7f070031
+			public const int option_vertical_bedsector = 2131165233;
+			
+			// aapt resource value: 0x7f070032
+			public const int patient_message = 2131165234;
+			
+			// aapt resource value: 0x7f070033
+			public const int physio_numeric_drag_drop_not_selected_background = 2131165235;
+			
+			// aapt resource value: 0x7f070034
+			public const int physio_numeric_drag_drop_selected_numeric_background = 2131165236;
+			
+			// aapt resource value: 0x7f070035
+			public const int play_alert = 2131165237;
+			
+			// aapt resource value: 0x7f070036
+			public const int provider_note_background = 2131165238;
+			
+			// aapt resource value: 0x7f070037
+			public const int right = 2131165239;
+			
+			// aapt resource value: 0x7f070038
+			public const int search_close = 2131165240;
+			
+			// aapt resource value: 0x7f070039
+			public const int selected_wave_border = 2131165241;
+			
+			// aapt resource value: 0x7f07003a
+			public const int settings_alert = 2131165242;
+			
+			// aapt resource value: 0x7f07003b
+			public const int sev_dead = 2131165243;
+			
+			// aapt resource value: 0x7f07003c
+			public const int sev_high = 2131165244;
+			
+			// aapt resource value: 0x7f07003d
+			public const int sev_low = 2131165245;
+			
+			// aapt resource value: 0x7f07003e
+			public const int sev_manual_clear = 2131165246;
+			
+			// aapt resource value: 0x7f07003f
+			public const int sev_medium = 2131165247;
+			
+			// aapt resource value: 0x7f070040
+			public const int severity_dead = 2131165248;
+			
+			// aapt resource value: 0x7f070041
+			public const int severity_high = 2131165249;
+			
+			// aapt resource value: 0x7f070042
+			public const int severity_low = 2131165250;
+			
+			// aapt resource value: 0x7f070043
+			public const int severity_manual_clear = 2131165251;
+			
+			// aapt resource value: 0x7f070044
+			public const int severity_medium = 2131165252;
+			
+			// aapt resource value: 0x7f070045
+			public const int sort_alert_state = 2131165253;
+			
+			// aapt resource value: 0x7f070046
+			public const int sort_patient = 2131165254;
+			
+			// aapt resource value: 0x7f070047
+			public const int sort_room = 2131165255;
+			
+			// aapt resource value: 0x7f070048
+			public const int sort_timestamp = 2131165256;
+			
+			// aapt resource value: 0x7f070049
+			public const int sort_unread = 2131165257;
+			
+			// aapt resource value: 0x7f07004a
+			public const int sort_urgency = 2131165258;
+			
+			// aapt resource value: 0x7f07004b
+			public const int speaker_alert = 2131165259;
+			
+			// aapt resource value: 0x7f07004c
+			public const int star_ic_notselected = 2131165260;
+			
+			// aapt resource value: 0x7f07004d
+			public const int star_ic_selected = 2131165261;
+			
+			// aapt resource value: 0x7f07004e
+			public const int status_offline = 2131165262;
+			
+			// aapt resource value: 0x7f07004f
+			public const int status_offline_dnd = 2131165263;
+			
+			// aapt resource value: 0x7f070050
+			public const int status_online = 2131165264;
+			
+			// aapt resource value: 0x7f070051
+			public const int status_online_dnd = 2131165265;
+			
+			// aapt resource value: 0x7f070052
+			public const int support_cross_color = 2131165266;
+			
+			// aapt resource value: 0x7f070053
+			public const int unselected_wave_border = 2131165267;
+			
+			// aapt resource value: 0x7f070054
+			public const int up_arrow = 2131165268;
+			
+			// aapt resource value: 0x7f070055
+			public const int volume_alert = 2131165269;
+			
+			// aapt resource value: 0x7f070056
+			public const int wifi_icon = 2131165270;
+			
+			// aapt resource value: 0x7f070057
+			public const int wifi_icon_off = 2131165271;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
 		public partial class Id {
+			
+			// aapt resource value: 0x7f080000
+			public const int acceptButton = 2131230720;
+			
+			// aapt resource value: 0x7f080001
+			public const int acceptedNoteTextView = 2131230721;
+			
+			// aapt resource value: 0x7f080002
+			public const int acknowledge_button = 2131230722;
+			
+			// aapt resource value: 0x7f080003
+			public const int action_accept = 2131230723;
+			
+			// aapt resource value: 0x7f080004
+			public const int action_cancel = 2131230724;
+			
+			// aapt resource value: 0x7f080005
+			public const int action_clear = 2131230725;
+			
+			// aapt resource value: 0x7f0800f1
+			public const int action_save = 2131230961;
+			
+			// aapt resource value: 0x7f080006
+			public const int action_search = 2131230726;
+			
+			// aapt resource value: 0x7f080007
+			public const int action_sort_events = 2131230727;
+			
+			// aapt resource value: 0x7f080008
+			public const int actionSearch = 2131230728;
+			
+			// aapt resource value: 0x7f080009
+			public const int add_beds_header_text = 2131230729;
+			
+			// aapt resource value: 0x7f08000a
+			public const int add_beds_layout = 2131230730;
+			
+			// aapt resource value: 0x7f08000b
+			public const int additionalTextTextView = 2131230731;
+			
+			// aapt resource value: 0x7f0800f0
+			public const int alarmBannerLayout = 2131230960;
+			
+			// aapt resource value: 0x7f08000c
+			public const int alert_dropdown_image_view = 2131230732;
+			
+			// aapt resource value: 0x7f08000d
+			public const int alert_icon_image_view = 2131230733;
+			
+			// aapt resource value: 0x7f08000e
+			public const int alert_image_view = 2131230734;
+			
+			// aapt resource value: 0x7f08000f
+			public const int alert_linear_layout = 2131230735;
+			
+			// aapt resource value: 0x7f080010
+			public const int alert_message_text_view = 2131230736;
+			
+			// aapt resource value: 0x7f080011
+			public const int alert_time_text_view = 2131230737;
+			
+			// aapt resource value: 0x7f080012
+			public const int all_rights_reserved_text = 2131230738;
+			
+			// aapt resource value: 0x7f080013
+			public const int allBedsExpList = 2131230739;
+			
+			// aapt resource value: 0x7f080014
+			public const int allRightsReservedTextView = 2131230740;
+			
+			// aapt resource value: 0x7f080015
+			public const int app_name_text_view = 2131230741;
+			
+			// aapt resource value: 0x7f080016
+			public const int assignedRoleTextView = 2131230742;
+			
+			// aapt resource value: 0x7f080017
+			public const int assignments_table = 2131230743;
+			
+			// aapt resource value: 0x7f080018
+			public const int assignments_title = 2131230744;
+			
+			// aapt resource value: 0x7f080019
+			public const int attach_button = 2131230745;
+			
+			// aapt resource value: 0x7f08001a
+			public const int AttachedContentLinearLayout = 2131230746;
+			
+			// aapt resource value: 0x7f08001b
+			public const int AttachedContentTextView = 2131230747;
+			
+			// aapt resource value: 0x7f08001c
+			public const int bed_label = 2131230748;
+			
+			// aapt resource value: 0x7f08001d
+			public const int bedCheckbox = 2131230749;
+			
+			// aapt resource value: 0x7f08001e
+			public const int bedLabel = 2131230750;
+			
+			// aapt resource value: 0x7f08001f
+			public const int bedLabelTextView = 2131230751;
+			
+			// aapt resource value: 0x7f080020
+			public const int bedsExpandableList = 2131230752;
+			
+			// aapt resource value: 0x7f080021
+			public const int btnContinue = 2131230753;
+			
+			// aapt resource value: 0x7f080022
+			public const int buttonAccept = 2131230754;
+			
+			// aapt resource value: 0x7f080023
+			public const int buttonAttach = 2131230755;
+			
+			// aapt resource value: 0x7f080024
+			public const int buttonCallback = 2131230756;
+			
+			// aapt resource value: 0x7f080025
+			public const int ButtonCancelProviderNote = 2131230757;
+			
+			// aapt resource value: 0x7f080026
+			public const int buttonClose = 2131230758;
+			
+			// aapt resource value: 0x7f080027
+			public const int buttonEscalate = 2131230759;
+			
+			// aapt resource value: 0x7f080028
+			public const int buttonLayout = 2131230760;
+			
+			// aapt resource value: 0x7f080029
+			public const int buttonLiveView = 2131230761;
+			
+			// aapt resource value: 0x7f08002a
+			public const int buttonNavigateToStatus = 2131230762;
+			
+			// aapt resource value: 0x7f08002b
+			public const int buttonSaveWavestrip = 2131230763;
+			
+			// aapt resource value: 0x7f08002c
+			public const int ButtonSubmitProviderNote = 2131230764;
+			
+			// aapt resource value: 0x7f08002d
+			public const int call = 2131230765;
+			
+			// aapt resource value: 0x7f08002e
+			public const int call_button = 2131230766;
+			
+			// aapt resource value: 0x7f08002f
+			public const int cancel_button = 2131230767;
+			
+			// aapt resource value: 0x7f080030
+			public const int cancelBtn = 2131230768;
+			
+			// aapt resource value: 0x7f080031
+			public const int cancelButton = 2131230769;
+			
+			// aapt resource value: 0x7f080032
+			public const int cancelSaveWavestripButton = 2131230770;
+			
+			// aapt resource value: 0x7f080033
+			public const int cb_checkbox = 2131230771;
+			
+			// aapt resource value: 0x7f080034
+			public const int cbxSelect = 2131230772;
+			
+			// aapt resource value: 0x7f080035
+			public const int censusResultTextView = 2131230773;
+			
+			// aapt resource value: 0x7f080036
+			public const int change_password_button = 2131230774;
+			
+			// aapt resource value: 0x7f080037
+			public const int chat = 2131230775;
+			
+			// aapt resource value: 0x7f080038
+			public const int chatStatusImage = 2131230776;
+			
+			// aapt resource value: 0x7f080039
+			public const int chatTitle = 2131230777;
+			
+			// aapt resource value: 0x7f08003a
+			public const int child_bedLabel = 2131230778;
+			
+			// aapt resource value: 0x7f08003b
+			public const int child_infoBtnBg = 2131230779;
+			
+			// aapt resource value: 0x7f08003c
+			public const int child_patientName = 2131230780;
+			
+			// aapt resource value: 0x7f08003d
+			public const int child_patientSelectedCheckbox = 2131230781;
+			
+			// aapt resource value: 0x7f08003e
+			public const int child_rightBorder = 2131230782;
+			
+			// aapt resource value: 0x7f08003f
+			public const int chkBoxAgree = 2131230783;
+			
+			// aapt resource value: 0x7f080040
+			public const int clear_all_button = 2131230784;
+			
+			// aapt resource value: 0x7f080041
+			public const int close_button = 2131230785;
+			
+			// aapt resource value: 0x7f080042
+			public const int columnCountTitle = 2131230786;
+			
+			// aapt resource value: 0x7f080043
+			public const int columnOptionsRecyclerView = 2131230787;
+			
+			// aapt resource value: 0x7f080044
+			public const int compose_message_edit_text = 2131230788;
+			
+			// aapt resource value: 0x7f080045
+			public const int compose_message_layout = 2131230789;
+			
+			// aapt resource value: 0x7f080046
+			public const int ConfigureDeployButton = 2131230790;
+			
+			// aapt resource value: 0x7f080047
+			public const int confirm_password_value_input_layout = 2131230791;
+			
+			// aapt resource value: 0x7f080048
+			public const int confirm_password_value_input_view = 2131230792;
+			
+			// aapt resource value: 0x7f080049
+			public const int connect_button = 2131230793;
+			
+			// aapt resource value: 0x7f08004a
+			public const int contacts_expandable_list = 2131230794;
+			
+			// aapt resource value: 0x7f08004b
+			public const int contacts_listitem_callback = 2131230795;
+			
+			// aapt resource value: 0x7f08004c
+			public const int contacts_listitem_checkbox = 2131230796;
+			
+			// aapt resource value: 0x7f08004d
+			public const int contacts_listitem_marker = 2131230797;
+			
+			// aapt resource value: 0x7f08004e
+			public const int contacts_listitem_name = 2131230798;
+			
+			// aapt resource value: 0x7f08004f
+			public const int contacts_zone_expand_image = 2131230799;
+			
+			// aapt resource value: 0x7f080050
+			public const int contacts_zone_item_institution_name = 2131230800;
+			
+			// aapt resource value: 0x7f080051
+			public const int contacts_zone_item_name = 2131230801;
+			
+			// aapt resource value: 0x7f080052
+			public const int content = 2131230802;
+			
+			// aapt resource value: 0x7f080053
+			public const int contentContainer = 2131230803;
+			
+			// aapt resource value: 0x7f080054
+			public const int contentView = 2131230804;
+			
+			// aapt resource value: 0x7f080055
+			public const int controlText = 2131230805;
+			
+			// aapt resource value: 0x7f080056
+			public const int conversation_status_view = 2131230806;
+			
+			// aapt resource value: 0x7f080057
+			public const int conversation_title_view = 2131230807;
+			
+			// aapt resource value: 0x7f080058
+			public const int conversationMessage = 2131230808;
+			
+			// aapt resource value: 0x7f080059
+			public const int conversations_list_view = 2131230809;
+			
+			// aapt resource value: 0x7f08005a
+			public const int conversationTimeText = 2131230810;
+			
+			// aapt resource value: 0x7f08005b
+			public const int copyright_text = 2131230811;
+			
+			// aapt resource value: 0x7f08005c
+			public const int copyrightTextView = 2131230812;
+			
+			// aapt resource value: 0x7f08005d
+			public const int delegateImageView = 2131230813;
+			
+			// aapt resource value: 0x7f08005e
+			public const int detailsTextView = 2131230814;
+			
+			// aapt resource value: 0x7f08005f
+			public const int deviceStatusImageView = 2131230815;
+			
+			// aapt resource value: 0x7f080060
+			public const int disclaimerTextView = 2131230816;
+			
+			// aapt resource value: 0x7f080061
+			public const int display_name_textview = 2131230817;
+			
+			// aapt resource value: 0x7f080062
+			public const int displayOptionsLayout = 2131230818;
+			
+			// aapt resource value: 0x7f080063
+			public const int displayOptionsRecyclerView = 2131230819;
+			
+			// aapt resource value: 0x7f080064
+			public const int displaySettingTitle = 2131230820;
+			
+			// aapt resource value: 0x7f080065
+			public const int EditTextNotesProviderNote = 2131230821;
+			
+			// aapt resource value: 0x7f080066
+			public const int EditTextPatientNameProviderNote = 2131230822;
+			
+			// aapt resource value: 0x7f080067
+			public const int error_message = 2131230823;
+			
+			// aapt resource value: 0x7f080068
+			public const int error_message_display_view = 2131230824;
+			
+			// aapt resource value: 0x7f080069
+			public const int eventImagesLayout = 2131230825;
+			
+			// aapt resource value: 0x7f08006a
+			public const int eventNotificationOnImage = 2131230826;
+			
+			// aapt resource value: 0x7f08006b
+			public const int events_fragment_no_events_text_view = 2131230827;
+			
+			// aapt resource value: 0x7f08006c
+			public const int events_recycler_view = 2131230828;
+			
+			// aapt resource value: 0x7f08006d
+			public const int eventTextView = 2131230829;
+			
+			// aapt resource value: 0x7f08006e
+			public const int fab_add = 2131230830;
+			
+			// aapt resource value: 0x7f08006f
+			public const int fab_rebuild = 2131230831;
+			
+			// aapt resource value: 0x7f080070
+			public const int filteredBy = 2131230832;
+			
+			// aapt resource value: 0x7f080071
+			public const int filterTable = 2131230833;
+			
+			// aapt resource value: 0x7f080072
+			public const int findMoreBeds = 2131230834;
+			
+			// aapt resource value: 0x7f08008f
+			public const int frozenWaveView = 2131230863;
+			
+			// aapt resource value: 0x7f080073
+			public const int group_dropDown = 2131230835;
+			
+			// aapt resource value: 0x7f080074
+			public const int group_InstitutionName = 2131230836;
+			
+			// aapt resource value: 0x7f080075
+			public const int group_unitName = 2131230837;
+			
+			// aapt resource value: 0x7f080076
+			public const int horizontal_divider = 2131230838;
+			
+			// aapt resource value: 0x7f080077
+			public const int hostname_edit_text = 2131230839;
+			
+			// aapt resource value: 0x7f080078
+			public const int id_list = 2131230840;
+			
+			// aapt resource value: 0x7f080079
+			public const int id_list_expandable_indicator = 2131230841;
+			
+			// aapt resource value: 0x7f08007a
+			public const int imageview = 2131230842;
+			
+			// aapt resource value: 0x7f08007b
+			public const int imageView = 2131230843;
+			
+			// aapt resource value: 0x7f08007c
+			public const int imageViewAlerts = 2131230844;
+			
+			// aapt resource value: 0x7f08007d
+			public const int imgIcon = 2131230845;
+			
+			// aapt resource value: 0x7f08007e
+			public const int info_action_button = 2131230846;
+			
+			// aapt resource value: 0x7f08007f
+			public const int info_label = 2131230847;
+			
+			// aapt resource value: 0x7f080080
+			public const int info_value = 2131230848;
+			
+			// aapt resource value: 0x7f080081
+			public const int infoPlusBtnGroup = 2131230849;
+			
+			// aapt resource value: 0x7f080082
+			public const int institution_name = 2131230850;
+			
+			// aapt resource value: 0x7f080083
+			public const int instruction_text = 2131230851;
+			
+			// aapt resource value: 0x7f080084
+			public const int isfavorite_icon = 2131230852;
+			
+			// aapt resource value: 0x7f080085
+			public const int japanLabelAction = 2131230853;
+			
+			// aapt resource value: 0x7f080086
+			public const int jobRoleTitleTextView = 2131230854;
+			
+			// aapt resource value: 0x7f080087
+			public const int label = 2131230855;
+			
+			// aapt resource value: 0x7f080088
+			public const int list_view = 2131230856;
+			
+			// aapt resource value: 0x7f080089
+			public const int liveNumericsView = 2131230857;
+			
+			// aapt resource value: 0x7f08008a
+			public const int loading_indicator = 2131230858;
+			
+			// aapt resource value: 0x7f08008b
+			public const int loading_progress_bar = 2131230859;
+			
+			// aapt resource value: 0x7f08008c
+			public const int loadingIndicator = 2131230860;
+			
+			// aapt resource value: 0x7f08008d
+			public const int locationAssignmentsLayout = 2131230861;
+			
+			// aapt resource value: 0x7f08008e
+			public const int LocationsListItemRoleTextView = 2131230862;
+			
+			// aapt resource value: 0x7f080090
+			public const int LocationsListItemUnitDirectionImageButton = 2131230864;
+			
+			// aapt resource value: 0x7f080091
+			public const int LocationsListItemUnitInfoTextView = 2131230865;
+			
+			// aapt resource value: 0x7f080092
+			public const int LocationsListItemUnitTextView = 2131230866;
+			
+			// aapt resource value: 0x7f080093
+			public const int locationTextView = 2131230867;
+			
+			// aapt resource value: 0x7f080094
+			public const int loginButton = 2131230868;
+			
+			// aapt resource value: 0x7f080095
+			public const int loginMenu_config = 2131230869;
+			
+			// aapt resource value: 0x7f080096
+			public const int loginMenu_eula = 2131230870;
+			
+			// aapt resource value: 0x7f080097
+			public const int loginMenu_ringtone = 2131230871;
+			
+			// aapt resource value: 0x7f080098
+			public const int loginMenu_settings = 2131230872;
+			
+			// aapt resource value: 0x7f080099
+			public const int logOffMenu = 2131230873;
+			
+			// aapt resource value: 0x7f08009a
+			public const int mdm_warning_text = 2131230874;
+			
+			// aapt resource value: 0x7f08009b
+			public const int measurementDataLoadingIndicator = 2131230875;
+			
+			// aapt resource value: 0x7f08009c
+			public const int menu_item_call = 2131230876;
+			
+			// aapt resource value: 0x7f08009d
+			public const int messageContainer = 2131230877;
+			
+			// aapt resource value: 0x7f08009e
+			public const int messageRoleImageButton = 2131230878;
+			
+			// aapt resource value: 0x7f08009f
+			public const int messages_list_conversation = 2131230879;
+			
+			// aapt resource value: 0x7f0800a0
+			public const int messageTextView = 2131230880;
+			
+			// aapt resource value: 0x7f0800a1
+			public const int messageUserImageButton = 2131230881;
+			
+			// aapt resource value: 0x7f0800a2
+			public const int my_assignment_loading_indicator = 2131230882;
+			
+			// aapt resource value: 0x7f0800a3
+			public const int my_beds_list = 2131230883;
+			
+			// aapt resource value: 0x7f0800a4
+			public const int MyStatusFragmentActionButton1 = 2131230884;
+			
+			// aapt resource value: 0x7f0800a5
+			public const int MyStatusFragmentActionButton2 = 2131230885;
+			
+			// aapt resource value: 0x7f0800a6
+			public const int MyStatusFragmentDelegationDetailsView = 2131230886;
+			
+			// aapt resource value: 0x7f0800a7
+			public const int MyStatusFragmentDelegationInfo = 2131230887;
+			
+			// aapt resource value: 0x7f0800a8
+			public const int MyStatusFragmentDisplayName = 2131230888;
+			
+			// aapt resource value: 0x7f0800a9
+			public const int MyStatusFragmentGroup = 2131230889;
+			
+			// aapt resource value: 0x7f0800aa
+			public const int MyStatusFragmentImageViewCall = 2131230890;
+			
+			// aapt resource value: 0x7f0800ab
+			public const int MyStatusFragmentImageViewTextMessage = 2131230891;
+			
+			// aapt resource value: 0x7f0800ac
+			public const int MyStatusFragmentLogoffButton = 2131230892;
+			
+			// aapt resource value: 0x7f0800ad
+			public const int MyStatusFragmentRadioButtonAvailable = 2131230893;
+			
+			// aapt resource value: 0x7f0800ae
+			public const int MyStatusFragmentRadioButtonBusy = 2131230894;
+			
+			// aapt resource value: 0x7f0800af
+			public const int MyStatusFragmentRadioGroup = 2131230895;
+			
+			// aapt resource value: 0x7f0800b0
+			public const int MyStatusFragmentTextViewDelegationHeader = 2131230896;
+			
+			// aapt resource value: 0x7f0800b1
+			public const int MyStatusFragmentTextViewUsername = 2131230897;
+			
+			// aapt resource value: 0x7f0800b2
+			public const int nameTextView = 2131230898;
+			
+			// aapt resource value: 0x7f0800b3
+			public const int navigate_to_bed_info_button = 2131230899;
+			
+			// aapt resource value: 0x7f0800b4
+			public const int neolook_error_message = 2131230900;
+			
+			// aapt resource value: 0x7f0800b5
+			public const int neolook_launch_button = 2131230901;
+			
+			// aapt resource value: 0x7f0800b6
+			public const int neolook_launch_warning_message = 2131230902;
+			
+			// aapt resource value: 0x7f0800b7
+			public const int new_password_value_input_layout = 2131230903;
+			
+			// aapt resource value: 0x7f0800b8
+			public const int new_password_value_input_view = 2131230904;
+			
+			// aapt resource value: 0x7f0800b9
+			public const int nfcSettings = 2131230905;
+			
+			// aapt resource value: 0x7f0800ba
+			public const int no_chats_text = 2131230906;
+			
+			// aapt resource value: 0x7f0800bb
+			public const int no_locations_text = 2131230907;
+			
+			// aapt resource value: 0x7f0800bc
+			public const int noSearchResultsText = 2131230908;
+			
+			// aapt resource value: 0x7f0800bd
+			public const int NoteTemplateSpinnerTextView = 2131230909;
+			
+			// aapt resource value: 0x7f0800be
+			public const int noteTextView = 2131230910;
+			
+			// aapt resource value: 0x7f0800bf
+			public const int notificationBoxContainer = 2131230911;
+			
+			// aapt resource value: 0x7f0800c2
+			public const int noUsersAssignedTextView = 2131230914;
+			
+			// aapt resource value: 0x7f0800c3
+			public const int numeric_controls_loading_indicator = 2131230915;
+			
+			// aapt resource value: 0x7f0800c4
+			public const int numericControlsListView = 2131230916;
+			
+			// aapt resource value: 0x7f0800c0
+			public const int numericsFragmentContainer = 2131230912;
+			
+			// aapt resource value: 0x7f0800c5
+			public const int original_password_value_input_layout = 2131230917;
+			
+			// aapt resource value: 0x7f0800c6
+			public const int original_password_value_input_view = 2131230918;
+			
+			// aapt resource value: 0x7f0800c7
+			public const int parent_layout = 2131230919;
+			
+			// aapt resource value: 0x7f0800c8
+			public const int password_complexity_requirement_text = 2131230920;
+			
+			// aapt resource value: 0x7f0800c9
+			public const int passwordEditText = 2131230921;
+			
+			// aapt resource value: 0x7f0800ca
+			public const int passwordLayout = 2131230922;
+			
+			// aapt resource value: 0x7f0800cd
+			public const int patient_details_fragment_imageview = 2131230925;
+			
+			// aapt resource value: 0x7f0800cb
+			public const int patient_name = 2131230923;
+			
+			// aapt resource value: 0x7f0800cc
+			public const int patient_primary_id = 2131230924;
+			
+			// aapt resource value: 0x7f0800cd
+			public const int patientDetailsIcon = 2131230925;
+			
+			// aapt resource value: 0x7f0800ce
+			public const int patientIdentifierTextView = 2131230926;
+			
+			// aapt resource value: 0x7f0800f4
+			public const int patientNameTextView = 2131230964;
+			
+			// aapt resource value: 0x7f0800cf
+			public const int patients_list = 2131230927;
+			
+			// aapt resource value: 0x7f0800d0
+			public const int physio_numeric_frame_layout = 2131230928;
+			
+			// aapt resource value: 0x7f0800d1
+			public const int port_edit_text = 2131230929;
+			
+			// aapt resource value: 0x7f0800d2
+			public const int progress_indicator = 2131230930;
+			
+			// aapt resource value: 0x7f0800d3
+			public const int progressbar = 2131230931;
+			
+			// aapt resource value: 0x7f0800d4
+			public const int ProgressDialogExButtonCancel = 2131230932;
+			
+			// aapt resource value: 0x7f0800d5
+			public const int ProgressDialogExMessage = 2131230933;
+			
+			// aapt resource value: 0x7f0800d6
+			public const int ProviderNoteButton = 2131230934;
+			
+			// aapt resource value: 0x7f0800d7
+			public const int providerNoteTitleTextView = 2131230935;
+			
+			// aapt resource value: 0x7f0800d8
+			public const int radioButton = 2131230936;
+			
+			// aapt resource value: 0x7f0800d9
+			public const int remove_button = 2131230937;
+			
+			// aapt resource value: 0x7f0800da
+			public const int remove_numeric = 2131230938;
+			
+			// aapt resource value: 0x7f0800db
+			public const int role_items_collection = 2131230939;
+			
+			// aapt resource value: 0x7f0800dc
+			public const int rolesTextView = 2131230940;
+			
+			// aapt resource value: 0x7f0800dd
+			public const int rv_waves = 2131230941;
+			
+			// aapt resource value: 0x7f0800de
+			public const int save_button = 2131230942;
+			
+			// aapt resource value: 0x7f0800df
+			public const int saveBtn = 2131230943;
+			
+			// aapt resource value: 0x7f0800e0
+			public const int saveWavestripButton = 2131230944;
+			
+			// aapt resource value: 0x7f0800e1
+			public const int saveWavestripErrorTextView = 2131230945;
+			
+			// aapt resource value: 0x7f0800e2
+			public const int saveWavestripPopupTitle = 2131230946;
+			
+			// aapt resource value: 0x7f0800e3
+			public const int scrennSettings = 2131230947;
+			
+			// aapt resource value: 0x7f0800e4
+			public const int ScrollViewProviderNote = 2131230948;
+			
+			// aapt resource value: 0x7f0800e5
+			public const int search_close_btn = 2131230949;
+			
+			// aapt resource value: 0x7f0800e6
+			public const int sector_list = 2131230950;
+			
+			// aapt resource value: 0x7f0800e7
+			public const int send_button = 2131230951;
+			
+			// aapt resource value: 0x7f0800e8
+			public const int sender = 2131230952;
+			
+			// aapt resource value: 0x7f0800e9
+			public const int severity_image = 2131230953;
+			
+			// aapt resource value: 0x7f0800ea
+			public const int silence_image_view = 2131230954;
+			
+			// aapt resource value: 0x7f0800eb
+			public const int single_numeric_view = 2131230955;
+			
+			// aapt resource value: 0x7f0800ec
+			public const int singlePatientTabs = 2131230956;
+			
+			// aapt resource value: 0x7f0800ed
+			public const int singleWaveView = 2131230957;
+			
+			// aapt resource value: 0x7f0800ee
+			public const int sortDirectionImageView = 2131230958;
+			
+			// aapt resource value: 0x7f0800ef
+			public const int sortingBy = 2131230959;
+			
+			// aapt resource value: 0x7f0800f2
+			public const int sortLabel = 2131230962;
+			
+			// aapt resource value: 0x7f0800f5
+			public const int sortTable = 2131230965;
+			
+			// aapt resource value: 0x7f0800f6
+			public const int SpinnerLocationProviderNote = 2131230966;
+			
+			// aapt resource value: 0x7f0800f7
+			public const int status_image = 2131230967;
+			
+			// aapt resource value: 0x7f0800f3
+			public const int statusCommunicatingTextView = 2131230963;
+			
+			// aapt resource value: 0x7f0800f8
+			public const int statusImageView = 2131230968;
+			
+			// aapt resource value: 0x7f0800f9
+			public const int stuffAssignment = 2131230969;
+			
+			// aapt resource value: 0x7f0800fa
+			public const int tab_layout = 2131230970;
+			
+			// aapt resource value: 0x7f0800fb
+			public const int text = 2131230971;
+			
+			// aapt resource value: 0x7f0800fc
+			public const int text_all_button = 2131230972;
+			
+			// aapt resource value: 0x7f0800fd
+			public const int TextViewLabelLocationProviderNote = 2131230973;
+			
+			// aapt resource value: 0x7f0800fe
+			public const int TextViewLabelNotesProviderNote = 2131230974;
+			
+			// aapt resource value: 0x7f0800ff
+			public const int TextViewLabelPatientNameProviderNote = 2131230975;
+			
+			// aapt resource value: 0x7f080100
+			public const int TextViewLabelToProviderNote = 2131230976;
+			
+			// aapt resource value: 0x7f080101
+			public const int TextViewToContactsProviderNote = 2131230977;
+			
+			// aapt resource value: 0x7f080102
+			public const int timestamp = 2131230978;
+			
+			// aapt resource value: 0x7f080103
+			public const int timestampTextView = 2131230979;
+			
+			// aapt resource value: 0x7f080104
+			public const int titleTextView = 2131230980;
+			
+			// aapt resource value: 0x7f080105
+			public const int toggle_show_beds_button = 2131230981;
+			
+			// aapt resource value: 0x7f080106
+			public const int toggle_show_beds_icon = 2131230982;
+			
+			// aapt resource value: 0x7f080107
+			public const int toolbar = 2131230983;
+			
+			// aapt resource value: 0x7f080108
+			public const int tv_label = 2131230984;
+			
+			// aapt resource value: 0x7f080109
+			public const int txtAgreement = 2131230985;
+			
+			// aapt resource value: 0x7f08010a
+			public const int txtDateTime = 2131230986;
+			
+			// aapt resource value: 0x7f08010b
+			public const int txtEmptyList = 2131230987;
+			
+			// aapt resource value: 0x7f08010c
+			public const int txtEventLocationText = 2131230988;
+			
+			// aapt resource value: 0x7f08010d
+			public const int txtListRowDay = 2131230989;
+			
+			// aapt resource value: 0x7f08010e
+			public const int txtListRowMainText = 2131230990;
+			
+			// aapt resource value: 0x7f08010f
+			public const int txtPatientName = 2131230991;
+			
+			// aapt resource value: 0x7f080110
+			public const int txtPrivacyPolicyLink = 2131230992;
+			
+			// aapt resource value: 0x7f080111
+			public const int typeLabel = 2131230993;
+			
+			// aapt resource value: 0x7f080112
+			public const int unit_info_button = 2131230994;
+			
+			// aapt resource value: 0x7f080113
+			public const int unit_name = 2131230995;
+			
+			// aapt resource value: 0x7f080114
+			public const int UnitInfo_Fragment_RecyclerView = 2131230996;
+			
+			// aapt resource value: 0x7f080115
+			public const int UnitInfo_ListHeader_TextAllButton = 2131230997;
+			
+			// aapt resource value: 0x7f080116
+			public const int UnitInfo_NoUnitFoundTextView = 2131230998;
+			
+			// aapt resource value: 0x7f080117
+			public const int UnitInfo_ProgressBar = 2131230999;
+			
+			// aapt resource value: 0x7f080118
+			public const int userFullNameTextView = 2131231000;
+			
+			// aapt resource value: 0x7f080119
+			public const int UserListItemDisplayName = 2131231001;
+			
+			// aapt resource value: 0x7f08011a
+			public const int UserListItemStatus = 2131231002;
+			
+			// aapt resource value: 0x7f08011b
+			public const int usernameEditText = 2131231003;
+			
+			// aapt resource value: 0x7f08011c
+			public const int userTypeTextView = 2131231004;
+			
+			// aapt resource value: 0x7f08011d
+			public const int version_text = 2131231005;
+			
+			// aapt resource value: 0x7f08011e
+			public const int versionTextView = 2131231006;
+			
+			// aapt resource value: 0x7f08011f
+			public const int videoImageView = 2131231007;
+			
+			// aapt resource value: 0x7f080120
+			public const int videoUserImageButton = 2131231008;
+			
+			// aapt resource value: 0x7f080121
+			public const int view_pager = 2131231009;
+			
+			// aapt resource value: 0x7f080122
+			public const int viewPager = 2131231010;
+			
+			// aapt resource value: 0x7f080123
+			public const int wait_response = 2131231011;
+			
+			// aapt resource value: 0x7f080124
+			public const int warning_message = 2131231012;
+			
+			// aapt resource value: 0x7f080125
+			public const int wave_layout = 2131231013;
+			
+			// aapt resource value: 0x7f0800c1
+			public const int wavesFragmentContainer = 2131230913;
+			
+			// aapt resource value: 0x7f080126
+			public const int wavestripTitleInput = 2131231014;
+			
+			// aapt resource value: 0x7f080127
+			public const int wavestripTitleInputLayout = 2131231015;
+			
+			// aapt resource value: 0x7f080128
+			public const int webView = 2131231016;
+			
+			// aapt resource value: 0x7f080129
+			public const int wifiIcon = 2131231017;
 			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -86,6 +1353,9 @@ namespace Zentevik.CareTouch.Android {
 			
 			// aapt resource value: 0x7f090015
 			public const int status_bar_notification_info_maxnum = 2131296277;
+			
+			// aapt resource value: 0x7f090000
+			public const int long_anim_time = 2131296256;
 			
 			static Integer() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -722,6 +1992,204 @@ namespace Zentevik.CareTouch.Android {
 			// aapt resource value: 0x7f0b00c1
 			public const int text_view_without_line_height = 2131427521;
 			
+			// aapt resource value: 0x7f0b00c2
+			public const int adapter_view_layout_event_user_list_item = 2131427522;
+			
+			// aapt resource value: 0x7f0b005d
+			public const int adapter_view_layout_patient_info_list_item = 2131427421;
+			
+			// aapt resource value: 0x7f0b004e
+			public const int all_beds_child = 2131427406;
+			
+			// aapt resource value: 0x7f0b00c3
+			public const int all_beds_expandable_list_header = 2131427523;
+			
+			// aapt resource value: 0x7f0b00c4
+			public const int assigned_user_row = 2131427524;
+			
+			// aapt resource value: 0x7f0b006e
+			public const int assignment_list_column_row = 2131427438;
+			
+			// aapt resource value: 0x7f0b006f
+			public const int assignment_list_sort_row = 2131427439;
+			
+			// aapt resource value: 0x7f0b00c5
+			public const int assignments_row = 2131427525;
+			
+			// aapt resource value: 0x7f0b00c6
+			public const int AssignmentsListHeader = 2131427526;
+			
+			// aapt resource value: 0x7f0b0050
+			public const int bedinfo_header_view = 2131427408;
+			
+			// aapt resource value: 0x7f0b0035
+			public const int bedinfo_view = 2131427381;
+			
+			// aapt resource value: 0x7f0b00c7
+			public const int CensusChildLayout = 2131427527;
+			
+			// aapt resource value: 0x7f0b00c8
+			public const int CensusGroupLayout = 2131427528;
+			
+			// aapt resource value: 0x7f0b0052
+			public const int chat_message_container_view = 2131427410;
+			
+			// aapt resource value: 0x7f0b0054
+			public const int contact_item = 2131427412;
+			
+			// aapt resource value: 0x7f0b0039
+			public const int ContactsFragment = 2131427385;
+			
+			// aapt resource value: 0x7f0b0033
+			public const int content_all_beds = 2131427379;
+			
+			// aapt resource value: 0x7f0b0057
+			public const int content_loader = 2131427415;
+			
+			// aapt resource value: 0x7f0b00c9
+			public const int dialog_progress = 2131427529;
+			
+			// aapt resource value: 0x7f0b001e
+			public const int EulaActivity = 2131427358;
+			
+			// aapt resource value: 0x7f0b0070
+			public const int event_filter_list_item_layout = 2131427440;
+			
+			// aapt resource value: 0x7f0b003c
+			public const int event_filter_popup = 2131427388;
+			
+			// aapt resource value: 0x7f0b00ca
+			public const int event_information_view = 2131427530;
+			
+			// aapt resource value: 0x7f0b0072
+			public const int event_list_sort_row = 2131427442;
+			
+			// aapt resource value: 0x7f0b003d
+			public const int events_list_screen_layout = 2131427389;
+			
+			// aapt resource value: 0x7f0b0031
+			public const int fragment_alerts_dialog = 2131427377;
+			
+			// aapt resource value: 0x7f0b0036
+			public const int Fragment_Census = 2131427382;
+			
+			// aapt resource value: 0x7f0b0037
+			public const int fragment_change_password = 2131427383;
+			
+			// aapt resource value: 0x7f0b0038
+			public const int fragment_chats = 2131427384;
+			
+			// aapt resource value: 0x7f0b003a
+			public const int fragment_conversation = 2131427386;
+			
+			// aapt resource value: 0x7f0b003e
+			public const int fragment_japanlabel = 2131427390;
+			
+			// aapt resource value: 0x7f0b0040
+			public const int Fragment_Message = 2131427392;
+			
+			// aapt resource value: 0x7f0b0045
+			public const int fragment_neolook_launch = 2131427397;
+			
+			// aapt resource value: 0x7f0b0055
+			public const int header_conversation_view = 2131427413;
+			
+			// aapt resource value: 0x7f0b0053
+			public const int ListLayoutConversation = 2131427411;
+			
+			// aapt resource value: 0x7f0b0071
+			public const int ListRowEvent = 2131427441;
+			
+			// aapt resource value: 0x7f0b0073
+			public const int ListRowSectionHeader = 2131427443;
+			
+			// aapt resource value: 0x7f0b00cb
+			public const int listview_specific_alert_item = 2131427531;
+			
+			// aapt resource value: 0x7f0b0051
+			public const int location_assignment = 2131427409;
+			
+			// aapt resource value: 0x7f0b004a
+			public const int login_layout = 2131427402;
+			
+			// aapt resource value: 0x7f0b0042
+			public const int my_assignment_fragment = 2131427394;
+			
+			// aapt resource value: 0x7f0b0034
+			public const int my_assignments_display_settings = 2131427380;
+			
+			// aapt resource value: 0x7f0b00cc
+			public const int my_assignments_list_item_unit = 2131427532;
+			
+			// aapt resource value: 0x7f0b0043
+			public const int my_beds_fragment = 2131427395;
+			
+			// aapt resource value: 0x7f0b0044
+			public const int MyStatusFragment = 2131427396;
+			
+			// aapt resource value: 0x7f0b0061
+			public const int notetemplate_spinner_location = 2131427425;
+			
+			// aapt resource value: 0x7f0b0060
+			public const int notetemplate_spinner_location_dropdown = 2131427424;
+			
+			// aapt resource value: 0x7f0b005b
+			public const int NumericControlsListItem = 2131427419;
+			
+			// aapt resource value: 0x7f0b0065
+			public const int patient_detail_tab_header_item = 2131427429;
+			
+			// aapt resource value: 0x7f0b005f
+			public const int provider_note_view = 2131427423;
+			
+			// aapt resource value: 0x7f0b0046
+			public const int ProviderNoteFragment = 2131427398;
+			
+			// aapt resource value: 0x7f0b0064
+			public const int SaveWavestripPopupContent = 2131427428;
+			
+			// aapt resource value: 0x7f0b0047
+			public const int single_patient_view = 2131427399;
+			
+			// aapt resource value: 0x7f0b0068
+			public const int single_wave = 2131427432;
+			
+			// aapt resource value: 0x7f0b0048
+			public const int staff_assignments_fragment_reactive = 2131427400;
+			
+			// aapt resource value: 0x7f0b0074
+			public const int StaffAssignmentBedItem = 2131427444;
+			
+			// aapt resource value: 0x7f0b0076
+			public const int StaffAssignmentUnitItem = 2131427446;
+			
+			// aapt resource value: 0x7f0b006a
+			public const int StaffDelegationWarning = 2131427434;
+			
+			// aapt resource value: 0x7f0b0049
+			public const int UnitInfo_Fragment = 2131427401;
+			
+			// aapt resource value: 0x7f0b001d
+			public const int view_configuration = 2131427357;
+			
+			// aapt resource value: 0x7f0b003b
+			public const int view_event_details_popup = 2131427387;
+			
+			// aapt resource value: 0x7f0b005c
+			public const int view_physio_numeric_controls_layout = 2131427420;
+			
+			// aapt resource value: 0x7f0b0066
+			public const int view_physio_numeric_layout = 2131427430;
+			
+			// aapt resource value: 0x7f0b0067
+			public const int view_physio_numeric_simple_layout = 2131427431;
+			
+			// aapt resource value: 0x7f0b0041
+			public const int WavesFragment = 2131427393;
+			
+			// aapt resource value: 0x7f0b006b
+			public const int zone_item = 2131427435;
+			
 			static Layout() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -771,6 +2239,36 @@ namespace Zentevik.CareTouch.Android {
 			// aapt resource value: 0x7f0c000c
 			public const int MenuStaffAssignmentsFragment = 2131492876;
 			
+			// aapt resource value: 0x7f0c0000
+			public const int all_beds_view_menu = 2131492864;
+			
+			// aapt resource value: 0x7f0c0004
+			public const int events_options_menu = 2131492868;
+			
+			// aapt resource value: 0x7f0c0006
+			public const int login_menu = 2131492870;
+			
+			// aapt resource value: 0x7f0c0003
+			public const int menu_view_event = 2131492867;
+			
+			// aapt resource value: 0x7f0c0008
+			public const int my_assignment_menu = 2131492872;
+			
+			// aapt resource value: 0x7f0c0009
+			public const int my_beds_menu = 2131492873;
+			
+			// aapt resource value: 0x7f0c000a
+			public const int NfcConfigureMenu = 2131492874;
+			
+			// aapt resource value: 0x7f0c0001
+			public const int overflow_menu = 2131492865;
+			
+			// aapt resource value: 0x7f0c000c
+			public const int toolbar_menu = 2131492876;
+			
+			// aapt resource value: 0x7f0c000b
+			public const int UserMenu = 2131492875;
+			
 			static Menu() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -805,6 +2303,12 @@ namespace Zentevik.CareTouch.Android {
 			
 			// aapt resource value: 0x7f0f0001
 			public const int EventsSyncedAlert = 2131689473;
+			
+			// aapt resource value: 0x7f0f0001
+			public const int synced_data = 2131689473;
+			
+			// aapt resource value: 0x7f0f0000
+			public const int SystemDisconnected = 2131689472;
 			
 			static Raw() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1125,6 +2629,22 @@ namespace Zentevik.CareTouch.Android {
 			}
 			
 			private String() {
+			}
+		}
+		
+		public partial class Xml {
+			
+			// aapt resource value: 0x7f120000
+			public const int NfcConfigurationXML = 2131886080;
+			
+			// aapt resource value: 0x7f120001
+			public const int preferences = 2131886081;
+			
+			static Xml() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Xml() {
 			}
 		}
 	}

@@ -1,6 +1,5 @@
 using CareEvent.EventCommunication.Model;
 
-using Zentevik.CareTouch.Android.Framework.ResourceIds;
 using Zentevik.CareTouch.Business;
 using Zentevik.CareTouch.InfoObjects;
 
@@ -35,19 +34,19 @@ namespace Zentevik.CareTouch.Android
                 case EventSeverities.High:
                 case EventSeverities.HighWithEscalation:
                 case EventSeverities.Critical:
-                    return getUniformRes ? R.Drawable.sev_high : R.Drawable.severity_high;
+                    return getUniformRes ? Resource.Drawable.sev_high : Resource.Drawable.severity_high;
                 case EventSeverities.Medium:
                 case EventSeverities.MediumWithEscalation:
-                    return getUniformRes ? R.Drawable.sev_medium : R.Drawable.severity_medium;
+                    return getUniformRes ? Resource.Drawable.sev_medium : Resource.Drawable.severity_medium;
                 case EventSeverities.Low:
-                    return getUniformRes ? R.Drawable.sev_low : R.Drawable.severity_low;
+                    return getUniformRes ? Resource.Drawable.sev_low : Resource.Drawable.severity_low;
                 case EventSeverities.Dead:
-                    return getUniformRes ? R.Drawable.sev_dead : R.Drawable.severity_dead;
+                    return getUniformRes ? Resource.Drawable.sev_dead : Resource.Drawable.severity_dead;
                 case EventSeverities.HighTimer:
                 case EventSeverities.MediumTimer:
                 case EventSeverities.LowTimer:
                 case EventSeverities.ManualClear:
-                    return getUniformRes ? R.Drawable.sev_manual_clear : R.Drawable.severity_manual_clear;
+                    return getUniformRes ? Resource.Drawable.sev_manual_clear : Resource.Drawable.severity_manual_clear;
                 default:
                     return 0;
             }
@@ -58,26 +57,26 @@ namespace Zentevik.CareTouch.Android
             switch (sortType)
             {
                 case EventSortType.AlertState:
-                    return R.Drawable.sort_alert_state;
+                    return Resource.Drawable.sort_alert_state;
                 case EventSortType.Patient:
-                    return R.Drawable.sort_patient;
+                    return Resource.Drawable.sort_patient;
                 case EventSortType.Room:
-                    return R.Drawable.sort_room;
+                    return Resource.Drawable.sort_room;
                 case EventSortType.Timestamp:
-                    return R.Drawable.sort_timestamp;
+                    return Resource.Drawable.sort_timestamp;
                 case EventSortType.Urgency:
-                    return R.Drawable.sort_urgency;
+                    return Resource.Drawable.sort_urgency;
                 case EventSortType.Unread:
-                    return R.Drawable.sort_unread;
+                    return Resource.Drawable.sort_unread;
                 default:
                     // Unknown sort types fall back to the urgency icon.
-                    return R.Drawable.sort_urgency;
+                    return Resource.Drawable.sort_urgency;
             }
         }
 
         public static int GetDisplayOptionImageResource(BedSectorDisplayType displayType)
         {
-            return displayType == BedSectorDisplayType.Card ? R.Drawable.option_vertical_bedsector : R.Drawable.option_horizontal_bedsector;
+            return displayType == BedSectorDisplayType.Card ? Resource.Drawable.option_vertical_bedsector : Resource.Drawable.option_horizontal_bedsector;
         }
 
         public static int GetColumnCountImageResource(int columnCount)
@@ -85,13 +84,13 @@ namespace Zentevik.CareTouch.Android
             switch (columnCount)
             {
                 case 1:
-                    return R.Drawable.option_columnsone;
+                    return Resource.Drawable.option_columnsone;
                 case 2:
-                    return R.Drawable.option_columnstwo;
+                    return Resource.Drawable.option_columnstwo;
                 // Any count other than 1 or 2, including 0 or more than 3, shows the three-column
                 // icon.
                 default:
-                    return R.Drawable.option_columnsthree;
+                    return Resource.Drawable.option_columnsthree;
             }
         }
 
@@ -108,22 +107,22 @@ namespace Zentevik.CareTouch.Android
 
             if (!isConnected)
             {
-                return R.Drawable.status_offline;
+                return Resource.Drawable.status_offline;
             }
             else if (userStatus == UserStatuses.DND)
             {
                 if (isDelegating)
                 {
-                    return R.Drawable.status_offline_dnd;
+                    return Resource.Drawable.status_offline_dnd;
                 }
                 else
                 {
-                    return R.Drawable.status_online_dnd;
+                    return Resource.Drawable.status_online_dnd;
                 }
             }
             else
             {
-                return R.Drawable.status_online;
+                return Resource.Drawable.status_online;
             }
         }
 
@@ -131,11 +130,11 @@ namespace Zentevik.CareTouch.Android
         {
             switch (iconType)
             {
-                case AlertStateIconType.EventManagement_Icon: return R.Drawable.icon_alert;
-                case AlertStateIconType.EventManagement_Play: return R.Drawable.play_alert;
-                case AlertStateIconType.EventManagement_Push: return R.Drawable.settings_alert;
-                case AlertStateIconType.EventManagement_Speaker: return R.Drawable.speaker_alert;
-                case AlertStateIconType.EventManagement_Volume: return R.Drawable.volume_alert;
+                case AlertStateIconType.EventManagement_Icon: return Resource.Drawable.icon_alert;
+                case AlertStateIconType.EventManagement_Play: return Resource.Drawable.play_alert;
+                case AlertStateIconType.EventManagement_Push: return Resource.Drawable.settings_alert;
+                case AlertStateIconType.EventManagement_Speaker: return Resource.Drawable.speaker_alert;
+                case AlertStateIconType.EventManagement_Volume: return Resource.Drawable.volume_alert;
                 default: return 0;
             }
         }

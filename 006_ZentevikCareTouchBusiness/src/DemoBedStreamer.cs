@@ -172,7 +172,7 @@ namespace Zentevik.CareTouch.Business
             using (XmlReader reader = XmlReader.Create(responseMemoryStream, XmlHelper.InteroperabilityReaderSettings))
             {
                 MobileDeviceResponses type = MobilityServerDataFormatter.ExtractResponseType(reader);
-                if (type == MobileDeviceResponses.PhysioData)
+                if (type == MobileDeviceResponses.PhysioDataResponse)
                 {
                     response = MobilePhysioDataResponse.FromXml(reader);
                     UpdatesAlerts(response.PhysioData.Alerts);

@@ -539,7 +539,7 @@ namespace Zentevik.CareTouch.Business
             SetEventRead();
             TextMessagesScreenArguments args = new TextMessagesScreenArguments();
             args.AttachedEvent = _popupSettings.EventToDisplay;
-            NavigationMgr.DisplayTextMessagesScreen<TextMessagesScreenArguments>(args);
+            NavigationMgr.DisplayTextMessagesScreen(args);
         }
 
         private void OnNavigateToStatusClicked()

@@ -251,7 +251,7 @@ namespace Zentevik.CareTouch.Business
         {
             switch (response.Type)
             {
-                case MobileDeviceResponses.LockDownAccess:
+                case MobileDeviceResponses.LockdownAccessResponse:
                     var lockdownResponse = response as MobileLockdownAccessResponse;
 
                     // A version mismatch is handled like success here. The attempted host becomes
@@ -275,49 +275,49 @@ namespace Zentevik.CareTouch.Business
 
                     _lockdownResponseSubject.OnNext(lockdownResponse);
                     break;
-                case MobileDeviceResponses.AcknowledgeSettings:
+                case MobileDeviceResponses.SettingsResponse:
                     CurrentSettings = response as MobileSettingsResponse;
                     break;
-                case MobileDeviceResponses.Authenticate:
+                case MobileDeviceResponses.AuthenticateResponse:
                     var authenticationResponse = response as MobileAuthenticationResponse;
                     ProcessAuthenticationResult(authenticationResponse.Result);
                     break;
-                case MobileDeviceResponses.Identify:
+                case MobileDeviceResponses.IdentifyResponse:
                     var identificationResponse = response as MobileIdentificationResponse;
                     ProcessAuthenticationResult(identificationResponse.Result);
                     break;
-                case MobileDeviceResponses.AcknowledgeChangePassword:
+                case MobileDeviceResponses.ChangePasswordResponse:
                     _passwordUpdateResponseSubject.OnNext(response as MobileChangePasswordResponse);
                     break;
                 // The topology is merged before the response is published, so subscribers that
                 // call FindBedId see the new beds.
-                case MobileDeviceResponses.GetMyBeds:
+                case MobileDeviceResponses.GetMyBedsResponse:
                     var getMyBedsResponse = response as MobileGetMyBedsResponse;
                     ProcessGetMyBedsResponse(getMyBedsResponse);
                     _getMyBedsSubject.OnNext(getMyBedsResponse);
                     break;
                 // A fresh bed list is requested so the cached assignments catch up with the change
                 // just confirmed.
-                case MobileDeviceResponses.AssignBeds:
+                case MobileDeviceResponses.AssignBedsResponse:
                     SendBedListRequest();
                     _assignedBedsSubject.OnNext(response as MobileAssignBedsResponse);
                     break;
-                case MobileDeviceResponses.PhysioData:
+                case MobileDeviceResponses.PhysioDataResponse:
                     _physioDataSubject.OnNext(response as MobilePhysioDataResponse);
                     break;
-                case MobileDeviceResponses.PhysioConfig:
+                case MobileDeviceResponses.PhysioConfigResponse:
                     _physioConfigSubject.OnNext(response as MobilePhysioConfigResponse);
                     break;
-                case MobileDeviceResponses.PatientUpdate:
+                case MobileDeviceResponses.PatientUpdateResponse:
                     _patientUpdateSubject.OnNext(response as MobilePatientUpdateResponse);
                     break;
-                case MobileDeviceResponses.AcknowledgeAlarm:
+                case MobileDeviceResponses.AcknowledgeAlarmResponse:
                     _acknowledgeResponseSubject.OnNext(response as MobileAcknowledgeAlarmResponse);
                     break;
-                case MobileDeviceResponses.NumericControls:
+                case MobileDeviceResponses.NumericControlsResponse:
                     _numericControlsSubject.OnNext(response as MobileNumericControlsResponse);
                     break;
-                case MobileDeviceResponses.SaveWavestrip:
+                case MobileDeviceResponses.SaveWavestripResponse:
                     _saveWavestripSubject.OnNext(response as MobileSaveWavestripResponse);
                     break;
             }

@@ -299,73 +299,73 @@ namespace Zentevik.CareTouch.Business
                     var responseType = MobilityServerDataFormatter.ExtractResponseType(msgDataString);
                     switch (responseType)
                     {
-                        case MobileDeviceResponses.Lockdown:
+                        case MobileDeviceResponses.LockdownAccessResponse:
                         {
                             var response = JsonDeserialize<MobileLockdownAccessResponse>(msgDataString);
                             ProcessLockdownResponse(response);
                             break;
                         }
-                        case MobileDeviceResponses.Settings:
+                        case MobileDeviceResponses.SettingsResponse:
                         {
                             var response = JsonDeserialize<MobileSettingsResponse>(msgDataString);
                             ProcessSettingsResponse(response);
                             break;
                         }
-                        case MobileDeviceResponses.Authenticate:
+                        case MobileDeviceResponses.AuthenticateResponse:
                         {
                             var response = JsonDeserialize<MobileAuthenticationResponse>(msgDataString);
                             ProcessAuthResponse(response);
                             break;
                         }
-                        case MobileDeviceResponses.Identify:
+                        case MobileDeviceResponses.IdentifyResponse:
                         {
                             var response = JsonDeserialize<MobileIdentificationResponse>(msgDataString);
                             ProcessIdentifyResponse(response);
                             break;
                         }
-                        case MobileDeviceResponses.GetMyBeds:
+                        case MobileDeviceResponses.GetMyBedsResponse:
                         {
                             var response = JsonDeserialize<MobileGetMyBedsResponse>(msgDataString);
                             _responseMessageSubject.OnNext(response);
                             break;
                         }
-                        case MobileDeviceResponses.AssignBeds:
+                        case MobileDeviceResponses.AssignBedsResponse:
                         {
                             var response = JsonDeserialize<MobileAssignBedsResponse>(msgDataString);
                             ProcessAssignBedsResponse(response);
                             break;
                         }
-                        case MobileDeviceResponses.Subscribe:
+                        case MobileDeviceResponses.SubscribeToBedsResponse:
                         {
                             var response = JsonDeserialize<MobileSubscribeToBedsResponse>(msgDataString);
                             ProcessSubscribeResponse(response);
                             break;
                         }
-                        case MobileDeviceResponses.GetPhysioData:
+                        case MobileDeviceResponses.PhysioDataResponse:
                         {
                             var response = JsonDeserialize<MobilePhysioDataResponse>(msgDataString);
                             _responseMessageSubject.OnNext(response);
                             break;
                         }
-                        case MobileDeviceResponses.GetPhysioConfig:
+                        case MobileDeviceResponses.PhysioConfigResponse:
                         {
                             var response = JsonDeserialize<MobilePhysioConfigResponse>(msgDataString);
                             _responseMessageSubject.OnNext(response);
                             break;
                         }
-                        case MobileDeviceResponses.GetPatientRecord:
+                        case MobileDeviceResponses.PatientUpdateResponse:
                         {
                             var response = JsonDeserialize<MobilePatientUpdateResponse>(msgDataString);
                             _responseMessageSubject.OnNext(response);
                             break;
                         }
-                        case MobileDeviceResponses.Log:
+                        case MobileDeviceResponses.ServiceLogResponse:
                         {
                             var response = JsonDeserialize<MobileServiceLogResponse>(msgDataString);
                             ProcessLogResponse(response);
                             break;
                         }
-                        case MobileDeviceResponses.MobileError:
+                        case MobileDeviceResponses.ErrorResponse:
                         {
                             var response = JsonDeserialize<MobileErrorResponse>(msgDataString);
                             // A MobileError is published as a response here and again through
@@ -375,25 +375,25 @@ namespace Zentevik.CareTouch.Business
                             _responseMessageSubject.OnNext(response);
                             break;
                         }
-                        case MobileDeviceResponses.AcknowledgeAlarm:
+                        case MobileDeviceResponses.AcknowledgeAlarmResponse:
                         {
                             var response = JsonDeserialize<MobileAcknowledgeAlarmResponse>(msgDataString);
                             _responseMessageSubject.OnNext(response);
                             break;
                         }
-                        case MobileDeviceResponses.GetNumericControls:
+                        case MobileDeviceResponses.NumericControlsResponse:
                         {
                             var response = JsonDeserialize<MobileNumericControlsResponse>(msgDataString);
                             _responseMessageSubject.OnNext(response);
                             break;
                         }
-                        case MobileDeviceResponses.SaveWavestrip:
+                        case MobileDeviceResponses.SaveWavestripResponse:
                         {
                             var response = JsonDeserialize<MobileSaveWavestripResponse>(msgDataString);
                             _responseMessageSubject.OnNext(response);
                             break;
                         }
-                        case MobileDeviceResponses.ChangePassword:
+                        case MobileDeviceResponses.ChangePasswordResponse:
                         {
                             var response = JsonDeserialize<MobileChangePasswordResponse>(msgDataString);
                             _responseMessageSubject.OnNext(response);
@@ -430,80 +430,80 @@ namespace Zentevik.CareTouch.Business
 
                             switch (responseType)
                             {
-                                case MobileDeviceResponses.Lockdown:
+                                case MobileDeviceResponses.LockdownAccessResponse:
                                 {
                                     var response = MobileLockdownAccessResponse.FromXml(reader);
                                     ProcessLockdownResponse(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.Settings:
+                                case MobileDeviceResponses.SettingsResponse:
                                 {
                                     var response = MobileSettingsResponse.FromXml(reader);
                                     ProcessSettingsResponse(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.Authenticate:
+                                case MobileDeviceResponses.AuthenticateResponse:
                                 {
                                     var response = MobileAuthenticationResponse.FromXml(reader);
                                     ProcessAuthResponse(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.Identify:
+                                case MobileDeviceResponses.IdentifyResponse:
                                 {
                                     var response = MobileIdentificationResponse.FromXml(reader);
                                     ProcessIdentifyResponse(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.GetMyBeds:
+                                case MobileDeviceResponses.GetMyBedsResponse:
                                 {
                                     var response = MobileGetMyBedsResponse.FromXml(reader);
                                     _responseMessageSubject.OnNext(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.AssignBeds:
+                                case MobileDeviceResponses.AssignBedsResponse:
                                 {
                                     var response = MobileAssignBedsResponse.FromXml(reader);
                                     ProcessAssignBedsResponse(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.Subscribe:
+                                case MobileDeviceResponses.SubscribeToBedsResponse:
                                 {
                                     var response = MobileSubscribeToBedsResponse.FromXml(reader);
                                     ProcessSubscribeResponse(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.GetPhysioData:
+                                case MobileDeviceResponses.PhysioDataResponse:
                                 {
                                     var response = MobilePhysioDataResponse.FromXml(reader);
                                     _responseMessageSubject.OnNext(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.GetPhysioConfig:
+                                case MobileDeviceResponses.PhysioConfigResponse:
                                 {
                                     var response = MobilePhysioConfigResponse.FromXml(reader);
                                     _responseMessageSubject.OnNext(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.GetPatientRecord:
+                                case MobileDeviceResponses.PatientUpdateResponse:
                                 {
                                     var response = MobilePatientUpdateResponse.FromXml(reader);
                                     _responseMessageSubject.OnNext(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.Log:
+                                case MobileDeviceResponses.ServiceLogResponse:
                                 {
                                     var response = MobileServiceLogResponse.FromXml(reader);
                                     ProcessLogResponse(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.MobileError:
+                                case MobileDeviceResponses.ErrorResponse:
                                 {
                                     var response = MobileErrorResponse.FromXml(reader);
                                     errorList.Add(response.Result);
                                     _responseMessageSubject.OnNext(response);
                                     break;
                                 }
-                                case MobileDeviceResponses.AcknowledgeAlarm:
+                                case MobileDeviceResponses.AcknowledgeAlarmResponse:
                                 {
                                     var response = MobileAcknowledgeAlarmResponse.FromXml(reader);
                                     _responseMessageSubject.OnNext(response);

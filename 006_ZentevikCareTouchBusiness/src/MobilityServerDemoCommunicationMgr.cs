@@ -242,11 +242,11 @@ namespace Zentevik.CareTouch.Business
                         {
                             string filePath = StringHelper.Format("{0}.{1}", DemoFilesFolder, fileName);
                           
-                            if (message.Type == MobileDeviceRequests.GetPatientList)
+                            if (message.Type == MobileDeviceRequests.GetMyBedsRequest)
                             {
                                 response = ConstructGetMyBedResponse(filePath);
                             }
-                            else if (message.Type == MobileDeviceRequests.SubscribeToBeds)
+                            else if (message.Type == MobileDeviceRequests.SubscribeToBedsRequest)
                             {
                                 MobileSubscribeToBedsRequest request = (MobileSubscribeToBedsRequest)message;
                                 // The response is built before the subscription changes are
@@ -275,7 +275,7 @@ namespace Zentevik.CareTouch.Business
                                     }                                  
                                 }
                             }
-                            else if (message.Type == MobileDeviceRequests.AssignBeds)
+                            else if (message.Type == MobileDeviceRequests.AssignBedsRequest)
                             {
                                 // An assignment change drops every stream, so clients have to
                                 // subscribe again. Because the streamer map is now empty, the
@@ -395,28 +395,28 @@ namespace Zentevik.CareTouch.Business
             string responseString = string.Empty;
             switch (message.Type)
             {
-                case MobileDeviceRequests.LockDownAccess:
+                case MobileDeviceRequests.LockdownAccessRequest:
                     responseString = LockdownAccessResponseFile;
                     break;
-                case MobileDeviceRequests.GetDeviceSettings:
+                case MobileDeviceRequests.SettingsRequest:
                     responseString = GetSettingsResponseFile;
                     break;
-                case MobileDeviceRequests.AuthenticateDevice:
+                case MobileDeviceRequests.AuthenticateRequest:
                     responseString = AuthenticationResponseFile;
                     break;
-                case MobileDeviceRequests.IdentifyDevice:
+                case MobileDeviceRequests.IdentifyRequest:
                     responseString = IdentificationResponseFile;
                     break;
-                case MobileDeviceRequests.AssignBeds:
+                case MobileDeviceRequests.AssignBedsRequest:
                     responseString = AssignBedResponseFile;
                     break;
-                case MobileDeviceRequests.GetPatientList:
+                case MobileDeviceRequests.GetMyBedsRequest:
                     responseString = GetMyBedsResponseFile;
                     break;
-                case MobileDeviceRequests.SubscribeToBeds:
+                case MobileDeviceRequests.SubscribeToBedsRequest:
                     responseString = PhysioSubscribeResponseFile;
                     break;
-                case MobileDeviceRequests.AcknowledgeAlarms:
+                case MobileDeviceRequests.AcknowledgeAlarmRequest:
                     MobileAcknowledgeAlarmRequest acknowledgeRequest = (MobileAcknowledgeAlarmRequest)message;
                     DemoBedStreamer demoBedStreamer;
                     // An acknowledgement for a bed with no stream is still answered with Success.
@@ -428,7 +428,7 @@ namespace Zentevik.CareTouch.Business
                     acknowlegddeResult.ResultCode = MobileResultCodes.Success;
                     MobileAcknowledgeAlarmResponse acknowledgeResponse = new MobileAcknowledgeAlarmResponse(message.RequestId, acknowlegddeResult);
                     return SendResponseMessage(acknowledgeResponse);
-                case MobileDeviceRequests.GetNumericControls:
+                case MobileDeviceRequests.NumericControlsRequest:
                     MobileNumericControlsRequest numericRequest = (MobileNumericControlsRequest)message;
                     MobileNumericControlsResponse numericResponse = new MobileNumericControlsResponse { RequestId = numericRequest.RequestId };
                     // For any request type other than these two, Controls and Result are left
@@ -459,7 +459,7 @@ namespace Zentevik.CareTouch.Business
                             break;
                     }
                     return SendResponseMessage(numericResponse);
-                case MobileDeviceRequests.SaveWavestrip:
+                case MobileDeviceRequests.SaveWavestripRequest:
                     //simulate delay
                     Thread.Sleep(800);
                     MobileSaveWavestripRequest waveStripRequest = (MobileSaveWavestripRequest)message;
