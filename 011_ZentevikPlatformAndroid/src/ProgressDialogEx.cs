@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Widget;
 using AndroidX.AppCompat.App;
-using Zentevik.Platform.Extensions;
 using Android.Views;
 using System;
 using AndroidX.Fragment.App;

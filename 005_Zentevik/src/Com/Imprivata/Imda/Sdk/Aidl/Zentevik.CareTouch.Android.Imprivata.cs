@@ -67,7 +67,7 @@ namespace Com.Imprivata.Imda.Sdk.Aidl
 				int eventId = data.ReadInt();
 				this.OnEvent(eventId);
 				reply.WriteNoException();
-				data.WriteInt(eventId);
+				reply.WriteInt(eventId);
 				return true;
 			}
 			// This answers the framework's interface-descriptor query with the same token.
@@ -215,7 +215,7 @@ namespace Com.Imprivata.Imda.Sdk.Aidl
 					string _arg1 = data.ReadString();
 					this.Log(_arg0, _arg1);
 					reply.WriteNoException();
-					data.WriteInt(_arg0);
+					reply.WriteInt(_arg0);
 					return true;
 				}
 				case TransactionGetMdaState:
@@ -245,7 +245,7 @@ namespace Com.Imprivata.Imda.Sdk.Aidl
 					long result = this.SubscribeForMdaEvents(_arg0);
 					reply.WriteNoException();
 					reply.WriteLong(result);
-					data.WriteStrongBinder(_arg0 != null ? ((Android.OS.IInterface)_arg0).AsBinder() : null);
+					reply.WriteStrongBinder(_arg0 != null ? ((Android.OS.IInterface)_arg0).AsBinder() : null);
 					return true;
 				}
 				case TransactionUnsubscribeFromMdaEvents:
@@ -255,7 +255,7 @@ namespace Com.Imprivata.Imda.Sdk.Aidl
 					long result = this.UnsubscribeFromMdaEvents(_arg0);
 					reply.WriteNoException();
 					reply.WriteLong(result);
-					data.WriteStrongBinder(_arg0 != null ? ((Android.OS.IInterface)_arg0).AsBinder() : null);
+					reply.WriteStrongBinder(_arg0 != null ? ((Android.OS.IInterface)_arg0).AsBinder() : null);
 					return true;
 				}
 				case TransactionGetUserCredentials:
@@ -268,7 +268,7 @@ namespace Com.Imprivata.Imda.Sdk.Aidl
 					long result = this.GetUserCredentials(_arg0, _arg1);
 					reply.WriteNoException();
 					reply.WriteLong(result);
-					data.WriteMap(_arg1);
+					reply.WriteMap(_arg1);
 					return true;
 				}
 				case TransactionCheckCanSetUserCredentials:
@@ -308,12 +308,12 @@ namespace Com.Imprivata.Imda.Sdk.Aidl
 					reply.WriteLong(result);
 					if ((_arg1 != null))
 					{
-						data.WriteInt(1);
-						_arg1.WriteToParcel(data, 0);
+						reply.WriteInt(1);
+						_arg1.WriteToParcel(reply, 0);
 					}
 					else
 					{
-						data.WriteInt(0);
+						reply.WriteInt(0);
 					}
 					return true;
 				}
@@ -336,12 +336,12 @@ namespace Com.Imprivata.Imda.Sdk.Aidl
 					reply.WriteLong(result);
 					if ((_arg0 != null))
 					{
-						data.WriteInt(1);
-						_arg0.WriteToParcel(data, 0);
+						reply.WriteInt(1);
+						_arg0.WriteToParcel(reply, 0);
 					}
 					else
 					{
-						data.WriteInt(0);
+						reply.WriteInt(0);
 					}
 					return true;
 				}
@@ -352,7 +352,7 @@ namespace Com.Imprivata.Imda.Sdk.Aidl
 					long result = this.ActivateCriticalAlarmSession(_arg0);
 					reply.WriteNoException();
 					reply.WriteLong(result);
-					data.WriteString(_arg0);
+					reply.WriteString(_arg0);
 					return true;
 				}
 				case TransactionCloseCriticalAlarmSession:
@@ -362,7 +362,7 @@ namespace Com.Imprivata.Imda.Sdk.Aidl
 					long result = this.CloseCriticalAlarmSession(_arg0);
 					reply.WriteNoException();
 					reply.WriteLong(result);
-					data.WriteString(_arg0);
+					reply.WriteString(_arg0);
 					return true;
 				}
 				// The switch cannot use the constants declared above for this case, so it answers

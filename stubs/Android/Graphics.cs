@@ -1,0 +1,300 @@
+// Stands in for the Android platform: Android.Graphics and Android.Graphics.Drawables. Bitmaps hold
+// real pixel memory (the app renders into it); canvases and drawables draw nothing.
+using System;
+using System.Globalization;
+using System.Runtime.InteropServices;
+using Android.Runtime;
+
+namespace Android.Graphics
+{
+    public struct Color
+    {
+        public Color(int argb)
+        {
+            A = (byte)(argb >> 24);
+            R = (byte)(argb >> 16);
+            G = (byte)(argb >> 8);
+            B = (byte)argb;
+        }
+
+        public Color(int r, int g, int b) : this(r, g, b, 255) { }
+
+        public Color(int r, int g, int b, int a)
+        {
+            R = (byte)r;
+            G = (byte)g;
+            B = (byte)b;
+            A = (byte)a;
+        }
+
+        public byte A { get; set; }
+
+        public byte R { get; set; }
+
+        public byte G { get; set; }
+
+        public byte B { get; set; }
+
+        public int ToArgb() => (A << 24) | (R << 16) | (G << 8) | B;
+
+        public static Color Black => new Color(0, 0, 0);
+        public static Color DarkBlue => new Color(0, 0, 139);
+        public static Color DarkGray => new Color(169, 169, 169);
+        public static Color Gold => new Color(255, 215, 0);
+        public static Color Gray => new Color(128, 128, 128);
+        public static Color LightGray => new Color(211, 211, 211);
+        public static Color LightSeaGreen => new Color(32, 178, 170);
+        public static Color Transparent => new Color(0, 0, 0, 0);
+        public static Color White => new Color(255, 255, 255);
+
+        /// <summary>#RRGGBB or #AARRGGBB.</summary>
+        public static Color ParseColor(string colorString)
+        {
+            var hex = colorString.TrimStart('#');
+            uint value = uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+            if (hex.Length == 6)
+            {
+                value |= 0xFF000000;
+            }
+            else if (hex.Length != 8)
+            {
+                throw new ArgumentException("Unknown color " + colorString);
+            }
+            return new Color(unchecked((int)value));
+        }
+
+        public static implicit operator int(Color color) => color.ToArgb();
+    }
+
+    public struct Point
+    {
+        public Point(int x, int y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public int X { get; set; }
+
+        public int Y { get; set; }
+    }
+
+    public class Rect : Java.Lang.Object
+    {
+        public Rect() { }
+
+        public Rect(int left, int top, int right, int bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+
+        public int Left { get; set; }
+
+        public int Top { get; set; }
+
+        public int Right { get; set; }
+
+        public int Bottom { get; set; }
+
+        public int Width() => Right - Left;
+
+        public int Height() => Bottom - Top;
+    }
+
+    public enum TypefaceStyle
+    {
+        Normal = 0,
+        Bold = 1,
+    }
+
+    public class Typeface : Java.Lang.Object
+    {
+    }
+
+    public static class PorterDuff
+    {
+        public enum Mode
+        {
+            Clear = 0,
+        }
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        public Color Color { get; set; }
+
+        public float TextSize { get; set; } = 14f;
+
+        /// <summary>Text has no font here: a character is taken as half the text size wide.</summary>
+        public float MeasureText(string text) => (text?.Length ?? 0) * TextSize / 2f;
+    }
+
+    /// <summary>Pixels in unmanaged memory, 4 bytes each, that the app's renderer writes into.</summary>
+    public sealed class Bitmap : Java.Lang.Object
+    {
+        private IntPtr _pixels;
+
+        private Bitmap(int width, int height)
+        {
+            if (width <= 0 || height <= 0)
+            {
+                throw new ArgumentException("width and height must be > 0");
+            }
+            Width = width;
+            Height = height;
+            _pixels = Marshal.AllocHGlobal(width * height * 4);
+            var zeros = new byte[width * 4];
+            for (int row = 0; row < height; row++)
+            {
+                Marshal.Copy(zeros, 0, _pixels + row * width * 4, zeros.Length);
+            }
+        }
+
+        public int Width { get; }
+
+        public int Height { get; }
+
+        public int Density { get; set; } = 160;
+
+        public bool IsRecycled => _pixels == IntPtr.Zero;
+
+        public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height);
+
+        public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height)
+        {
+            var bitmap = new Bitmap(width, height);
+            var row = new byte[width * 4];
+            for (int i = 0; i < height; i++)
+            {
+                Marshal.Copy(source._pixels + ((y + i) * source.Width + x) * 4, row, 0, row.Length);
+                Marshal.Copy(row, 0, bitmap._pixels + i * width * 4, row.Length);
+            }
+            bitmap.Density = source.Density;
+            return bitmap;
+        }
+
+        public IntPtr LockPixels() => _pixels;
+
+        public void UnlockPixels() { }
+
+        public void Recycle()
+        {
+            if (_pixels != IntPtr.Zero)
+            {
+                Marshal.FreeHGlobal(_pixels);
+                _pixels = IntPtr.Zero;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            Recycle();
+            base.Dispose(disposing);
+        }
+
+        public sealed class Config : Java.Lang.Object
+        {
+            private Config() { }
+
+            public static Config Argb8888 { get; } = new Config();
+        }
+
+        public enum CompressFormat
+        {
+            Png = 1,
+        }
+    }
+
+    public class Canvas : Java.Lang.Object
+    {
+        public Canvas() { }
+
+        public Canvas(Bitmap bitmap)
+        {
+            Width = bitmap.Width;
+            Height = bitmap.Height;
+        }
+
+        public int Width { get; }
+
+        public int Height { get; }
+
+        public void DrawColor(Color color, PorterDuff.Mode mode) { }
+
+        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
+    }
+
+    /// <summary>The texture behind a TextureView; the host has none, so it is never handed out.</summary>
+    public class SurfaceTexture : Java.Lang.Object
+    {
+    }
+}
+
+namespace Android.Graphics.Drawables
+{
+    /// <summary>A drawable resource or colour; nothing is drawn.</summary>
+    public class Drawable : Java.Lang.Object
+    {
+        public int ResourceId { get; set; }
+
+        public int IntrinsicWidth { get; set; } = 24;
+
+        public int IntrinsicHeight { get; set; } = 24;
+
+        public void SetBounds(int left, int top, int right, int bottom) { }
+
+        public void Draw(Canvas canvas) { }
+
+        public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
+
+        public void SetCallback(ICallback callback) { }
+
+        public interface ICallback : IJavaObject
+        {
+        }
+    }
+
+    public class ShapeDrawable : Drawable
+    {
+        public ShapeDrawable(Shapes.Shape shape) { Shape = shape; }
+
+        public Shapes.Shape Shape { get; }
+
+        public Paint Paint { get; } = new Paint();
+    }
+
+    public class LayerDrawable : Drawable
+    {
+        public LayerDrawable(Drawable[] layers) { Layers = layers; }
+
+        public Drawable[] Layers { get; }
+    }
+
+    public class ColorDrawable : Drawable
+    {
+        public ColorDrawable(Color color) { Color = color; }
+
+        public Color Color { get; }
+    }
+
+    public class BitmapDrawable : Drawable
+    {
+        public BitmapDrawable(Bitmap bitmap) { Bitmap = bitmap; }
+
+        public Bitmap Bitmap { get; }
+    }
+}
+
+namespace Android.Graphics.Drawables.Shapes
+{
+    public abstract class Shape : Java.Lang.Object
+    {
+    }
+
+    public class RectShape : Shape
+    {
+    }
+}
