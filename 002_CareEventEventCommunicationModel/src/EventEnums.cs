@@ -160,11 +160,11 @@ namespace CareEvent.EventCommunication.Model
     }
 
     /// <summary>
-    /// A raw value of -1 (no status sent) is not a member.
+    /// Unknown (-1) is the raw value for "no status sent".
     /// </summary>
     public enum UserStatuses
     {
-        Unknown = 0,
+        Unknown = -1,
         Available = 1,
         Free = Available,
         Busy = 2,

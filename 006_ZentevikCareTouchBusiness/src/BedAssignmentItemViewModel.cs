@@ -1,7 +1,6 @@
 using CareEvent.EventCommunication.Model;
 using DynamicData;
 using Zentevik.CareTouch.InfoObjects;
-using Zentevik.CareTouch.Network;
 using Zentevik.Platform;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -83,6 +82,39 @@ namespace Zentevik.CareTouch.Business
 		public string UnitId { get; private set; }
 
 		public string PatientId { get; private set; }
+
+		public BedAssignmentItemViewModel(AssignmentLocation location, AssignmentUnit unit, AssignmentInstitution institution,
+			IBaseStaffAssignmentsViewModelCommands baseCommands, AuthenticationMgr authMgr)
+		{
+			_baseCommands = baseCommands;
+			_authMgr = authMgr;
+			ItemId = location.Id;
+
+			// DisposeMany disposes each role item when it leaves the cache.
+			_rolesCache = new SourceCache<RoleItemViewModel, string>(x => x.ItemId);
+			_rolesCache.Connect().Bind(out _roleItemsCollection).DisposeMany().Subscribe().DisposeWith(_disposables);
+
+			ToggleFavoriteBedCommand = ReactiveCommand.Create(() => { IsFavoriteBed = !IsFavoriteBed; });
+			FavoriteAllBedsInUnitCommand = ReactiveCommand.Create(() => { _baseCommands.FavoriteAllBedsInUnit(UnitId); });
+			NavigateToBedInfoCommand = ReactiveCommand.Create(() =>
+			{
+				_baseCommands.NavitateToBedInfo(new SinglePatientViewArguments
+				{
+					InitialSelectedTab = SinglePatientViewTabs.Information,
+					BedInfo = new BedSubscriptionInfo
+					{
+						InstitutionName = InstitutionName,
+						UnitLabel = UnitName,
+						BedLabel = location.Label,
+						MobileBedLabel = location.MobileLabel
+					},
+					PatientId = PatientId,
+					PatientDisplayName = PatientName
+				});
+			});
+
+			UpdateBed(location, unit, institution);
+		}
 
 		public List<string> UpdateBed(AssignmentLocation location, AssignmentUnit unit, AssignmentInstitution institution)
 		{

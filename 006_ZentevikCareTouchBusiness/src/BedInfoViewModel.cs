@@ -497,6 +497,34 @@ namespace Zentevik.CareTouch.Business
         #endregion
 
         #region Helpers
+        /// <summary>
+        /// Shows a value in the detail row of its key: an empty value takes the row away, a row
+        /// already shown keeps its place and gets the new value.
+        /// </summary>
+        private void UpdateValue(PatientDetailsKeys type, string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                _patientDetailsCache.RemoveKey(type);
+                return;
+            }
+
+            var item = _patientDetailsCache.Lookup(type);
+            if (item.HasValue)
+            {
+                item.Value.Value = value;
+            }
+            else
+            {
+                _patientDetailsCache.AddOrUpdate(new PatientInfoItemViewModel
+                {
+                    ValueType = type,
+                    Label = type.GetLocalizedValue(),
+                    Value = value
+                });
+            }
+        }
+
         private void UpdateValue<T>(PatientDetailsKeys type, MobileEnumStringPair<T> enumStringPair) where T : Enum
         {
             var format = GetLocalizedValue(enumStringPair);

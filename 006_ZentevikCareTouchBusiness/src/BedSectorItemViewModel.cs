@@ -1,5 +1,4 @@
 using System;
-using Zentevik.CareTouch.Network;
 using CareEvent.EventCommunication.Model;
 using Zentevik.Platform;
 using Zentevik.CareTouch.InfoObjects;

@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using CareEvent.EventCommunication.Model;
 using Zentevik.CareTouch.InfoObjects;
 using Zentevik.Platform;
+using EventInfo = CareEvent.EventCommunication.Model.EventInfo;
 
 namespace Zentevik.CareTouch.Business
 {

@@ -15,6 +15,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Zentevik.CareEvent.DeviceCommunication;
+using Zentevik.iX.DependencyInjection;
 
 namespace Zentevik.CareTouch.Business
 {
@@ -123,6 +124,128 @@ namespace Zentevik.CareTouch.Business
             CareTouchProvider.Instance,
             LocalizationMgr.Instance)
         {
+        }
+
+        public EventsViewModel(EventsListViewArguments arguments, IScheduler mainScheduler, IScheduler orderedTaskScheduler,
+            CareTouchCommunicationService commService, ISingleBedSubscriberHandle subscriberHandle, CareTouchProvider provider,
+            LocalizationMgr localize)
+        {
+            _viewSettings = arguments;
+            _mainScheduler = mainScheduler;
+            _orderedTaskScheduler = orderedTaskScheduler;
+            _commService = commService;
+            _subscriberHandle = subscriberHandle.DisposeWith(Disposables);
+            _bedSubscriber = subscriberHandle.BedSubscriber;
+            _provider = provider;
+            _localize = localize;
+            _isMilitaryTime = ComponentResolver.ResolveInterface<ILocalize>().IsMilitaryTime();
+
+            _events = new OrderedDictionary<Guid, EventInfo>();
+            _selectedEvents = new GuidHashSet();
+            _backgroundTasks = new CompositeDisposable().DisposeWith(Disposables);
+            _displayEventInfoSubject = new BehaviorSubject<EventDetailsPopupArguments>(null);
+            _removeIndexSubject = new Subject<int>();
+            _insertIndexSubject = new Subject<int>();
+            _changedIndexSubject = new Subject<int>();
+            _movedIndexSubject = new Subject<KeyValuePair<int, int>>();
+            _itemRangeChangedSubject = new Subject<KeyValuePair<int, int>>();
+            _dataChangedSubject = new Subject<bool>();
+            _scrollToItemSubject = new Subject<int>();
+            _eventCountSubject = new BehaviorSubject<int>(0);
+
+            EventDisplayMode = arguments.DisplayMode;
+            NotificationPatientId = arguments.PatientId;
+            MobilityPatient = new MobilePatientInfo();
+            // The first patient update only records the bed's patient.
+            _isInitialPatientUpdate = true;
+            // Without a patient of its own the list follows the bed's patient.
+            _doNotificationAndMobilityMatch = string.IsNullOrEmpty(arguments.PatientId);
+
+            // Only the All and Unread screens sort as the user chose, and keep the choice.
+            SortOptions = new List<EventSortType>();
+            var sortOrder = EventSortType.TimeDescending;
+            switch (arguments.DisplayMode)
+            {
+                case EventDisplayModes.AllEvents:
+                    ScreenTitle = AppResx.EventsScreenTitleHistory;
+                    sortOrder = _provider.GetHistorySortOrder();
+                    break;
+                case EventDisplayModes.UnreadEvents:
+                    ScreenTitle = AppResx.EventsScreenTitleCurrent;
+                    sortOrder = _provider.GetCurrentScreenSortOrder();
+                    break;
+                case EventDisplayModes.HistoricalLabResults:
+                    ScreenTitle = AppResx.EventsScreenTitleLabs;
+                    break;
+                case EventDisplayModes.PlessieReview:
+                    ScreenTitle = AppResx.ConversationSelectToAttachEvent;
+                    break;
+                default:
+                    ScreenTitle = string.Empty;
+                    break;
+            }
+
+            if (arguments.DisplayMode.IsOneOf(EventDisplayModes.AllEvents, EventDisplayModes.UnreadEvents))
+            {
+                SortOptions.AddRange(new[] { EventSortType.TimeDescending, EventSortType.TimeAscending, EventSortType.Severity,
+                    EventSortType.Unread, EventSortType.Priority, EventSortType.UnreadPriority });
+            }
+
+            HasOptionsMenu = SortOptions.Count > 0;
+            if (!SortOptions.Contains(sortOrder))
+            {
+                sortOrder = EventSortType.TimeDescending;
+            }
+
+            _comparer = new EventInfoComparer(sortOrder);
+            EventSortOrder = sortOrder;
+
+            ShowSortFilterOptionsCommand = ReactiveCommand.Create(OnSortFilterButtonClicked);
+
+            // From the Plessie interface version on, the events of a bed's patient come from the server.
+            _commService.WhenAnyValue(x => x.ServerVersion)
+                .Select(version => arguments.DisplayMode == EventDisplayModes.ExactLocation && version >= CareTouchInterfaceInfo.PlessieInterfaceVersion)
+                .ToPropertyEx(this, x => x.IsPlessieEventReview)
+                .DisposeWith(Disposables);
+
+            this.WhenAnyValue(x => x.IsPlessieEventReview)
+                .Select(isReview => !isReview && arguments.DisplayMode != EventDisplayModes.PlessieReview)
+                .ToPropertyEx(this, x => x.AreEventSelectable)
+                .DisposeWith(Disposables);
+
+            // Every change of the list publishes the new count.
+            Observable.Merge(_insertIndexSubject, _removeIndexSubject, _dataChangedSubject.Select(_ => 0))
+                .Select(_ => _events.Count)
+                .Subscribe(_eventCountSubject)
+                .DisposeWith(Disposables);
+
+            // The reason shows once the first list has been set.
+            this.WhenAnyValue(x => x.IsLoadingIndicatorVisible, x => x.IsPermissionError)
+                .CombineLatest(_eventCountSubject.Skip(1), (x, count) => x.Item2 || (!x.Item1 && count == 0))
+                .ToPropertyEx(this, x => x.IsNoDataReasonVisible)
+                .DisposeWith(Disposables);
+
+            this.WhenAnyValue(x => x.IsPermissionError)
+                .Select(isPermissionError => isPermissionError ? AppResx.ErrorsUserHasNoPermission : AppResx.ApplicationEmptyList)
+                .ToPropertyEx(this, x => x.NoDataReasonString)
+                .DisposeWith(Disposables);
+
+            // A new filter asks the server again for the patient's events.
+            this.WhenAnyValue(x => x.AppliedFilters)
+                .Skip(1)
+                .Subscribe(_ => QueueEventsUpdate())
+                .DisposeWith(Disposables);
+
+            this.WhenAnyValue(x => x._bedSubscriber.LastPatientUpdate)
+                .Where(update => update != null)
+                .ObserveOn(_mainScheduler)
+                .Subscribe(OnPatientUpdateReceived)
+                .DisposeWith(Disposables);
+
+            if (arguments.EventToDisplay != Guid.Empty)
+            {
+                TryDisplayManagedEvent(arguments.EventToDisplay);
+            }
         }
 
         public override void OnViewVisible()
@@ -521,7 +644,7 @@ namespace Zentevik.CareTouch.Business
             }
 
             IsLoadingIndicatorVisible = false;
-            IsPermissionError = response.ResultCode == PatientEventsResponseResult.ResultUnauthorized;
+            IsPermissionError = response.ResultCode == (EventResults)PatientEventsResponseResult.ResultUnauthorized;
             var events = response.Events;
             // Server results arrive in no guaranteed order, so they are sorted with the current
             // comparer before Set.
@@ -675,7 +798,7 @@ namespace Zentevik.CareTouch.Business
 
             // Events the user did not pick open by themselves only when they are high priority or
             // are the only unread event.
-            if (isUserAction || eventToDisplay.Priority == EventPriorities.High || _provider.GetCurrentUnreadEventsCount() == 1)
+            if (isUserAction || eventToDisplay.Priority == (int)EventPriorities.High || _provider.GetCurrentUnreadEventsCount() == 1)
             {
                 _mainScheduler.Schedule(() =>
                 {
@@ -706,7 +829,7 @@ namespace Zentevik.CareTouch.Business
             // the new event is not shown.
             if (_displayEventInfoSubject.Value != null)
             {
-                if (isUserSelected || eventInfo.Priority == EventPriorities.High)
+                if (isUserSelected || eventInfo.Priority == (int)EventPriorities.High)
                 {
                     _displayEventInfoSubject.OnNext(null);
                 }

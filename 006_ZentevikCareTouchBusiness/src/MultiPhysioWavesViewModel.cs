@@ -61,6 +61,11 @@ namespace Zentevik.CareTouch.Business
 
         public ReactiveCommand<Unit, Unit> ShowAvailableWavesCommand { get; }
 
+        public MultiPhysioWavesViewModel(BedSubscriptionInfo subscriptionInfo, ISimplePopupMenuViewer popupViewer)
+            : this(subscriptionInfo, popupViewer, RxApp.MainThreadScheduler, MobilityConnectionService.Instance, SettingsMgr.Instance, new SingleWavePhysioDataMgrFactory())
+        {
+        }
+
         public MultiPhysioWavesViewModel(BedSubscriptionInfo subscriptionInfo,
             ISimplePopupMenuViewer popupViewer,
             IScheduler mainScheduler,

@@ -1,4 +1,3 @@
-using Zentevik.CareTouch.Common;
 using Zentevik.CareTouch.InfoObjects;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;

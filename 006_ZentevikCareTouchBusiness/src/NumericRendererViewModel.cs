@@ -20,7 +20,6 @@ using DynamicData;
 using DynamicData.Binding;
 using DynamicData.Kernel;
 using Xamarin.Essentials;
-using Platform.EssentialInterfaces;
 using System.Reactive.Threading.Tasks;
 
 namespace Zentevik.CareTouch.Business

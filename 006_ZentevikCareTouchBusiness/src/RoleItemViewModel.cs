@@ -226,7 +226,7 @@ namespace Zentevik.CareTouch.Business
 
             // Observe conditions to judge enable state of the role
             _isEnabled = _authMgr
-                .WhenAnyValue(x => x.CurrentUser.DelegationStatus)
+                .WhenAnyValue(x => x.DelegateStatus)
                 .CombineLatest(this.WhenAnyValue(x => x.IsEnabledStateServer), (delegateStatus, serverEnabled) =>
                     !delegateStatus.IsOneOf(DelegationStatuses.None, DelegationStatuses.Watching) && serverEnabled)
                 .ToProperty(this, vm => vm.IsEnabled);

@@ -4,8 +4,8 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Reactive.Disposables;
 using Zentevik.CareTouch.InfoObjects;
-using Zentevik.Platform.View.Enums;
 using LocalResource = Zentevik.CareTouch.Business.Resources.Resx.AppResx;
 using System.Threading;
 using System.Linq;
@@ -16,10 +16,6 @@ using Zentevik.CareEvent.DeviceCommunication;
 using Zentevik.CareTouch.Business.Resources.Resx;
 using Zentevik.iX.MobilePhysioData;
 using Zentevik.Platform;
-using Zentevik.Platform.RxNative;
-using Zentevik.Platform.Storage.Access;
-using Zentevik.Platform.View.Args;
-using Zentevik.Platform.View.Events;
 using ReactiveUI.Fody.Helpers;
 using Splat;
 
@@ -29,6 +25,8 @@ namespace Zentevik.CareTouch.Business
    {
       private const string DateTimeFormat12 = "h:mm:ss tt";
       private const string DateTimeFormat24 = "H:mm:ss";
+      /// <summary> The value of the bound flags until their subscription starts (it is deferred). </summary>
+      private const bool WhenHidden = false;
 
       private readonly IScheduler _mainScheduler;
       private readonly IScheduler _taskScheduler;
@@ -156,6 +154,11 @@ namespace Zentevik.CareTouch.Business
          _popupSettings = settings;
          _mobilityService = mobilityService;
 
+         _mobilityService.SaveWavestripResponseReceived
+            .ObserveOn(_mainScheduler)
+            .Subscribe(OnSaveWavestripResponseReceived)
+            .DisposeWith(Disposables);
+
          // Waits for the first title that is not null and not whitespace, then sends once; with a
          // blank title the command keeps executing until text is typed.
          SaveWavestripCommand = ReactiveCommand.CreateFromObservable(() =>
@@ -181,7 +184,7 @@ namespace Zentevik.CareTouch.Business
          // connected; showing it clears the last error.
          SaveWavestripCommand.IsExecuting
             .CombineLatest(
-               _mobilityService.ConnectionStatus,
+               _mobilityService.WhenAnyValue(x => x.ConnectionStatus),
                (isLoading, connStatus) => isLoading && connStatus != ConnectionStatuses.Connected)
             .Do(isLoading =>
             {
@@ -201,7 +204,7 @@ namespace Zentevik.CareTouch.Business
          this.WhenAnyValue(
             x => x.WavestripTitle,
             x => x.IsLoadingVisible,
-            (title, isLoading) => !isLoading && !(title.IsNullOrWhitespace()))
+            (title, isLoading) => !isLoading && !(string.IsNullOrWhiteSpace(title)))
              .ToPropertyEx(this, x => x.IsSaveButtonEnabled, WhenHidden, true);
       }
    }

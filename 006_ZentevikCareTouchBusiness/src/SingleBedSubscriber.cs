@@ -144,8 +144,10 @@ namespace Zentevik.CareTouch.Business
         /// Every stream is wired here and collected in _disposables, so a single Dispose stops them
         /// all.
         /// </summary>
-        public SingleBedSubscriber()
+        public SingleBedSubscriber(BedSubscriptionInfo subscriptionInfo, MobilityConnectionService mobilityService)
         {
+            _subscriptionInfo = subscriptionInfo;
+            MobilityService = mobilityService;
             _subscriptions = new List<BedSubscriptionInfo>();
             _subscriptionLock = new object();
             _retainLock = new object();
@@ -165,7 +167,7 @@ namespace Zentevik.CareTouch.Business
             CurrentNumerics = _numericsCache.Connect();
 
             // If the connection gets drop, we need to clear everything and be ready for a new subscription
-            MobilityService.FilteredConnectionStatusChanged
+            MobilityService.WhenAnyValue(x => x.ConnectionStatus)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(x => ClearCurrentData())
                 .DisposeWith(_disposables);
@@ -242,14 +244,14 @@ namespace Zentevik.CareTouch.Business
 
             // We monitor if Patient Find succeeds or fails in order to try matching the Bed with the
             // Subscription information that we got before
-            MobilityService.FilteredGetMyBedsResponseReceived
+            MobilityService.BedListReceivedSubject
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(x => TryFindBed())
                 .DisposeWith(_disposables);
 
             // Handles the acknowledgement responses from SmartCentral, as soon as SmartCentral returns a result
             // We can stop waiting and return the control to the user
-            MobilityService.AcknowledgeAlarmResponseReceived
+            MobilityService.AcknowledgeResponseReceived
                 .Where(x => StringHelper.IsEqual(x.RequestId, _acknowledgeRequestId))
                 .Do(x => _acknowledgeAlarmsSubject.OnNext(x))
                 .Subscribe()
@@ -257,14 +259,14 @@ namespace Zentevik.CareTouch.Business
 
             // Gets the available numeric controls and publish when we get a response
             // This allows the user interface to display them if necessary
-            MobilityService.FilteredNumericControlsResponseReceived
+            MobilityService.NumericControlsResponseReceived
                 .Where(x => StringHelper.IsEqual(x.RequestId, _numericControlRequestId))
                 .Do(x => _numericControlsSubject.OnNext(x))
                 .Subscribe()
                 .DisposeWith(_disposables);
 
             // This will clear the current data when the bed gets closed or the equipment gets busy
-            MobilityService.FilteredPatientUpdateReceived
+            MobilityService.PatientUpdateReceived
                 .Where(x => x != null)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Select(update => update.Patient)
@@ -273,12 +275,12 @@ namespace Zentevik.CareTouch.Business
                 .DisposeWith(_disposables);
 
             // We keep the Physio Configuration of the subscribed bed
-            MobilityService.FilteredPhysioConfigResponseReceived
+            MobilityService.PhysioConfigReceived
                 .Subscribe(OnPhysioConfigReceived)
                 .DisposeWith(_disposables);
 
             // Physio data of the subscribed bed updates the alerts, enumerations and numerics
-            MobilityService.FilteredPhysioDataResponseReceived
+            MobilityService.PhysioDataReceived
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(OnPhysioDataReceived)
                 .DisposeWith(_disposables);
@@ -303,7 +305,7 @@ namespace Zentevik.CareTouch.Business
 
             // We are loading while waiting for the subscription and nothing has gone wrong
             this.WhenAnyValue(
-                    x => x.MobilityService.Exists,
+                    x => x.MobilityService.DoesMobilityConnectionExist,
                     x => x.MobilityService.IsSslError,
                     x => x.IsWaitingForSubscription,
                     x => x.MobilityService.ConnectionStatus,

@@ -179,6 +179,13 @@ namespace Zentevik.CareTouch.Business
             using (var embeddedResourceStream =
                 EmbeddedResourceHelper.GetEmbeddedResourceStream(currentAssembly, resourceFileName))
             {
+                // The font file is not shipped; without it the text is drawn in Skia's default
+                // typeface.
+                if (embeddedResourceStream == null)
+                {
+                    return SKTypeface.Default;
+                }
+
                 //needs to be opened inside to be copied into to memory stream.
                 using (var memoryStream = new MemoryStream())
                 {

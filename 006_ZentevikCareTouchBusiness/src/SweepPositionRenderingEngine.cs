@@ -9,7 +9,6 @@ using Zentevik.CareTouch.InfoObjects;
 using Zentevik.Platform;
 using System.Collections.Generic;
 using Zentevik.iX.DependencyInjection;
-using Essential.Diagnostics;
 
 namespace Zentevik.CareTouch.Business
 {
@@ -31,6 +30,7 @@ namespace Zentevik.CareTouch.Business
         private UInt16 _startIndexForNextDrawSnippet;
         private double _timeWhenLastBufferFilled;
         private double _lastSweepPosition;
+        private MobileWaveAttribute _lastAttribute;
 
         private readonly Zentevik.Platform.FixedSizeQueue<MobileWave> _wavesBufferQueue = new Zentevik.Platform.FixedSizeQueue<MobileWave>(120);  
         private readonly GlobalWaveSweepSync _globalSweepSync;

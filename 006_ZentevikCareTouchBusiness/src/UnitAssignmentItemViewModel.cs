@@ -2,8 +2,6 @@ using CareEvent.EventCommunication.Model;
 using DynamicData;
 using DynamicData.Binding;
 using Zentevik.Platform;
-using Zentevik.Platform.Constants;
-using Zentevik.Platform.StatePattern;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System;

@@ -27,5 +27,10 @@ namespace Zentevik.CareTouch.Business
         public UInt16 SegmentIndexToStopDrawing { get; set; }
 
         public bool ShouldRedrawOverlay { get; set; }
+
+        /// <summary>
+        /// The attribute of the last wave in this snippet: its colour, scale and label.
+        /// </summary>
+        public MobileWaveAttribute LastAttribute { get; set; }
     }
 }

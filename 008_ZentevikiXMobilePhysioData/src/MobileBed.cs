@@ -90,6 +90,14 @@ namespace Zentevik.iX.MobilePhysioData
             return bed.Id == _id && bed._bedLabel == _bedLabel && bed.Status.Value == _status.Value && bed._mobileBedLabel == _mobileBedLabel;
         }
 
+        /// <summary>
+        /// The label shown for the bed: MobileBedLabel, or Label when there is none.
+        /// </summary>
+        public string GetDisplayBedLabel()
+        {
+            return string.IsNullOrEmpty(_mobileBedLabel) ? _bedLabel : _mobileBedLabel;
+        }
+
         #endregion
     }
 }

@@ -47,7 +47,8 @@ namespace Zentevik.iX.MobilePhysioData
         mdfNone = None,
         Wave = Waves,
         WaveSegment = Waves,
-        PhysioData = All
+        PhysioData = All,
+        ProxyInfo = AlertsAndNumerics
     }
     
 }

@@ -531,5 +531,13 @@ namespace Zentevik.iX.MobilePhysioData
         patientInfo.ScreenNote == ScreenNote &&
         patientInfo.PpisId == PpisId;
     }
+
+    /// <summary>
+    /// Whether this is the patient with the given id (ids compare without regard to case).
+    /// </summary>
+    public bool IsSamePatient(string patientId)
+    {
+      return string.Equals(_id, patientId, StringComparison.OrdinalIgnoreCase);
+    }
   }
 }

@@ -110,6 +110,12 @@ namespace Zentevik.iX.MobilePhysioData
         TotalSubscriptionsExceeded = 1330,
 
         /// <summary>
+        /// The server's (demo) license has expired; the client may still log in.
+        /// </summary>
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        LicenseExpired = 1340,
+
+        /// <summary>
         /// Fourteen hundreds cover restoring an earlier session.
         /// </summary>
         [System.Runtime.Serialization.EnumMemberAttribute()]
@@ -154,6 +160,7 @@ namespace Zentevik.iX.MobilePhysioData
         BedNotFound = InvalidBedId,
         NoPermission = PermissionError,
         UserHasNoRemoteControlsInvokePermission = PermissionError,
-        ResultInvalidSupervisoryTokenError = PermissionError
+        ResultInvalidSupervisoryTokenError = PermissionError,
+        DEMO_EXPIRED = LicenseExpired
     }
 }

@@ -42,7 +42,7 @@ namespace Zentevik.Platform
             return text != null && text.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        public static string Format(string format, params object[] args)
+        public static string Format(this string format, params object[] args)
         {
             return string.Format(CultureInfo.InvariantCulture, format, args);
         }

@@ -118,9 +118,11 @@ namespace Zentevik.CareTouch.InfoObjects
         ExactLocation = 4,
         PatientEvents = ExactLocation,
 
+        // Picking an event (to attach to a message) lists all events and hands the chosen one back.
         PlessieReview = 5,
+        SelectIndividualEvent = PlessieReview,
+
         FullScreen = 6,
-        SelectIndividualEvent = 7,
         PatientLocalNotificationList = 8
     }
 
@@ -201,6 +203,8 @@ namespace Zentevik.CareTouch.InfoObjects
 
     public enum DatabaseUpdateTypes
     {
+        Update = 0,
+        Delete = 1
     }
 
     public enum DemoEventType

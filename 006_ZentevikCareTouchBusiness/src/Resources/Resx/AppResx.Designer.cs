@@ -844,6 +844,15 @@ namespace Zentevik.CareTouch.Business.Resources.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Your settings could not be updated..
+        /// </summary>
+        public static string ErrorsFailedToUpdateUserSettings {
+            get {
+                return ResourceManager.GetString("ErrorsFailedToUpdateUserSettings", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Callback is not configured correctly: {0} {1}.
         /// </summary>
         public static string ErrorsInvalidCallbackConfiguration {
@@ -1276,6 +1285,33 @@ namespace Zentevik.CareTouch.Business.Resources.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Current events.
+        /// </summary>
+        public static string EventsScreenTitleCurrent {
+            get {
+                return ResourceManager.GetString("EventsScreenTitleCurrent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Event history.
+        /// </summary>
+        public static string EventsScreenTitleHistory {
+            get {
+                return ResourceManager.GetString("EventsScreenTitleHistory", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Lab results.
+        /// </summary>
+        public static string EventsScreenTitleLabs {
+            get {
+                return ResourceManager.GetString("EventsScreenTitleLabs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Filter by.
         /// </summary>
         public static string FilterBy {
@@ -1672,11 +1708,146 @@ namespace Zentevik.CareTouch.Business.Resources.Resx {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to While you are busy, events are not announced to you. Set your status to busy?.
+        /// </summary>
+        public static string MyStatusFragmentBusyConfirm {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentBusyConfirm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Log off.
         /// </summary>
         public static string MyStatusFragmentButtonLogoff {
             get {
                 return ResourceManager.GetString("MyStatusFragmentButtonLogoff", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cancel delegation.
+        /// </summary>
+        public static string MyStatusFragmentCancelDelegation {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentCancelDelegation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delegate.
+        /// </summary>
+        public static string MyStatusFragmentDelegate {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentDelegate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Asks you to take over their duties.
+        /// </summary>
+        public static string MyStatusFragmentDelegateConfirmationDelegate {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentDelegateConfirmationDelegate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Waiting for confirmation.
+        /// </summary>
+        public static string MyStatusFragmentDelegateConfirmationDelegator {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentDelegateConfirmationDelegator", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delegated by.
+        /// </summary>
+        public static string MyStatusFragmentDelegatedBy {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentDelegatedBy", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delegated to.
+        /// </summary>
+        public static string MyStatusFragmentDelegatedTo {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentDelegatedTo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Accept.
+        /// </summary>
+        public static string MyStatusFragmentDelegationRequestAccept {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentDelegationRequestAccept", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your delegation request was sent to {0}..
+        /// </summary>
+        public static string MyStatusFragmentDelegationRequestMessage {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentDelegationRequestMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reject.
+        /// </summary>
+        public static string MyStatusFragmentDelegationRequestReject {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentDelegationRequestReject", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delegation request.
+        /// </summary>
+        public static string MyStatusFragmentDelegationRequestTitle {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentDelegationRequestTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to End delegation.
+        /// </summary>
+        public static string MyStatusFragmentEndDelegation {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentEndDelegation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do you want to log off?.
+        /// </summary>
+        public static string MyStatusFragmentLogOffConfirm {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentLogOffConfirm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No users are available to take over your duties..
+        /// </summary>
+        public static string MyStatusFragmentNoDelegatesAvailable {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentNoDelegatesAvailable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No delegation.
+        /// </summary>
+        public static string MyStatusFragmentNoDelegatesConfigured {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentNoDelegatesConfigured", resourceCulture);
             }
         }
         
@@ -1695,6 +1866,15 @@ namespace Zentevik.CareTouch.Business.Resources.Resx {
         public static string MyStatusFragmentRadioButtonBusy {
             get {
                 return ResourceManager.GetString("MyStatusFragmentRadioButtonBusy", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a user.
+        /// </summary>
+        public static string MyStatusFragmentSelectUser {
+            get {
+                return ResourceManager.GetString("MyStatusFragmentSelectUser", resourceCulture);
             }
         }
         
