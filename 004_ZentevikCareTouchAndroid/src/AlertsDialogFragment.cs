@@ -15,7 +15,6 @@ using Newtonsoft.Json;
 using Zentevik.CareTouch.Business;
 using Zentevik.iX.MobilePhysioData;
 using Zentevik.Platform.Android;
-using Zentevik.Platform.Utilities;
 
 using ReactiveUI;
 using ReactiveUI.AndroidX;
@@ -43,7 +42,7 @@ namespace Zentevik.CareTouch.Android
         {
             var oldValue = p0 as JavaWrapper<MobileAlert>;
             var newValue = p1 as JavaWrapper<MobileAlert>;
-            return oldValue.Value.Id == newValue.Value.Id;
+            return oldValue.Value.IsEqual(newValue.Value);
         }
 
         /// <summary>
@@ -53,7 +52,7 @@ namespace Zentevik.CareTouch.Android
         {
             var oldValue = p0 as JavaWrapper<MobileAlert>;
             var newValue = p1 as JavaWrapper<MobileAlert>;
-            return oldValue.Value.IsEqual(newValue.Value);
+            return oldValue.Value.Id == newValue.Value.Id;
         }
     }
 
@@ -208,7 +207,7 @@ namespace Zentevik.CareTouch.Android
             timeText.SetIsVisible(!string.IsNullOrEmpty(alertInfo.AlertTextString), ViewStates.Gone);
             // Invisible rather than Gone keeps the icon's space, so the text lines up across rows
             // with and without an icon.
-            alertIcon.SetIsVisible(alertInfo.Icon != AlertIcons.None, ViewStates.Invisible);
+            alertIcon.SetIsVisible(alertInfo.Icon != AlertStateIconType.None, ViewStates.Invisible);
 
             // The tint always gets set to white or black, so a recycled row never keeps the tint
             // from the alert it showed before.

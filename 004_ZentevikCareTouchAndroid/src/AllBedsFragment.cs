@@ -11,6 +11,7 @@ using Zentevik.CareTouch.Business;
 using Zentevik.CareTouch.Business.Resources.Resx;
 using Zentevik.CareTouch.InfoObjects;
 using Zentevik.Platform.Android;
+using Zentevik.Platform;
 
 namespace Zentevik.CareTouch.Android
 {

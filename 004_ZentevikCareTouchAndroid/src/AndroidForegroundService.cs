@@ -95,7 +95,7 @@ namespace Zentevik.CareTouch.Android
                    .Subscribe(OnUserLogOff)
                    .DisposeWith(_disposables);
 
-            _commService.StartService(runInBackground: false);
+            _commService.StartService(forceReconnect: false);
 
             _androidConnectivityMgr = (ConnectivityManager)GetSystemService(ConnectivityService);
 

@@ -4,17 +4,13 @@ using System.Linq;
 using Android.Content;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
-using Zentevik.CareTouch.Android.Components;
 using Zentevik.CareTouch.Business;
-using Zentevik.CareTouch.Android.JsonContracts;
 using Android.Widget;
 using Zentevik.iX.MobilePhysioData;
-using Zentevik.CareTouch.Android.Resources;
 using Zentevik.Platform;
 using Zentevik.Platform.Android;
 using Zentevik.CareTouch.InfoObjects;
 using Zentevik.CareTouch.Business.Resources.Resx;
-using Zentevik.CareTouch.Android.Framework;
 
 namespace Zentevik.CareTouch.Android
 {

@@ -76,7 +76,7 @@ namespace Zentevik.CareTouch.Android
         {
             // The previous search text is passed alongside the new one, and the filtered result
             // replaces the displayed dictionary before the list is told to redraw.
-            EventMessageHelper.FilterLocations(_unitToPatientsFull, searchText, _searchText, out _unitToPatientsDisplayed);
+            EventMessageHelper.FilterLocations(_unitToPatientsFull, searchText, _searchText, ref _unitToPatientsDisplayed);
             _searchText = searchText;
             NotifyDataSetChanged();
         }
@@ -86,7 +86,7 @@ namespace Zentevik.CareTouch.Android
             _unitToPatientsFull = unitsToPatients;
             // New data is filtered with the current search text so an active search survives a
             // refresh.
-            EventMessageHelper.FilterLocations(_unitToPatientsFull, _searchText, _searchText, out _unitToPatientsDisplayed);
+            EventMessageHelper.FilterLocations(_unitToPatientsFull, _searchText, _searchText, ref _unitToPatientsDisplayed);
             this.NotifyDataSetChanged();
         }
 

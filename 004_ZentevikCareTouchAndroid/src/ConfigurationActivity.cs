@@ -107,7 +107,7 @@ namespace Zentevik.CareTouch.Android
             ConnectionInfo info = _connConfigMgr.PrimaryConnectionInfo;
             // Up navigation is offered only when a connection was saved before, meaning there is a
             // screen to return to.
-            if (info.ConnectionType != ConnectionTypes.None)
+            if (info.ConnectionType != ConnectionInfoType.None)
             {
                 _hostnameEditText.Text = info.Hostname;
                 _portEditText.Text = info.Port.ToString();

@@ -8,7 +8,6 @@ using CareEvent.EventCommunication.Model;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Zentevik.CareTouch.Business;
-using Zentevik.iX.MobilePhysioData.Settings;
 using Zentevik.CareTouch.Android.Imprivata;
 using Zentevik.Platform;
 using Zentevik.Platform.Android;

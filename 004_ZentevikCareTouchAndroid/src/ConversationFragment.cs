@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CareEvent.EventCommunication.Model;
+using CareEvent.EventCommunication.Client;
 using Zentevik.CareTouch.Business;
 using Zentevik.CareTouch.Business.Resources.Resx;
 using Zentevik.CareTouch.InfoObjects;
@@ -34,6 +35,8 @@ namespace Zentevik.CareTouch.Android
     using InfoObjects;
     public class ConversationFragment : CareTouchFragmentReactive<ConversationViewModel>
     {
+        public const string ConversationIdKey = "ConversationFragment.ConversationIdKey";
+
         private readonly ApplicationState _appState = ApplicationState.Instance;
         private readonly GuidList _recepients = new GuidList();
         private MessageListAdapter _messageListAdapter;
@@ -277,7 +280,7 @@ namespace Zentevik.CareTouch.Android
         private void DisplayProviderNoteForm(GetProviderNoteLocationsResponse providerNoteLocationsResponse)
         {
             var bundle = new Bundle();
-            bundle.PutByteArray("ConversationFragment.ConversationIdKey", _chatDetails.ConversationId.ToByteArray());
+            bundle.PutByteArray(ConversationIdKey, _chatDetails.ConversationId.ToByteArray());
             bundle.PutByteArray("ConversationFragment.ProviderNoteLocationsKey", Singleton.Parser.GetEventObjectBinary(providerNoteLocationsResponse, false));
             var fragment = new ProviderNoteFragment()
             {

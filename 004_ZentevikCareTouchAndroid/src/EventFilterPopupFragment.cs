@@ -18,10 +18,10 @@ using Zentevik.CareTouch.Business;
 using ReactiveUI;
 using ReactiveUI.AndroidX;
 
-using Platform = Android.Widget;
-
 namespace Zentevik.CareTouch.Android
 {
+    using Platform = global::Android.Widget;
+
     /// <summary>
     /// Popup for choosing event filter and sort options. The apply and cancel buttons go to view
     /// model commands, and the view model signals when to close.

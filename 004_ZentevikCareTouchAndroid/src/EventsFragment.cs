@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -13,17 +14,13 @@ using Res = Zentevik.CareTouch.Business.Resources.Resx.AppResx;
 using Android.Graphics.Drawables;
 using AndroidX.AppCompat.Content.Res;
 using AndroidX.Fragment.App;
-using AssocOrCon = CareEvent.EventCommunication.Model.AssocOrCon;
 using EventFilters = CareEvent.EventCommunication.Model.EventFilters;
 using EventInfo = CareEvent.EventCommunication.Model.EventInfo;
-using ConnectionStatusEvent = Zentevik.CareTouch.Business.ConnectionStatusEvent;
 using AndroidX.Core.Content;
 using Zentevik.Platform.Android;
 using Zentevik.CareTouch.InfoObjects;
 using Zentevik.Platform;
-using CollectionChangedArgs = DynamicData.CollectionChangedArgs<CareEvent.EventCommunication.Model.EventInfo>;
 using AndroidX.AppCompat.App;
-using MacAddress = Zentevik.CareEvent.DeviceCommunication.MacAddress;
 
 namespace Zentevik.CareTouch.Android
 {

@@ -6,7 +6,6 @@ using Android.OS;
 using AndroidX.Fragment.App;
 
 using CareEvent.EventCommunication.Model;
-using CareEvent.EventCommunication.Model.Adapters;
 
 using Newtonsoft.Json;
 

@@ -49,7 +49,7 @@ namespace Zentevik.CareTouch.Android
 
 			var detailsTextView = view.FindViewById<TextView>(Resource.Id.detailsTextView);
 
-			detailsTextView.Text = eventInfo.GetFormattedTimeString(Zentevik.Platform.Android.Utils.GetCurrentCulture(), DateFormat.Is24HourFormat(context));
+			detailsTextView.Text = EventMessageHelper.GetFormattedTimeString(eventInfo, Zentevik.Platform.Android.Utils.GetCurrentCulture(), DateFormat.Is24HourFormat(context));
 
 			int severityImageResourceId = ResourceHelper.GetSeverityImageResource(eventInfo.Severity, false);
 			var textColor = ColorHelper.GetTextColorForEventSeverity(eventInfo.Severity).GetAndroidColor();

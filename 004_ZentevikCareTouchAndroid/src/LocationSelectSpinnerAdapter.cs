@@ -9,7 +9,6 @@ using Android.Widget;
 using CareEvent.EventCommunication.Client;
 using CareEvent.EventCommunication.Model;
 
-using Zentevik.CareTouch.Android.Resources;
 using Zentevik.CareTouch.Business.Resources.Resx;
 using Zentevik.Platform;
 using Zentevik.CareTouch.Business;

@@ -93,7 +93,7 @@ namespace Zentevik.CareTouch.Android
 
 			locationTextView.Text = providerNoteEvent.Location;
 			nameTextView.Text = providerNoteEvent.PatientDisplayName;
-			timestampTextView.Text = providerNoteEvent.GetFormattedTimeString(Utils.GetCurrentCulture(), _isMilitaryTime);
+			timestampTextView.Text = EventMessageHelper.GetFormattedTimeString(providerNoteEvent, Utils.GetCurrentCulture(), _isMilitaryTime);
 			noteTextView.Text = providerNoteEvent.Text;
 
 			if (!string.IsNullOrWhiteSpace(nameTextView.Text))
@@ -537,7 +537,7 @@ namespace Zentevik.CareTouch.Android
 			}
 
 			textView.Text = message.Message;
-			timeStamp.Text = message.DateTime.ToLocalTime().DateTime.GetFormatedTimeStringWithDay(Utils.GetCurrentCulture(), _isMilitaryTime);
+			timeStamp.Text = EventMessageHelper.GetFormatedTimeStringWithDay(message.DateTime.ToLocalTime().DateTime, Utils.GetCurrentCulture(), _isMilitaryTime);
 		}
 	}
 }

@@ -15,7 +15,7 @@ using CareEvent.EventCommunication.Model;
 using Newtonsoft.Json;
 using Zentevik.CareEvent.DeviceCommunication;
 using Zentevik.CareTouch.Android.Imprivata;
-using Zentevik.CareTouch.Android.Utilities;
+using Zentevik.Platform;
 using Zentevik.CareTouch.Business;
 using Zentevik.CareTouch.Business.Resources.Resx;
 using Zentevik.CareTouch.InfoObjects;
@@ -48,7 +48,7 @@ namespace Zentevik.CareTouch.Android
         {
             // SetUserInfo is evaluated only for a non-empty username, and credentials are stored
             // and the activity recreated only when it returns true.
-            if (credentials.Username.IsNonEmpty() && MobilityConnectionService.Instance.SetUserInfo(credentials.Username.ToInsecureString(), credentials.Password.ToInsecureString(), serviceReset: false))
+            if (credentials.Username.IsNonEmpty() && MobilityConnectionService.Instance.SetUserInfo(credentials.Username.ToInsecureString(), credentials.Password.ToInsecureString(), forceRestart: false))
             {
                 UserCredentials userCredentials = new UserCredentials
                 {
@@ -230,7 +230,7 @@ namespace Zentevik.CareTouch.Android
                 // on the login screen.
                 if (!IsDestroyed && lockdownResponse.Result.ResultCode != 0 && lockdownResponse.Result.ResultCode != MobileResultCodes.DEMO_EXPIRED)
                 {
-                    CareTouchCommunicationService.Instance.Logoff(unregister: false, lockdownResponse.Result.ResultText);
+                    CareTouchCommunicationService.Instance.Logoff(isNormalLogOff: false, lockdownResponse.Result.ResultText);
                     NavigateToLoginScreen(lockdownResponse.Result.ResultText);
                 }
             });
@@ -242,7 +242,7 @@ namespace Zentevik.CareTouch.Android
             {
                 if (!IsDestroyed && authResult.ResultCode != 0)
                 {
-                    CareTouchCommunicationService.Instance.Logoff(unregister: false, authResult.ResultText);
+                    CareTouchCommunicationService.Instance.Logoff(isNormalLogOff: false, authResult.ResultText);
                     NavigateToLoginScreen(authResult.ResultText);
                 }
             });

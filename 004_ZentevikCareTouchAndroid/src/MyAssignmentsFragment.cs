@@ -5,7 +5,6 @@ using AndroidX.RecyclerView.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.Transitions;
 using Zentevik.CareTouch.Business;
-using Zentevik.CareTouch.Android.Utility;
 using ReactiveUI;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;

@@ -6,7 +6,6 @@ using ReactiveUI;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.AppCompat.App;
 using Zentevik.CareTouch.Business;
-using Zentevik.CareTouch.Business.EventHandlers;
 using Zentevik.CareTouch.Business.Resources.Resx;
 using Zentevik.CareTouch.InfoObjects;
 using System.Reactive.Disposables;

@@ -16,8 +16,8 @@ using Zentevik.CareTouch.InfoObjects;
 using ReactiveUI;
 using Google.Android.Material.Navigation;
 using Android.Runtime;
-using Java.Util.Functions;
 using Zentevik.Platform.Android;
+using CareEvent.EventCommunication.Model;
 using System.Reactive.Concurrency;
 
 namespace Zentevik.CareTouch.Android
@@ -33,6 +33,71 @@ namespace Zentevik.CareTouch.Android
         private readonly ImageView _userStatusImageView;
         private readonly TextView _displayNameTextView;
         private readonly TextView _usernameTextView;
+
+        /// <summary>
+        /// The drawer of the main screen, inflated with it: it navigates through that activity's
+        /// navigation manager, which must exist before the drawer is inflated.
+        /// </summary>
+        public NavigationDrawerView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            _parentActivity = (BaseCareTouchActivity)context;
+            _navigationMgr = _parentActivity.NavigationMgr;
+
+            var headerView = InflateHeaderView(Resource.Layout.layout_main_navigation_drawer_header);
+            _userStatusImageView = headerView.FindViewById<ImageView>(Resource.Id.statusImageView);
+            _displayNameTextView = headerView.FindViewById<TextView>(Resource.Id.userFullNameTextView);
+            _usernameTextView = headerView.FindViewById<TextView>(Resource.Id.nameTextView);
+            // The signed-in user's header leads to the user's status screen.
+            headerView.Click += (sender, args) =>
+            {
+                _navigationMgr.DisplayStatusScreen();
+                (Parent as DrawerLayout)?.CloseDrawers();
+            };
+
+            SetNavigationItemSelectedListener(this);
+            ViewModel = new NavigationDrawerViewModel();
+
+            // Each menu item's id is its screen's value, as OnNavigationItemSelected reads it.
+            foreach (var menuItemViewModel in ViewModel.MenuItems)
+            {
+                var menuItem = Menu.Add(0, (int)menuItemViewModel.ScreenType, 0, menuItemViewModel.MenuTitle);
+                menuItem.SetIcon(GetMenuIconResource(menuItemViewModel.ScreenType));
+                menuItemViewModel.WhenAnyValue(x => x.MenuTitle, x => x.UnreadItemsCount,
+                        (title, unreadCount) => string.IsNullOrEmpty(unreadCount) ? title : string.Format("{0} ({1})", title, unreadCount))
+                    .Subscribe(title => menuItem.SetTitle(title))
+                    .DisposeWith(ViewModel.Disposables);
+                menuItemViewModel.WhenAnyValue(x => x.IsVisible)
+                    .Subscribe(isVisible => menuItem.SetVisible(isVisible))
+                    .DisposeWith(ViewModel.Disposables);
+            }
+
+            this.OneWayBind(ViewModel, vm => vm.DisplayName, view => view._displayNameTextView.Text)
+                .DisposeWith(ViewModel.Disposables);
+            this.OneWayBind(ViewModel, vm => vm.Username, view => view._usernameTextView.Text)
+                .DisposeWith(ViewModel.Disposables);
+            this.WhenAnyValue(x => x.ViewModel.UserStatus)
+                .Subscribe(status => _userStatusImageView.SetImageResource(GetUserStatusIconResource(ToUserStatusIconType(status))))
+                .DisposeWith(ViewModel.Disposables);
+            this.WhenAnyValue(x => x.ViewModel.SelectedMenuItem)
+                .Subscribe(screen => SetCheckedItem((int)screen))
+                .DisposeWith(ViewModel.Disposables);
+
+            _parentActivity.NavigationDrawerStateChanged
+                .Subscribe(OnNavigationDrawerStateChanged)
+                .DisposeWith(ViewModel.Disposables);
+        }
+
+        private static UserStatusIconTypes ToUserStatusIconType(UserStatuses status)
+        {
+            return status switch
+            {
+                UserStatuses.Available => UserStatusIconTypes.Online,
+                UserStatuses.Busy => UserStatusIconTypes.Busy,
+                UserStatuses.Offline => UserStatusIconTypes.Away,
+                _ => UserStatusIconTypes.Offline
+            };
+        }
+
         /// <summary>
         /// Returns 0 for any screen without an icon, so such a menu item is shown with no icon
         /// rather than failing.

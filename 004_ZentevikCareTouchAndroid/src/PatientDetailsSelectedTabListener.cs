@@ -2,7 +2,6 @@ using Android.Content.Res;
 using Android.Widget;
 using AndroidX.ViewPager.Widget;
 using Google.Android.Material.Tabs;
-using Zentevik.CareTouch.Android.Resources;
 
 namespace Zentevik.CareTouch.Android
 {

@@ -14,23 +14,13 @@ using AndroidX.RecyclerView.Widget;
 using Android.Text;
 using Android.Widget;
 
-using Zentevik.Platform.Core.Extensions;
 
-using Zentevik.CareTouch.Android.Resources.Resx;
 
 using Zentevik.CareTouch.Business;
-using Zentevik.CareTouch.Business.Resources.Logging;
 using Zentevik.CareTouch.Business.Resources.Resx;
-using Zentevik.CareTouch.Business.Singleton;
-using Zentevik.CareTouch.Business.Service.Core;
-using Zentevik.CareTouch.Business.Service.Core.Communication;
-using Zentevik.CareTouch.Business.Service.Core.Device.Registration;
-using Zentevik.CareTouch.Business.Service.Core.Network;
-using Zentevik.CareTouch.Business.ViewModel.Attachments;
+using static Zentevik.CareTouch.Business.Singleton;
 
 using Zentevik.CareTouch.InfoObjects;
-using Zentevik.CareTouch.InfoObjects.InformationObjects;
-using Zentevik.CareTouch.InfoObjects.Resources;
 
 using CareEvent.EventCommunication.Client;
 using CareEvent.EventCommunication.Model;
@@ -163,7 +153,7 @@ namespace Zentevik.CareTouch.Android
             _progressDialog.Dismissed += OnMessageDialogDismissed;
 
             // Make temporary conversation
-            Guid conversationId = new Guid(Arguments.GetByteArray("ConversationFragment.ConversationIdKey"));
+            Guid conversationId = new Guid(Arguments.GetByteArray(ConversationFragment.ConversationIdKey));
 
             // The conversation may be temporary. OnSubmitClicked checks IsTemporary and
             // re-resolves the conversation by its user ids.

@@ -402,6 +402,9 @@ namespace Zentevik.CareTouch.Android {
 			// aapt resource value: 0x7f0800f1
 			public const int action_save = 2131230961;
 			
+			// aapt resource value: 0x7f08012a
+			public const int action_select_all = 2131231018;
+			
 			// aapt resource value: 0x7f080006
 			public const int action_search = 2131230726;
 			
@@ -678,6 +681,9 @@ namespace Zentevik.CareTouch.Android {
 			// aapt resource value: 0x7f080060
 			public const int disclaimerTextView = 2131230816;
 			
+			// aapt resource value: 0x7f08012b
+			public const int drawer_layout = 2131231019;
+			
 			// aapt resource value: 0x7f080061
 			public const int display_name_textview = 2131230817;
 			
@@ -797,6 +803,9 @@ namespace Zentevik.CareTouch.Android {
 			
 			// aapt resource value: 0x7f080087
 			public const int label = 2131230855;
+			
+			// aapt resource value: 0x7f08012c
+			public const int main_content_frame = 2131231020;
 			
 			// aapt resource value: 0x7f080088
 			public const int list_view = 2131230856;
@@ -923,6 +932,9 @@ namespace Zentevik.CareTouch.Android {
 			
 			// aapt resource value: 0x7f0800b2
 			public const int nameTextView = 2131230898;
+			
+			// aapt resource value: 0x7f08012d
+			public const int navigation_view = 2131231021;
 			
 			// aapt resource value: 0x7f0800b3
 			public const int navigate_to_bed_info_button = 2131230899;
@@ -2211,6 +2223,9 @@ namespace Zentevik.CareTouch.Android {
 			
 			// aapt resource value: 0x7f0c0003
 			public const int MenuConversationFragment = 2131492867;
+			
+			// aapt resource value: 0x7f0c000d
+			public const int MenuEventsActionMode = 2131492877;
 			
 			// aapt resource value: 0x7f0c0004
 			public const int MenuEventsFragment = 2131492868;

@@ -16,25 +16,12 @@ using AndroidX.Fragment.App;
 using AndroidX.Lifecycle;
 using AndroidX.RecyclerView.Widget;
 
-using CareEvent.EventCommunication.Client.Android;
 
-using Zentevik.Platform.Core.Extensions;
-using Zentevik.CareTouch.Android.Resources.Resx;
 
 using Zentevik.CareTouch.Business;
-using Zentevik.CareTouch.Business.Resources.Logging;
 using Zentevik.CareTouch.Business.Resources.Resx;
-using Zentevik.CareTouch.Business.Service.Core;
-using Zentevik.CareTouch.Business.Service.Core.Authentication;
-using Zentevik.CareTouch.Business.Service.Core.Device.Registration;
-using Zentevik.CareTouch.Business.Service.Core.Communication;
-using Zentevik.CareTouch.Business.Service.Core.Server.Serialization;
-using Zentevik.CareTouch.Business.Service.Core.Server.Transactions;
-using Zentevik.CareTouch.Business.Service.Core.Network;
 
 using Zentevik.CareTouch.InfoObjects;
-using Zentevik.CareTouch.InfoObjects.InformationObjects;
-using Zentevik.CareTouch.InfoObjects.Resources;
 
 using CareEvent.EventCommunication.Model;
 

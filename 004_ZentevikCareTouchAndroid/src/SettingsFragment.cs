@@ -115,7 +115,7 @@ namespace Zentevik.CareTouch.Android
         {
             // Starts the communication service in foreground mode for as long as the view exists.
             // OnDestroyView stops it, so the start and stop calls must stay paired.
-            _communicationService.StartService(runInBackground: false);
+            _communicationService.StartService(forceReconnect: false);
 
             // The snackbar is built once per view and reused. It is shown only when a phone write
             // fails with a certificate or authorization error.

@@ -59,9 +59,9 @@ namespace Zentevik.CareTouch.Android
         /// <returns></returns>
         private bool InitializeBitmaps()
         {
-            // Reallocation happens only when both dimensions differ from the previous ones; a
-            // change in only the width or only the height keeps the old bitmap and merely redraws.
-            if (Width != 0 && Height != 0 && _width != Width && _height != Height)
+            // Reallocation happens when either dimension differs from the previous ones, so the
+            // bitmap always has the view's size.
+            if (Width != 0 && Height != 0 && (_width != Width || _height != Height))
             {
                 _width = Width;
                 _height = Height;

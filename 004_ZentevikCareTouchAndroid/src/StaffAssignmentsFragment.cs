@@ -11,16 +11,15 @@ using AndroidX.RecyclerView.Widget;
 
 using DynamicData.Binding;
 
-using Zentevik.CareTouch.Android.Fragments;
 using Zentevik.CareTouch.Business;
 using Zentevik.CareTouch.Business.Resources.Resx;
 
 using ReactiveUI;
 
-using Platform = Android.Widget;
-
 namespace Zentevik.CareTouch.Android
 {
+    using Platform = global::Android.Widget;
+
     /// <summary>
     /// Screen for reviewing, clearing and saving staff assignments. The adapter and view model live
     /// for the whole fragment, while views and bindings live only from OnCreateView to

@@ -21,6 +21,9 @@ namespace Zentevik.CareTouch.Android
     /// </summary>
     public class UnitInfoFragment : CareTouchFragment
     {
+        public const string UnitLabelKey = "PatientLiveView.UnitLabel";
+        public const string InstitutionNameKey = "PatientLiveView.InstitutionNameKey";
+
         private readonly AuthenticationMgr _authMgr = AuthenticationMgr.Instance;
         private AssignmentsRecyclerViewAdapter _adapter;
         private LinearLayoutManager _layoutManager;
@@ -65,8 +68,8 @@ namespace Zentevik.CareTouch.Android
             _adapter = new AssignmentsRecyclerViewAdapter(this);
             // These argument keys must match the ones used by the screen that opens this fragment.
             // A missing key gives null here, not the empty default.
-            _institution = Arguments.GetString("PatientLiveView.InstitutionNameKey");
-            _unit = Arguments.GetString("PatientLiveView.UnitLabel");
+            _institution = Arguments.GetString(InstitutionNameKey);
+            _unit = Arguments.GetString(UnitLabelKey);
             _isInitialLoad = true;
         }
 

@@ -12,7 +12,6 @@ using AndroidX.AppCompat.App;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using Google.Android.Material.TextField;
-using MobileCaregiver.Android;
 using Newtonsoft.Json;
 using Zentevik.CareEvent.DeviceCommunication;
 using Zentevik.CareTouch.Android.Imprivata;
@@ -37,7 +36,6 @@ using ConnectionInfoType = Zentevik.CareTouch.InfoObjects.ConnectionInfoType;
 using System.Reactive.Disposables;
 using CareTouchCommunication = CareEvent.EventCommunication.Client;
 using CareTouchModel = CareEvent.EventCommunication.Model;
-using Zentevik.Platform.V2;
 using Android.Views.InputMethods;
 
 namespace Zentevik.CareTouch.Android

@@ -27,6 +27,7 @@ namespace Android
         public sealed class Id
         {
             public const int Content = 16908290;
+            public const int Home = 16908332;
         }
     }
 }
@@ -77,8 +78,10 @@ namespace AndroidX.AppCompat.App
 
         public AppCompatActivity(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
-        /// <summary>The bar set with SetSupportActionBar; null until then.</summary>
-        public ActionBar SupportActionBar => _supportActionBar;
+        /// <summary>
+        /// The bar of the app's theme (it has one), or the bar set with SetSupportActionBar.
+        /// </summary>
+        public ActionBar SupportActionBar => _supportActionBar ?? (_supportActionBar = new ActionBar());
 
         public AndroidX.AppCompat.Widget.Toolbar SupportToolbar { get; private set; }
 
@@ -725,9 +728,18 @@ namespace AndroidX.RecyclerView.Widget
 
         public void AttachToRecyclerView(RecyclerView recyclerView) => AttachedRecyclerView = recyclerView;
 
-        /// <summary>The host's drag of one item onto another's place.</summary>
-        public bool PerformMove(RecyclerView.ViewHolder viewHolder, RecyclerView.ViewHolder target) =>
-            _callback.OnMove(AttachedRecyclerView, viewHolder, target);
+        public const int ActionStateIdle = 0;
+        public const int ActionStateDrag = 2;
+
+        /// <summary>The host's drag of one item onto another's place: picked up, moved, let go.</summary>
+        public bool PerformMove(RecyclerView.ViewHolder viewHolder, RecyclerView.ViewHolder target)
+        {
+            _callback.OnSelectedChanged(viewHolder, ActionStateDrag);
+            bool moved = _callback.OnMove(AttachedRecyclerView, viewHolder, target);
+            _callback.OnSelectedChanged(null, ActionStateIdle);
+            _callback.ClearView(AttachedRecyclerView, viewHolder);
+            return moved;
+        }
 
         /// <summary>The host's swipe of an item off the list.</summary>
         public void PerformSwipe(RecyclerView.ViewHolder viewHolder, int direction) => _callback.OnSwiped(viewHolder, direction);
@@ -741,6 +753,10 @@ namespace AndroidX.RecyclerView.Widget
             public abstract bool OnMove(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, RecyclerView.ViewHolder target);
 
             public abstract void OnSwiped(RecyclerView.ViewHolder viewHolder, int direction);
+
+            public virtual void OnSelectedChanged(RecyclerView.ViewHolder viewHolder, int actionState) { }
+
+            public virtual void ClearView(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) { }
         }
 
         public abstract class SimpleCallback : Callback
@@ -934,19 +950,25 @@ namespace AndroidX.DrawerLayout.Widget
 
         public bool IsDrawerOpen(int gravity) => _isOpen;
 
+        public const int StateIdle = 0;
+        public const int StateSettling = 2;
+
+        /// <summary>The drawer moves (settling), is open, and rests (idle).</summary>
         public void OpenDrawer(int gravity)
         {
             if (_isOpen)
             {
                 return;
             }
-            _isOpen = true;
             var drawer = GetChildAt(ChildCount - 1);
+            NotifyStateChanged(StateSettling);
+            _isOpen = true;
             foreach (var listener in _listeners.ToArray())
             {
                 listener.OnDrawerOpened(drawer);
             }
             DrawerOpened?.Invoke(this, new DrawerOpenedEventArgs(drawer));
+            NotifyStateChanged(StateIdle);
         }
 
         public void CloseDrawers()
@@ -955,13 +977,23 @@ namespace AndroidX.DrawerLayout.Widget
             {
                 return;
             }
-            _isOpen = false;
             var drawer = GetChildAt(ChildCount - 1);
+            NotifyStateChanged(StateSettling);
+            _isOpen = false;
             foreach (var listener in _listeners.ToArray())
             {
                 listener.OnDrawerClosed(drawer);
             }
             DrawerClosed?.Invoke(this, new DrawerClosedEventArgs(drawer));
+            NotifyStateChanged(StateIdle);
+        }
+
+        private void NotifyStateChanged(int newState)
+        {
+            foreach (var listener in _listeners.ToArray())
+            {
+                listener.OnDrawerStateChanged(newState);
+            }
         }
 
         public interface IDrawerListener : IJavaObject
@@ -1322,6 +1354,9 @@ namespace AndroidX.Core.App
             public Builder SetContentTitle(string title) => Set(() => _notification.Title = title);
 
             public Builder SetContentText(string text) => Set(() => _notification.Text = text);
+
+            /// <summary>The text announced when the notification is posted; nothing shows it on the host.</summary>
+            public Builder SetTicker(string tickerText) => this;
 
             public Builder SetContentIntent(PendingIntent intent) => Set(() => _notification.ContentIntent = intent);
 

@@ -158,6 +158,16 @@ namespace Android.App
 
         public bool IsResumed { get; private set; }
 
+        /// <summary>Shown over the lock screen.</summary>
+        public bool IsShownWhenLocked { get; private set; }
+
+        /// <summary>Turns the screen on when it comes to the front.</summary>
+        public bool TurnsScreenOn { get; private set; }
+
+        public void SetShowWhenLocked(bool showWhenLocked) => IsShownWhenLocked = showWhenLocked;
+
+        public void SetTurnScreenOn(bool turnScreenOn) => TurnsScreenOn = turnScreenOn;
+
         /// <summary>Set by the host each time the options menu is shown; null before.</summary>
         public IMenu OptionsMenu { get; private set; }
 

@@ -157,6 +157,7 @@ namespace Android.Content
     /// <summary>An action or a component, with data, flags and extras.</summary>
     public class Intent : Java.Lang.Object
     {
+        public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string ActionCall = "android.intent.action.CALL";
         public const string ActionView = "android.intent.action.VIEW";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
@@ -472,6 +473,11 @@ namespace Android.Content
                 }
                 foreach (var change in changes)
                 {
+                    // As on the device, a key is reported only when its value changes.
+                    if (_values.TryGetValue(change.Key, out var old) ? Equals(old, change.Value) : change.Value == null)
+                    {
+                        continue;
+                    }
                     if (change.Value == null)
                     {
                         _values.Remove(change.Key);
@@ -565,7 +571,39 @@ namespace Android.Content
 
     public sealed class ContentResolver : Java.Lang.Object
     {
+        private readonly List<KeyValuePair<string, Android.Database.ContentObserver>> _observers = new List<KeyValuePair<string, Android.Database.ContentObserver>>();
+
         internal static ContentResolver Instance { get; } = new ContentResolver();
+
+        public void RegisterContentObserver(Android.Net.Uri uri, bool notifyForDescendants, Android.Database.ContentObserver observer)
+        {
+            lock (_observers)
+            {
+                _observers.Add(new KeyValuePair<string, Android.Database.ContentObserver>(uri.ToString(), observer));
+            }
+        }
+
+        public void UnregisterContentObserver(Android.Database.ContentObserver observer)
+        {
+            lock (_observers)
+            {
+                _observers.RemoveAll(pair => pair.Value == observer);
+            }
+        }
+
+        /// <summary>Tells the observers of that content, or of content under it, that it changed.</summary>
+        public void NotifyChange(Android.Net.Uri uri, Android.Database.ContentObserver observer)
+        {
+            List<Android.Database.ContentObserver> matching;
+            lock (_observers)
+            {
+                matching = _observers.Where(pair => uri.ToString().StartsWith(pair.Key, StringComparison.Ordinal)).Select(pair => pair.Value).ToList();
+            }
+            foreach (var contentObserver in matching)
+            {
+                contentObserver.DispatchChange(contentObserver == observer);
+            }
+        }
     }
 
     public sealed class RestrictionsManager : Java.Lang.Object

@@ -247,6 +247,9 @@ namespace Android.Net
     /// <summary>The host's network, seen as one Wi-Fi network that is always connected.</summary>
     public class ConnectivityManager : Java.Lang.Object
     {
+        /// <summary>The broadcast sent when the device's network connection changes.</summary>
+        public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
+
         private static readonly Network _network = new Network();
 
         public Network ActiveNetwork => _network;
@@ -501,6 +504,8 @@ namespace Android.Media
             {
                 _volumes[streamType] = Math.Max(0, Math.Min(7, index));
             }
+            // A volume is a system setting: its observers hear of the change.
+            ContentResolver.Instance.NotifyChange(Android.Provider.Settings.System.ContentUri, null);
         }
     }
 
@@ -604,6 +609,12 @@ namespace Android.Provider
 
         public static bool CanDrawOverlays(Context context) => true;
 
+        public static class System
+        {
+            /// <summary>The device's system settings, the stream volumes among them.</summary>
+            public static Android.Net.Uri ContentUri { get; } = Android.Net.Uri.Parse("content://settings/system");
+        }
+
         public static class Secure
         {
             public const string AndroidId = "android_id";
@@ -615,8 +626,8 @@ namespace Android.Provider
                 {
                     return null;
                 }
-                var id = new System.Text.StringBuilder();
-                foreach (var b in System.Text.Encoding.UTF8.GetBytes(Environment.MachineName))
+                var id = new global::System.Text.StringBuilder();
+                foreach (var b in global::System.Text.Encoding.UTF8.GetBytes(Environment.MachineName))
                 {
                     id.Append(b.ToString("x2"));
                 }
@@ -637,6 +648,8 @@ namespace Android.Webkit
         public string Url { get; private set; }
 
         public void LoadUrl(string url) => Url = url;
+
+        public virtual void ClearCache(bool includeDiskFiles) { }
     }
 }
 

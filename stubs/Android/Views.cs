@@ -95,7 +95,7 @@ namespace Android.Views
             set => SetAndRaise(ref _visibility, value);
         }
 
-        public bool Enabled
+        public virtual bool Enabled
         {
             get => _enabled;
             set => SetAndRaise(ref _enabled, value);
@@ -572,6 +572,7 @@ namespace Android.Views
 
         IMenuItem SetIcon(Drawable icon);
 
+        IMenuItem SetActionView(View view);
 
     }
 
@@ -632,6 +633,7 @@ namespace Android.Views
 
             public IMenuItem SetIcon(Drawable icon) => Change(() => IconResourceId = icon?.ResourceId ?? 0);
 
+            public IMenuItem SetActionView(View view) => Change(() => ActionView = view);
 
         }
     }

@@ -944,6 +944,28 @@ namespace Android.Database
 
         public virtual void OnChanged() => _changed?.Invoke();
     }
+
+    /// <summary>Hears of changes to content it is registered for; the change is posted to its handler.</summary>
+    public class ContentObserver : Java.Lang.Object
+    {
+        private readonly Android.OS.Handler _handler;
+
+        public ContentObserver(Android.OS.Handler handler) { _handler = handler; }
+
+        public virtual void OnChange(bool selfChange) { }
+
+        internal void DispatchChange(bool selfChange)
+        {
+            if (_handler != null)
+            {
+                _handler.Post(() => OnChange(selfChange));
+            }
+            else
+            {
+                OnChange(selfChange);
+            }
+        }
+    }
 }
 
 namespace Android.Views
