@@ -91,8 +91,8 @@ namespace Zentevik.CareTouch.Business
                 .ToCollection()
                 .Select(GetFilterFunc);
 
-            // An empty order list is skipped, so items stay unsorted until the first server config
-            // or patient settings arrive.
+            // An empty order list is skipped, so items stay unsorted (the starting comparer finds
+            // them all equal) until the first server config or patient settings arrive.
             var sortConfiguration = this
                 .WhenAnyValue(x => x.FinalSortOrderList)
                 .Where(x => x.Count != 0)
@@ -105,7 +105,7 @@ namespace Zentevik.CareTouch.Business
                 .Transform(physioId => new SinglePhysioWaveItemViewModel(subscriptionInfo, physioId, IsDragDropMode, physioId == SelectedPhysioId, this, factory))
                 .DisposeMany()
                 .Filter(filteredPhysioIds)
-                .Sort(sortConfiguration)
+                .Sort(GetSortComparer(new uint[0]), comparerChanged: sortConfiguration)
                 .ObserveOn(_mainScheduler)
                 .Bind(out _displayedWavesViewCollection)
                 .Subscribe()

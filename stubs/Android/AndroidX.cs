@@ -460,9 +460,19 @@ namespace AndroidX.RecyclerView.Widget
             });
         }
 
-        /// <summary>Lays the items out now: one bound holder per adapter position, in order.</summary>
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            RequestItemsLayout();
+        }
+
+        /// <summary>Lays the items out now: one bound holder per adapter position, in order; a list out of the view tree is not laid out.</summary>
         public void LayoutItems()
         {
+            if (!IsAttachedToWindow)
+            {
+                return;
+            }
             RecycleAll();
             if (_adapter == null || CurrentLayoutManager == null)
             {

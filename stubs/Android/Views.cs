@@ -268,9 +268,26 @@ namespace Android.Views
 
         protected virtual void OnDetachedFromWindow() { }
 
-        internal void DispatchAttachedToWindow() => OnAttachedToWindow();
+        /// <summary>In a view tree: set when added to a parent, cleared when it or a parent is removed.</summary>
+        public bool IsAttachedToWindow { get; private set; }
 
-        internal void DispatchDetachedFromWindow() => OnDetachedFromWindow();
+        internal virtual void DispatchAttachedToWindow()
+        {
+            if (!IsAttachedToWindow)
+            {
+                IsAttachedToWindow = true;
+                OnAttachedToWindow();
+            }
+        }
+
+        internal virtual void DispatchDetachedFromWindow()
+        {
+            if (IsAttachedToWindow)
+            {
+                IsAttachedToWindow = false;
+                OnDetachedFromWindow();
+            }
+        }
 
         public bool Post(Action action)
         {
@@ -387,6 +404,19 @@ namespace Android.Views
         public int ChildCount => _children.Count;
 
         public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
+
+        /// <summary>Attaching or detaching a view does the same to the views in it.</summary>
+        internal override void DispatchAttachedToWindow()
+        {
+            base.DispatchAttachedToWindow();
+            new List<View>(_children).ForEach(child => child.DispatchAttachedToWindow());
+        }
+
+        internal override void DispatchDetachedFromWindow()
+        {
+            base.DispatchDetachedFromWindow();
+            new List<View>(_children).ForEach(child => child.DispatchDetachedFromWindow());
+        }
 
         public virtual void AddView(View child) => AddView(child, -1);
 

@@ -206,18 +206,24 @@ namespace AndroidHost
                 _states[shown] = State.Resumed;
             }
 
-            foreach (var other in _task.Where(a => a != shown).Reverse().ToList())
+            // The activities below stop once the new one is shown and the work it queued (services it
+            // started, ...) is done, as on Android, where they stop when the new activity is idle.
+            var below = _task.Where(a => a != shown).Reverse().ToList();
+            PlatformHost.Post(() =>
             {
-                // ClearTask empties the task; an activity with NoHistory goes once another covers it.
-                if (clearTask || (other == previous && other.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true))
+                foreach (var other in below.Where(a => _task.Contains(a) && a != Top))
                 {
-                    Destroy(other);
+                    // ClearTask empties the task; an activity with NoHistory goes once another covers it.
+                    if (clearTask || (other == previous && other.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true))
+                    {
+                        Destroy(other);
+                    }
+                    else
+                    {
+                        Stop(other);
+                    }
                 }
-                else
-                {
-                    Stop(other);
-                }
-            }
+            });
         }
 
         private void Finish(Activity activity)
@@ -241,7 +247,8 @@ namespace AndroidHost
             {
                 Resume(Top);
             }
-            Destroy(activity);
+            // Destroyed after the work queued so far, as the activities below a new one are stopped.
+            PlatformHost.Post(() => Destroy(activity));
         }
 
         private void Recreate(Activity activity)

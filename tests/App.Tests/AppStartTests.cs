@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using CareEventServer;
 using Xunit;
 
 namespace App.Tests
@@ -73,6 +74,36 @@ namespace App.Tests
             Assert.Contains("-- start: ConfigurationActivity", output);
             Assert.Contains("seen \"screen: CareTouchMainActivity\"", output);
             Assert.Contains("NavigationDrawerView", output.Substring(output.LastIndexOf("screen: CareTouchMainActivity")));
+        }
+
+        [Fact]
+        public void LoginAgainstTheEventServerShowsItsEventOnTheMainScreen()
+        {
+            using (var server = new EventServer(ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data.json")), Program.DefaultKey))
+            {
+                server.Start("127.0.0.1", 0);
+                // Raised before the login: the server hands it to casey, assigned to ICU-1, on login.
+                server.RaiseEvent("ICU-1, High, Tachy 162>140");
+
+                var output = RunHost(string.Join("\n",
+                    "wait screen: UserLoginActivity",
+                    "menu loginMenu_config",
+                    "tap OK",
+                    "wait screen: ConfigurationActivity",
+                    "type hostname_edit_text 127.0.0.1",
+                    "type port_edit_text " + server.Port,
+                    "tap connect_button",
+                    "wait screen: UserLoginActivity",
+                    "type usernameEditText casey",
+                    "type passwordEditText casey123",
+                    "tap loginButton",
+                    "wait screen: CareTouchMainActivity",
+                    "wait Tachy 162>140",
+                    "quit") + "\n");
+
+                Assert.Contains("seen \"screen: CareTouchMainActivity\"", output);
+                Assert.Contains("seen \"Tachy 162>140\"", output);
+            }
         }
 
         [Fact]

@@ -257,6 +257,11 @@ namespace Zentevik.CareTouch.Business
 
                 var users = ReadUsers(cmd, userIds);
                 chatDetails.UsersInConversation = userIds.ToDictionary(x => x, x => users.TryGetValue(x, out var user) ? user : new EventUser { Id = x });
+                // Each recipient has status times (none yet: 0), which the open conversation moves on as updates come.
+                foreach (var recipientId in chatDetails.RecipientUserIds.Where(x => !chatDetails.UsersToStatusTimesDictionary.ContainsKey(x)))
+                {
+                    chatDetails.UsersToStatusTimesDictionary[recipientId] = new UserMessageStatusTimes();
+                }
                 return chatDetails;
             }
         }
