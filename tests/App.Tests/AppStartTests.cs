@@ -13,7 +13,7 @@ namespace App.Tests
     public class AppStartTests
     {
         /// <summary>Runs the host over a fresh data folder with these commands; its output.</summary>
-        private static string RunHost(string commands)
+        internal static string RunHost(string commands)
         {
             var data = Path.Combine(Path.GetTempPath(), "caretouch-app-tests-" + Guid.NewGuid().ToString("N"));
             var start = new ProcessStartInfo("dotnet")
