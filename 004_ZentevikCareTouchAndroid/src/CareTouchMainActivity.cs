@@ -164,6 +164,14 @@ namespace Zentevik.CareTouch.Android
                     NavigationMgr.DisplayLabResultsScreen();
                     break;
 
+                case ApplicationScreens.History:
+                    NavigationMgr.DisplayHistoryScreen();
+                    break;
+
+                case ApplicationScreens.Census:
+                    NavigationMgr.DisplayCensusScreen();
+                    break;
+
                 case ApplicationScreens.Bedside:
                     NavigationMgr.DisplayAssignmentsScreen();
                     break;

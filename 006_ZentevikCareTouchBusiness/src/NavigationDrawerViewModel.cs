@@ -56,8 +56,11 @@ namespace Zentevik.CareTouch.Business
             MenuItems = new List<NavigationMenuItemViewModel>
             {
                 _alertsMenuItem,
+                CreateMenuItem(ApplicationScreens.History, AppResx.EventsScreenTitleHistory),
+                CreateMenuItem(ApplicationScreens.LabsDisplay, AppResx.EventsScreenTitleLabs),
                 messagesMenuItem,
                 CreateMenuItem(ApplicationScreens.Bedside, AppResx.MyAssignmentsFragmentTitle),
+                CreateMenuItem(ApplicationScreens.Census, AppResx.CensusScreenTitle),
                 CreateMenuItem(ApplicationScreens.Settings, AppResx.SettingsScreenTitle)
             };
 

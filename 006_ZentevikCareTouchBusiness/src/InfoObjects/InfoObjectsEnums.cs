@@ -291,7 +291,9 @@ namespace Zentevik.CareTouch.InfoObjects
         WeSee = 6,
         Settings = 7,
         About = 8,
-        TestTools = 9
+        TestTools = 9,
+        History = 10,
+        Census = 11
     }
 
     public enum ExpandableIndicatorIconTypes
