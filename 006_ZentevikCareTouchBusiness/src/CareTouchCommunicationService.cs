@@ -1344,7 +1344,8 @@ namespace Zentevik.CareTouch.Business
                 case EventMessages.SettingsResponse:
                     EventSettingsResponse settingsResponse = args.Object as EventSettingsResponse;
                     // Only the reply to the initial settings request replaces the active settings.
-                    // The patient monitoring setting is taken from any settings response.
+                    // The patient monitoring setting and the confirmed phone number are taken from any
+                    // settings response.
                     if (StringHelper.IsEqual(settingsResponse.RequestId, "GlobalSettingsRequest"))
                     {
                         _currentSettings = settingsResponse;
@@ -1355,6 +1356,10 @@ namespace Zentevik.CareTouch.Business
                     if (settingsResponse.DeviceSettings.TryGetValue(DeviceSettings.PatientMonitoring, out var patientMonitoringSetting))
                     {
 						_provider.StoreAppSetting(ApplicationSettingType.PatientMonitoring, patientMonitoringSetting);
+                    }
+                    if (settingsResponse.DeviceSettings.TryGetValue(DeviceSettings.Phone_Number, out var phoneNumber))
+                    {
+                        _provider.StoreAppSetting(ApplicationSettingType.PhoneNumber, phoneNumber);
                     }
 					_settingsResponseReceived.OnNext(settingsResponse);
                     break;

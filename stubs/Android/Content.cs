@@ -468,7 +468,8 @@ namespace Android.Content
             {
                 if (clear)
                 {
-                    changedKeys.AddRange(_values.Keys);
+                    // As on the device (Android 11 on), a clear is reported once with a null key, not per key.
+                    changedKeys.Add(null);
                     _values.Clear();
                 }
                 foreach (var change in changes)
