@@ -746,10 +746,10 @@ namespace Zentevik.CareTouch.Business
                         currentMessage.SequenceId = _provider.GetNextSequenceId();
                     }
                     _provider.StoreChatMessage(ref currentMessage, _authMgr.UserId);
-                    if (currentMessage.ContentType == MessageContentTypes.Event)
+                    if (currentMessage.ContentType == MessageContentTypes.Event || currentMessage.ContentType == MessageContentTypes.ProviderNote)
                     {
-                        // Event attachments are Base64 serialized events. They are stored with the
-                        // receipt time as event time.
+                        // Event attachments and provider notes are Base64 serialized events. They are
+                        // stored with the receipt time as event time.
                         var messageObj = Singleton.Parser.GetEventObject(Convert.FromBase64String(currentMessage.Content), out var ex) as EventInfo;
                         if (messageObj != null)
                         {
@@ -782,7 +782,7 @@ namespace Zentevik.CareTouch.Business
             {
                 chatMessage.SequenceId = _provider.GetNextSequenceId();
             }
-            if (chatMessage.ContentType == MessageContentTypes.Event)
+            if (chatMessage.ContentType == MessageContentTypes.Event || chatMessage.ContentType == MessageContentTypes.ProviderNote)
             {
                 var messageObj = Singleton.Parser.GetEventObject(Convert.FromBase64String(chatMessage.Content), out var ex) as EventInfo;
                 if (messageObj != null)
