@@ -69,15 +69,28 @@ namespace CareEventServer
         }
 
         /// <summary>
-        /// Raises an event from a line "bed, severity, text" (standard input): it goes to the users
-        /// holding a role on that bed.
+        /// Raises an event from a line "bed, severity, text[, priority[, kind]]" (standard input): it goes
+        /// to the users holding a role on that bed. Priority 1 and kind Urgent when left out; the text may
+        /// hold commas.
         /// </summary>
         public string RaiseEvent(string line)
         {
-            var parts = line.Split(new[] { ',' }, 3);
-            if (parts.Length < 3 || !Enum.TryParse(parts[1].Trim(), true, out EventSeverities severity))
+            var parts = line.Split(',').ToList();
+            if (parts.Count < 3 || !Enum.TryParse(parts[1].Trim(), true, out EventSeverities severity))
             {
-                return "expected: bed, severity, text (severity: Low, Medium, High, Critical, ... or a number)";
+                return "expected: bed, severity, text[, priority[, kind]] (severity: Low, Medium, High, Critical, ... or a number; kind: Urgent, Lab, ...)";
+            }
+            var kind = EventKinds.Urgent;
+            if (parts.Count > 4 && int.TryParse(parts[parts.Count - 2], out _) && Enum.TryParse(parts[parts.Count - 1].Trim(), true, out EventKinds typedKind))
+            {
+                kind = typedKind;
+                parts.RemoveAt(parts.Count - 1);
+            }
+            var priority = 1;
+            if (parts.Count > 3 && int.TryParse(parts[parts.Count - 1], out var typedPriority))
+            {
+                priority = typedPriority;
+                parts.RemoveAt(parts.Count - 1);
             }
             lock (_lock)
             {
@@ -86,7 +99,7 @@ namespace CareEventServer
                 {
                     return $"no bed {parts[0].Trim()}";
                 }
-                var e = AddEvent(institution, unit, bed, severity, EventKinds.Urgent, parts[2].Trim(), string.Empty, 1);
+                var e = AddEvent(institution, unit, bed, severity, kind, string.Join(",", parts.Skip(2)).Trim(), string.Empty, priority);
                 return $"event {e.EventId} on {bed.Label} sent to {_eventSentTo[e.EventId].Count} connected user(s)";
             }
         }
@@ -482,6 +495,14 @@ namespace CareEventServer
                 Send(c, response);
                 return;
             }
+            if (user.PasswordChangeRequired)
+            {
+                response.UserDisplayName = user.DisplayName;
+                response.Result.Result = EventResults.ChangeRequired;
+                response.Result.ResultSubject = "A new password differs from the original.";
+                Send(c, response);
+                return;
+            }
             if (c.User != null && _online.TryGetValue(c.User.Id, out var previous) && previous == c)
             {
                 _online.Remove(c.User.Id);
@@ -528,6 +549,7 @@ namespace CareEventServer
             else
             {
                 _passwordHashes[user.Id] = _hasher.Hash(request.NewPassword);
+                user.PasswordChangeRequired = false;
             }
             Send(c, response);
         }

@@ -5,7 +5,8 @@
 //   --port / CARETOUCH_EVENT_PORT   port, default 5280
 //   --key  / CARETOUCH_EVENT_KEY    the EventInfoParser key shared with the app, default the app's
 //   --data                          data file, default data.json beside the program
-// Each line typed on standard input raises an event: "bed, severity, text", e.g. "ICU-1, High, Tachy 162>140".
+// Each line typed on standard input raises an event: "bed, severity, text[, priority[, kind]]", e.g.
+// "ICU-1, High, Tachy 162>140" (priority 1, kind Urgent) or "ICU-2, Low, Potassium 5.9, 1, Lab".
 using System;
 using System.IO;
 using System.Threading;
@@ -43,7 +44,7 @@ namespace CareEventServer
             {
                 server.Start(host, int.Parse(port));
                 Console.WriteLine($"CareEvent server stand-in on {host}:{server.Port} (plain text), data {dataPath}");
-                Console.WriteLine("Type \"bed, severity, text\" to raise an event.");
+                Console.WriteLine("Type \"bed, severity, text[, priority[, kind]]\" to raise an event.");
                 string line;
                 while ((line = Console.ReadLine()) != null)
                 {
