@@ -361,6 +361,7 @@ namespace AndroidX.Fragment.App
         private readonly List<Fragment> _active = new List<Fragment>();
         private readonly List<FragmentTransaction> _backStack = new List<FragmentTransaction>();
         private readonly List<Action> _pending = new List<Action>();
+        private readonly HashSet<Fragment> _queuedAdds = new HashSet<Fragment>();
         private int _state;
         private int _nextId;
         private bool _isExecuting;
@@ -410,6 +411,10 @@ namespace AndroidX.Fragment.App
 
         internal int Enqueue(FragmentTransaction transaction)
         {
+            lock (_pending)
+            {
+                _queuedAdds.UnionWith(transaction.Ops.Where(op => op.Kind == FragmentTransaction.OpKind.Add).Select(op => op.Fragment));
+            }
             if (transaction.IsAddedToBackStack)
             {
                 transaction.Id = _nextId++;
@@ -465,6 +470,15 @@ namespace AndroidX.Fragment.App
             return didWork;
         }
 
+        /// <summary>A removal that comes while the fragment's add is queued cancels the add, as reordered transactions do.</summary>
+        internal bool CancelQueuedAdd(Fragment fragment)
+        {
+            lock (_pending)
+            {
+                return _queuedAdds.Remove(fragment);
+            }
+        }
+
         public void PopBackStack() => Schedule(() => Pop(null, 0));
 
         public void PopBackStack(string name, int flags) => Schedule(() => Pop(name, flags));
@@ -488,6 +502,10 @@ namespace AndroidX.Fragment.App
                 switch (op.Kind)
                 {
                     case FragmentTransaction.OpKind.Add:
+                        if (!CancelQueuedAdd(op.Fragment))
+                        {
+                            break;
+                        }
                         op.Fragment.ContainerId = op.ContainerId;
                         if (op.Tag != null)
                         {
@@ -779,6 +797,7 @@ namespace AndroidX.Fragment.App
 
         private bool _isDismissed = true;
         private bool _isViewDestroyed;
+        private FragmentManager _shownOn;
 
         public DialogFragment() { }
 
@@ -797,6 +816,7 @@ namespace AndroidX.Fragment.App
         public virtual void Show(FragmentManager manager, string tag)
         {
             _isDismissed = false;
+            _shownOn = manager;
             manager.BeginTransaction().Add(this, tag).Commit();
         }
 
@@ -815,6 +835,11 @@ namespace AndroidX.Fragment.App
             if (Manager != null && IsAdded)
             {
                 Manager.BeginTransaction().Remove(this).Commit();
+            }
+            else
+            {
+                // Dismissed before the add ran: the add is dropped and the dialog never shows.
+                _shownOn?.CancelQueuedAdd(this);
             }
         }
 

@@ -1,5 +1,6 @@
 // Stands in for the Android platform: Android.Graphics and Android.Graphics.Drawables. Bitmaps hold
-// real pixel memory (the app renders into it); canvases and drawables draw nothing.
+// real pixel memory (the app renders into it); a canvas over a bitmap clears it and draws bitmaps on
+// it; drawables draw nothing.
 using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
@@ -178,6 +179,15 @@ namespace Android.Graphics
 
         public IntPtr LockPixels() => _pixels;
 
+        internal byte[] ReadPixels()
+        {
+            var pixels = new byte[Width * Height * 4];
+            Marshal.Copy(_pixels, pixels, 0, pixels.Length);
+            return pixels;
+        }
+
+        internal void WritePixels(byte[] pixels) => Marshal.Copy(pixels, 0, _pixels, pixels.Length);
+
         public void UnlockPixels() { }
 
         public void Recycle()
@@ -208,26 +218,54 @@ namespace Android.Graphics
         }
     }
 
+    /// <summary>Draws on its bitmap, whose pixels are premultiplied RGBA (as the app's renderers write them).</summary>
     public class Canvas : Java.Lang.Object
     {
         public Canvas() { }
 
         public Canvas(Bitmap bitmap)
         {
+            Target = bitmap;
             Width = bitmap.Width;
             Height = bitmap.Height;
         }
+
+        internal Bitmap Target { get; }
 
         public int Width { get; }
 
         public int Height { get; }
 
-        public void DrawColor(Color color, PorterDuff.Mode mode) { }
+        /// <summary>Clear (the one mode there is) makes every pixel transparent.</summary>
+        public void DrawColor(Color color, PorterDuff.Mode mode) => Target?.WritePixels(new byte[Width * Height * 4]);
 
-        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
+        /// <summary>Draws the bitmap over the canvas's pixels (source over).</summary>
+        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint)
+        {
+            if (Target == null)
+            {
+                return;
+            }
+            var source = bitmap.ReadPixels();
+            var pixels = Target.ReadPixels();
+            int x0 = (int)left, y0 = (int)top;
+            for (int y = Math.Max(0, y0); y < Math.Min(Height, y0 + bitmap.Height); y++)
+            {
+                for (int x = Math.Max(0, x0); x < Math.Min(Width, x0 + bitmap.Width); x++)
+                {
+                    int s = ((y - y0) * bitmap.Width + x - x0) * 4, d = (y * Width + x) * 4;
+                    int keep = 255 - source[s + 3];
+                    for (int c = 0; c < 4; c++)
+                    {
+                        pixels[d + c] = (byte)(source[s + c] + pixels[d + c] * keep / 255);
+                    }
+                }
+            }
+            Target.WritePixels(pixels);
+        }
     }
 
-    /// <summary>The texture behind a TextureView; the host has none, so it is never handed out.</summary>
+    /// <summary>The texture behind a TextureView, handed out when its surface becomes available.</summary>
     public class SurfaceTexture : Java.Lang.Object
     {
     }

@@ -311,12 +311,18 @@ namespace Android.Views
             Top = top;
             MeasuredWidth = right - left;
             MeasuredHeight = bottom - top;
+            if (MeasuredWidth != oldRight - oldLeft || MeasuredHeight != oldBottom - oldTop)
+            {
+                OnSizeChanged(MeasuredWidth, MeasuredHeight, oldRight - oldLeft, oldBottom - oldTop);
+            }
             foreach (var listener in _layoutChangeListeners.ToArray())
             {
                 listener.OnLayoutChange(this, left, top, right, bottom, oldLeft, oldTop, oldRight, oldBottom);
             }
             LayoutChange?.Invoke(this, new LayoutChangeEventArgs(left, top, right, bottom, oldLeft, oldTop, oldRight, oldBottom));
         }
+
+        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
 
         public void RemoveOnLayoutChangeListener(IOnLayoutChangeListener listener) => _layoutChangeListeners.Remove(listener);
 

@@ -152,14 +152,16 @@ namespace Android.Widget
 
         public virtual void Toggle() => Checked = !Checked;
 
-        /// <summary>A tap toggles the state, then the click listeners run.</summary>
+        /// <summary>A tap toggles the state, then the click listeners run; the toggle takes the tap.</summary>
         public override bool PerformClick()
         {
-            if (Enabled)
+            if (!Enabled)
             {
-                Toggle();
+                return false;
             }
-            return base.PerformClick();
+            Toggle();
+            base.PerformClick();
+            return true;
         }
 
         public class CheckedChangeEventArgs : EventArgs
@@ -413,6 +415,10 @@ namespace Android.Widget
 
         long GetChildId(int groupPosition, int childPosition);
 
+        long GetCombinedGroupId(long groupId);
+
+        long GetCombinedChildId(long groupId, long childId);
+
         void RegisterDataSetObserver(Android.Database.DataSetObserver observer);
     }
 
@@ -519,6 +525,8 @@ namespace Android.Widget
                 ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(position), position, ItemAdapter.GetItemId(position)));
             }
         }
+
+        public virtual long GetItemIdAtPosition(int position) => ItemAdapter?.GetItemId(position) ?? position;
 
         /// <summary>The host's tap on the item at that position.</summary>
         public virtual bool PerformItemClick(View view, int position, long id)
@@ -678,6 +686,19 @@ namespace Android.Widget
             _rows.Add(new KeyValuePair<int, int>(group, child));
         }
 
+        /// <summary>A row's id as item listeners get it: the adapter's combined group or child id.</summary>
+        public override long GetItemIdAtPosition(int position)
+        {
+            if (_expandableAdapter == null)
+            {
+                return base.GetItemIdAtPosition(position);
+            }
+            var row = _rows[position];
+            long groupId = _expandableAdapter.GetGroupId(row.Key);
+            return row.Value < 0 ? _expandableAdapter.GetCombinedGroupId(groupId)
+                : _expandableAdapter.GetCombinedChildId(groupId, _expandableAdapter.GetChildId(row.Key, row.Value));
+        }
+
         /// <summary>A tap on a row: a group row raises GroupClick or toggles the group, a child row raises ChildClick.</summary>
         public override bool PerformItemClick(View view, int position, long id)
         {
@@ -767,6 +788,13 @@ namespace Android.Widget
         }
 
         public void SetSelection(int position, bool animate) => SetSelection(position);
+
+        /// <summary>A tap on an item of the spinner's drop-down selects it.</summary>
+        public override bool PerformItemClick(View view, int position, long id)
+        {
+            SetSelection(position);
+            return true;
+        }
     }
 
     public enum ToastLength
@@ -970,9 +998,17 @@ namespace Android.Database
 
 namespace Android.Views
 {
-    /// <summary>A view drawn on a texture; the host gives it none, so its surface never becomes available.</summary>
+    /// <summary>
+    /// A view drawn on a texture. Its surface becomes available once it is attached and has a size (on
+    /// Android, at its first draw); a locked canvas draws into a new frame of the view's size, and posting
+    /// it makes it the frame that Bitmap copies.
+    /// </summary>
     public class TextureView : View
     {
+        private readonly object _frameLock = new object();
+        private SurfaceTexture _surface;
+        private Bitmap _posted;
+
         public TextureView(Context context) : base(context) { }
 
         public TextureView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -981,13 +1017,85 @@ namespace Android.Views
 
         public ISurfaceTextureListener SurfaceTextureListener { get; set; }
 
-        public bool IsAvailable => false;
+        public bool IsAvailable => _surface != null;
+
+        /// <summary>A copy of the last posted frame (blank before the first), or null without a surface.</summary>
+        public Bitmap Bitmap
+        {
+            get
+            {
+                lock (_frameLock)
+                {
+                    return _surface == null ? null : _posted == null ? Bitmap.CreateBitmap(Width, Height, Bitmap.Config.Argb8888)
+                        : Bitmap.CreateBitmap(_posted, 0, 0, _posted.Width, _posted.Height);
+                }
+            }
+        }
 
         public void SetOpaque(bool opaque) { }
 
-        public Canvas LockCanvas() => null;
+        public Canvas LockCanvas()
+        {
+            lock (_frameLock)
+            {
+                return _surface == null ? null : new Canvas(Bitmap.CreateBitmap(Width, Height, Bitmap.Config.Argb8888));
+            }
+        }
 
-        public void UnlockCanvasAndPost(Canvas canvas) { }
+        public void UnlockCanvasAndPost(Canvas canvas)
+        {
+            if (canvas?.Target == null)
+            {
+                return;
+            }
+            Bitmap old;
+            lock (_frameLock)
+            {
+                old = _posted;
+                _posted = canvas.Target;
+            }
+            old?.Recycle();
+        }
+
+        private void MakeAvailable()
+        {
+            if (_surface == null && IsAttachedToWindow && Width > 0 && Height > 0)
+            {
+                _surface = new SurfaceTexture();
+                SurfaceTextureListener?.OnSurfaceTextureAvailable(_surface, Width, Height);
+            }
+        }
+
+        protected override void OnSizeChanged(int w, int h, int oldw, int oldh)
+        {
+            if (_surface != null)
+            {
+                SurfaceTextureListener?.OnSurfaceTextureSizeChanged(_surface, w, h);
+            }
+            MakeAvailable();
+        }
+
+        internal override void DispatchAttachedToWindow()
+        {
+            base.DispatchAttachedToWindow();
+            MakeAvailable();
+        }
+
+        internal override void DispatchDetachedFromWindow()
+        {
+            var surface = _surface;
+            if (surface != null)
+            {
+                lock (_frameLock)
+                {
+                    _surface = null;
+                    _posted?.Recycle();
+                    _posted = null;
+                }
+                SurfaceTextureListener?.OnSurfaceTextureDestroyed(surface);
+            }
+            base.DispatchDetachedFromWindow();
+        }
 
         public interface ISurfaceTextureListener : IJavaObject
         {

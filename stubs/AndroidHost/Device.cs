@@ -360,7 +360,7 @@ namespace AndroidHost
 
         /// <summary>
         /// A layout pass over what is on screen: each view gets its place (its parent's box, or its own
-        /// size), layout listeners hear of changed places, then the tree's global-layout and pre-draw
+        /// size; a TextureView that wraps its content gets a plain height), layout listeners hear of changed places, then the tree's global-layout and pre-draw
         /// listeners run. The options menu is (re)built when it is new, invalidated, or the fragments
         /// that add to it changed.
         /// </summary>
@@ -391,11 +391,15 @@ namespace AndroidHost
             string.Concat(manager.Fragments.Where(f => f.IsAdded && !f.IsHidden && f.View != null)
                 .Select(f => (f.HasOptionsMenu ? System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(f) + ";" : string.Empty) + MenuFragments(f.ChildFragmentManager)));
 
+        /// <summary>The height a TextureView gets when its layout leaves it to its content (it has none to measure).</summary>
+        private const int TextureViewHeight = 200;
+
         private static void Layout(View view, int parentWidth, int parentHeight)
         {
             var layoutParams = view.LayoutParameters;
             int width = layoutParams != null && layoutParams.Width > 0 ? layoutParams.Width : parentWidth;
-            int height = layoutParams != null && layoutParams.Height > 0 ? layoutParams.Height : parentHeight;
+            int height = layoutParams != null && layoutParams.Height > 0 ? layoutParams.Height
+                : view is TextureView && layoutParams?.Height == ViewGroup.LayoutParams.WrapContent ? TextureViewHeight : parentHeight;
             if (view.Width != width || view.Height != height)
             {
                 view.Layout(0, 0, width, height);

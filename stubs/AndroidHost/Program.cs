@@ -5,6 +5,7 @@
 //
 // Commands: show | tap <view> | type <view> <text> | item <list> <n> | menu | menu <item> | menu home
 //           | back | wait <text> | quit      (<view>: an id name, @n from the last show, or its text)
+//           | long <view> | longitem <list> <n>  (long press) | png <view> <file>  (what a drawn view last showed)
 using System;
 using System.Collections.Concurrent;
 using Stopwatch = System.Diagnostics.Stopwatch;
@@ -181,6 +182,15 @@ namespace AndroidHost
                         case "item" when parts.Length == 3 && int.TryParse(parts[2], out int n):
                             error = screen.Item(parts[1], n);
                             break;
+                        case "long" when parts.Length > 1:
+                            error = screen.LongPress(line.Substring(5).Trim());
+                            break;
+                        case "longitem" when parts.Length == 3 && int.TryParse(parts[2], out int row):
+                            error = screen.Item(parts[1], row, true);
+                            break;
+                        case "png" when parts.Length == 3:
+                            error = screen.Png(parts[1], parts[2]);
+                            break;
                         case "menu":
                             if (parts.Length == 1)
                             {
@@ -203,7 +213,8 @@ namespace AndroidHost
                             Environment.Exit(0);
                             break;
                         default:
-                            error = "commands: show | tap <view> | type <view> <text> | item <list> <n> | menu [<item>|home] | back | wait <text> | quit";
+                            error = "commands: show | tap <view> | type <view> <text> | item <list> <n> | menu [<item>|home] | back | wait <text> | quit"
+                                + " | long <view> | longitem <list> <n> | png <view> <file>";
                             break;
                     }
                     if (error != null)

@@ -1,10 +1,11 @@
 // Stands in for the Android host (the phone's OS that runs the app): its screen and touch input.
 // It lists what is on screen (the activity's views, popups and dialogs above it) and delivers the
-// user's touches: taps, typing, list items, menu items (options menu, popup menu, action mode,
+// user's touches: taps, long presses, typing, list items, menu items (options menu, popup menu, action mode,
 // navigation drawer, the bar's home button) and the back button.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Text;
 using Android.App;
 using Android.Views;
@@ -13,6 +14,7 @@ using AndroidX.AppCompat.App;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.Navigation;
 using Google.Android.Material.Tabs;
+using SkiaSharp;
 
 namespace AndroidHost
 {
@@ -268,18 +270,41 @@ namespace AndroidHost
             return view.DispatchTouchEvent(down) | view.DispatchTouchEvent(up) ? null : "nothing took the tap on " + key;
         }
 
-        private static bool ClickItem(View row)
+        /// <summary>A long press goes to the view, or the nearest parent that takes long clicks (a list takes its row's).</summary>
+        public string LongPress(string key)
+        {
+            var view = Find(key);
+            if (view == null)
+            {
+                return "no view " + key;
+            }
+            if (IsInActivity(view))
+            {
+                _device.Top.OnUserInteraction();
+            }
+            for (var target = view; target != null; target = target.Parent as View)
+            {
+                if (target.PerformLongClick() || ClickItem(target, true))
+                {
+                    return null;
+                }
+            }
+            return "nothing took the long press on " + key;
+        }
+
+        private static bool ClickItem(View row, bool longPress = false)
         {
             if (row.Parent is AdapterView list)
             {
                 int position = IndexOf(list, row);
-                return list.PerformItemClick(row, position, (list as ListView)?.Adapter?.GetItemId(position) ?? position);
+                long id = list.GetItemIdAtPosition(position);
+                return longPress ? list.PerformItemLongClick(row, position, id) : list.PerformItemClick(row, position, id);
             }
             return false;
         }
 
-        /// <summary>The user taps row n of a list.</summary>
-        public string Item(string listKey, int n)
+        /// <summary>The user taps (or long-presses) row n of a list; a spinner's row n is selected.</summary>
+        public string Item(string listKey, int n, bool longPress = false)
         {
             if (!(Find(listKey) is ViewGroup list) || !(list is AdapterView || list is RecyclerView))
             {
@@ -294,7 +319,40 @@ namespace AndroidHost
             {
                 _device.Top.OnUserInteraction();
             }
+            if (longPress)
+            {
+                return row.PerformLongClick() || ClickItem(row, true) ? null : "nothing took the long press on row " + n;
+            }
             return row.PerformClick() || ClickItem(row) ? null : "nothing took the tap on row " + n;
+        }
+
+        /// <summary>Writes the frame a drawn view (a TextureView) last posted to a PNG file.</summary>
+        public string Png(string key, string file)
+        {
+            if (!(Find(key) is TextureView view))
+            {
+                return "no drawn view " + key;
+            }
+            var bitmap = view.Bitmap;
+            if (bitmap == null)
+            {
+                return key + " has no surface";
+            }
+            try
+            {
+                var info = new SKImageInfo(bitmap.Width, bitmap.Height, SKColorType.Rgba8888, SKAlphaType.Premul);
+                using (var image = SKImage.FromPixelCopy(info, bitmap.LockPixels(), bitmap.Width * 4))
+                using (var data = image.Encode(SKEncodedImageFormat.Png, 100))
+                using (var stream = File.Create(file))
+                {
+                    data.SaveTo(stream);
+                }
+                return "wrote " + file + " (" + bitmap.Width + "x" + bitmap.Height + ")";
+            }
+            finally
+            {
+                bitmap.Recycle();
+            }
         }
 
         /// <summary>The user types into a field: it takes focus and its text becomes the given text.</summary>
