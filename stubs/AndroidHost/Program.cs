@@ -183,7 +183,7 @@ namespace AndroidHost
                             error = screen.Item(parts[1], n);
                             break;
                         case "long" when parts.Length > 1:
-                            error = screen.LongPress(line.Substring(5).Trim());
+                            error = screen.Tap(line.Substring(5).Trim(), true);
                             break;
                         case "longitem" when parts.Length == 3 && int.TryParse(parts[2], out int row):
                             error = screen.Item(parts[1], row, true);

@@ -246,8 +246,8 @@ namespace AndroidHost
             return _device.Top != null && view == _device.Top.ContentFrame;
         }
 
-        /// <summary>A tap goes to the view, or the nearest parent that takes clicks (a list takes its row's).</summary>
-        public string Tap(string key)
+        /// <summary>A tap (or long press) goes to the view, or the nearest parent that takes it (a list takes its row's).</summary>
+        public string Tap(string key, bool longPress = false)
         {
             var view = Find(key);
             if (view == null)
@@ -260,36 +260,18 @@ namespace AndroidHost
             }
             for (var target = view; target != null; target = target.Parent as View)
             {
-                if (target.PerformClick() || ClickItem(target))
+                if (longPress ? target.PerformLongClick() || ClickItem(target, true) : target.PerformClick() || ClickItem(target))
                 {
                     return null;
                 }
+            }
+            if (longPress)
+            {
+                return "nothing took the long press on " + key;
             }
             var down = MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0);
             var up = MotionEvent.Obtain(0, 50, MotionEventActions.Up, 0, 0, 0);
             return view.DispatchTouchEvent(down) | view.DispatchTouchEvent(up) ? null : "nothing took the tap on " + key;
-        }
-
-        /// <summary>A long press goes to the view, or the nearest parent that takes long clicks (a list takes its row's).</summary>
-        public string LongPress(string key)
-        {
-            var view = Find(key);
-            if (view == null)
-            {
-                return "no view " + key;
-            }
-            if (IsInActivity(view))
-            {
-                _device.Top.OnUserInteraction();
-            }
-            for (var target = view; target != null; target = target.Parent as View)
-            {
-                if (target.PerformLongClick() || ClickItem(target, true))
-                {
-                    return null;
-                }
-            }
-            return "nothing took the long press on " + key;
         }
 
         private static bool ClickItem(View row, bool longPress = false)
