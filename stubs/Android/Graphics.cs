@@ -147,11 +147,7 @@ namespace Android.Graphics
             Width = width;
             Height = height;
             _pixels = Marshal.AllocHGlobal(width * height * 4);
-            var zeros = new byte[width * 4];
-            for (int row = 0; row < height; row++)
-            {
-                Marshal.Copy(zeros, 0, _pixels + row * width * 4, zeros.Length);
-            }
+            Erase();
         }
 
         public int Width { get; }
@@ -179,14 +175,15 @@ namespace Android.Graphics
 
         public IntPtr LockPixels() => _pixels;
 
-        internal byte[] ReadPixels()
+        /// <summary>Makes every pixel transparent.</summary>
+        internal void Erase()
         {
-            var pixels = new byte[Width * Height * 4];
-            Marshal.Copy(_pixels, pixels, 0, pixels.Length);
-            return pixels;
+            var zeros = new byte[Width * 4];
+            for (int row = 0; row < Height; row++)
+            {
+                Marshal.Copy(zeros, 0, _pixels + row * Width * 4, zeros.Length);
+            }
         }
-
-        internal void WritePixels(byte[] pixels) => Marshal.Copy(pixels, 0, _pixels, pixels.Length);
 
         public void UnlockPixels() { }
 
@@ -237,7 +234,7 @@ namespace Android.Graphics
         public int Height { get; }
 
         /// <summary>Clear (the one mode there is) makes every pixel transparent.</summary>
-        public void DrawColor(Color color, PorterDuff.Mode mode) => Target?.WritePixels(new byte[Width * Height * 4]);
+        public void DrawColor(Color color, PorterDuff.Mode mode) => Target?.Erase();
 
         /// <summary>Draws the bitmap over the canvas's pixels (source over).</summary>
         public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint)
@@ -246,22 +243,30 @@ namespace Android.Graphics
             {
                 return;
             }
-            var source = bitmap.ReadPixels();
-            var pixels = Target.ReadPixels();
+            IntPtr source = bitmap.LockPixels(), pixels = Target.LockPixels();
             int x0 = (int)left, y0 = (int)top;
-            for (int y = Math.Max(0, y0); y < Math.Min(Height, y0 + bitmap.Height); y++)
+            int right = Math.Min(Width, x0 + bitmap.Width), bottom = Math.Min(Height, y0 + bitmap.Height);
+            for (int y = Math.Max(0, y0); y < bottom; y++)
             {
-                for (int x = Math.Max(0, x0); x < Math.Min(Width, x0 + bitmap.Width); x++)
+                for (int x = Math.Max(0, x0); x < right; x++)
                 {
-                    int s = ((y - y0) * bitmap.Width + x - x0) * 4, d = (y * Width + x) * 4;
-                    int keep = 255 - source[s + 3];
-                    for (int c = 0; c < 4; c++)
+                    // A pixel read as a little-endian int has its alpha in the top byte.
+                    uint color = (uint)Marshal.ReadInt32(source, ((y - y0) * bitmap.Width + x - x0) * 4);
+                    uint keep = 255 - (color >> 24);
+                    if (keep == 255)
                     {
-                        pixels[d + c] = (byte)(source[s + c] + pixels[d + c] * keep / 255);
+                        continue;
                     }
+                    int offset = (y * Width + x) * 4;
+                    uint under = keep == 0 ? 0 : (uint)Marshal.ReadInt32(pixels, offset);
+                    uint blended = 0;
+                    for (int shift = 0; shift < 32; shift += 8)
+                    {
+                        blended |= (((color >> shift) & 255) + ((under >> shift) & 255) * keep / 255) << shift;
+                    }
+                    Marshal.WriteInt32(pixels, offset, (int)blended);
                 }
             }
-            Target.WritePixels(pixels);
         }
     }
 

@@ -360,9 +360,9 @@ namespace AndroidHost
 
         /// <summary>
         /// A layout pass over what is on screen: each view gets its place (its parent's box, or its own
-        /// size; a TextureView that wraps its content gets a plain height), layout listeners hear of changed places, then the tree's global-layout and pre-draw
-        /// listeners run. The options menu is (re)built when it is new, invalidated, or the fragments
-        /// that add to it changed.
+        /// size; a TextureView that wraps its content gets a plain height), layout listeners hear of
+        /// changed places, then the tree's global-layout and pre-draw listeners run. The options menu is
+        /// (re)built when it is new, invalidated, or the fragments that add to it changed.
         /// </summary>
         public void LayoutScreen(IEnumerable<View> roots)
         {
