@@ -6,6 +6,7 @@
 // Commands: show | tap <view> | type <view> <text> | item <list> <n> | menu | menu <item> | menu home
 //           | back | wait <text> | quit      (<view>: an id name, @n from the last show, or its text)
 //           | long <view> | longitem <list> <n>  (long press) | png <view> <file>  (what a drawn view last showed)
+//           | sleep <seconds>  (lets time pass before the next command)
 using System;
 using System.Collections.Concurrent;
 using Stopwatch = System.Diagnostics.Stopwatch;
@@ -105,6 +106,7 @@ namespace AndroidHost
             bool dirty = true;
             string waitText = null;
             var waitDeadline = DateTime.MinValue;
+            var sleepUntil = DateTime.MinValue;
             var report = new Report(device);
             while (true)
             {
@@ -149,6 +151,10 @@ namespace AndroidHost
                         }
                         continue;
                     }
+                    if (DateTime.UtcNow < sleepUntil)
+                    {
+                        continue;
+                    }
                     if (!commands.TryTake(out var line, 10))
                     {
                         if (commands.IsCompleted)
@@ -191,6 +197,9 @@ namespace AndroidHost
                         case "png" when parts.Length == 3:
                             error = screen.Png(parts[1], parts[2]);
                             break;
+                        case "sleep" when parts.Length == 2 && int.TryParse(parts[1], out int seconds):
+                            sleepUntil = DateTime.UtcNow.AddSeconds(seconds);
+                            break;
                         case "menu":
                             if (parts.Length == 1)
                             {
@@ -214,7 +223,7 @@ namespace AndroidHost
                             break;
                         default:
                             error = "commands: show | tap <view> | type <view> <text> | item <list> <n> | menu [<item>|home] | back | wait <text> | quit"
-                                + " | long <view> | longitem <list> <n> | png <view> <file>";
+                                + " | long <view> | longitem <list> <n> | png <view> <file> | sleep <seconds>";
                             break;
                     }
                     if (error != null)

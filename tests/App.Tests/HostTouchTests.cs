@@ -127,6 +127,7 @@ namespace App.Tests
                     "wait screen: MobileCaregiverMainActivity",
                     "tap locationAssignmentsLayout",
                     "wait singleWaveView",
+                    "sleep 2",
                     "png single_numeric_view " + Path.Combine(folder, "numeric.png"),
                     "png singleWaveView " + Path.Combine(folder, "wave.png"),
                     "quit"));
