@@ -1,5 +1,6 @@
 // Stands in for the Android platform: Android.Graphics and Android.Graphics.Drawables. Bitmaps hold
-// real pixel memory (the app renders into it); canvases and drawables draw nothing.
+// real pixel memory (the app renders into it); a canvas over a bitmap clears it and draws bitmaps on
+// it; drawables draw nothing.
 using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
@@ -146,11 +147,7 @@ namespace Android.Graphics
             Width = width;
             Height = height;
             _pixels = Marshal.AllocHGlobal(width * height * 4);
-            var zeros = new byte[width * 4];
-            for (int row = 0; row < height; row++)
-            {
-                Marshal.Copy(zeros, 0, _pixels + row * width * 4, zeros.Length);
-            }
+            Erase();
         }
 
         public int Width { get; }
@@ -177,6 +174,16 @@ namespace Android.Graphics
         }
 
         public IntPtr LockPixels() => _pixels;
+
+        /// <summary>Makes every pixel transparent.</summary>
+        internal void Erase()
+        {
+            var zeros = new byte[Width * 4];
+            for (int row = 0; row < Height; row++)
+            {
+                Marshal.Copy(zeros, 0, _pixels + row * Width * 4, zeros.Length);
+            }
+        }
 
         public void UnlockPixels() { }
 
@@ -208,26 +215,62 @@ namespace Android.Graphics
         }
     }
 
+    /// <summary>Draws on its bitmap, whose pixels are premultiplied RGBA (as the app's renderers write them).</summary>
     public class Canvas : Java.Lang.Object
     {
         public Canvas() { }
 
         public Canvas(Bitmap bitmap)
         {
+            Target = bitmap;
             Width = bitmap.Width;
             Height = bitmap.Height;
         }
+
+        internal Bitmap Target { get; }
 
         public int Width { get; }
 
         public int Height { get; }
 
-        public void DrawColor(Color color, PorterDuff.Mode mode) { }
+        /// <summary>Clear (the one mode there is) makes every pixel transparent.</summary>
+        public void DrawColor(Color color, PorterDuff.Mode mode) => Target?.Erase();
 
-        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
+        /// <summary>Draws the bitmap over the canvas's pixels (source over).</summary>
+        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint)
+        {
+            if (Target == null)
+            {
+                return;
+            }
+            IntPtr source = bitmap.LockPixels(), pixels = Target.LockPixels();
+            int x0 = (int)left, y0 = (int)top;
+            int right = Math.Min(Width, x0 + bitmap.Width), bottom = Math.Min(Height, y0 + bitmap.Height);
+            for (int y = Math.Max(0, y0); y < bottom; y++)
+            {
+                for (int x = Math.Max(0, x0); x < right; x++)
+                {
+                    // A pixel read as a little-endian int has its alpha in the top byte.
+                    uint color = (uint)Marshal.ReadInt32(source, ((y - y0) * bitmap.Width + x - x0) * 4);
+                    uint keep = 255 - (color >> 24);
+                    if (keep == 255)
+                    {
+                        continue;
+                    }
+                    int offset = (y * Width + x) * 4;
+                    uint under = keep == 0 ? 0 : (uint)Marshal.ReadInt32(pixels, offset);
+                    uint blended = 0;
+                    for (int shift = 0; shift < 32; shift += 8)
+                    {
+                        blended |= (((color >> shift) & 255) + ((under >> shift) & 255) * keep / 255) << shift;
+                    }
+                    Marshal.WriteInt32(pixels, offset, (int)blended);
+                }
+            }
+        }
     }
 
-    /// <summary>The texture behind a TextureView; the host has none, so it is never handed out.</summary>
+    /// <summary>The texture behind a TextureView, handed out when its surface becomes available.</summary>
     public class SurfaceTexture : Java.Lang.Object
     {
     }

@@ -5,6 +5,8 @@
 //
 // Commands: show | tap <view> | type <view> <text> | item <list> <n> | menu | menu <item> | menu home
 //           | back | wait <text> | quit      (<view>: an id name, @n from the last show, or its text)
+//           | long <view> | longitem <list> <n>  (long press) | png <view> <file>  (what a drawn view last showed)
+//           | sleep <seconds>  (lets time pass before the next command)
 using System;
 using System.Collections.Concurrent;
 using Stopwatch = System.Diagnostics.Stopwatch;
@@ -104,6 +106,7 @@ namespace AndroidHost
             bool dirty = true;
             string waitText = null;
             var waitDeadline = DateTime.MinValue;
+            var sleepUntil = DateTime.MinValue;
             var report = new Report(device);
             while (true)
             {
@@ -148,6 +151,10 @@ namespace AndroidHost
                         }
                         continue;
                     }
+                    if (DateTime.UtcNow < sleepUntil)
+                    {
+                        continue;
+                    }
                     if (!commands.TryTake(out var line, 10))
                     {
                         if (commands.IsCompleted)
@@ -181,6 +188,18 @@ namespace AndroidHost
                         case "item" when parts.Length == 3 && int.TryParse(parts[2], out int n):
                             error = screen.Item(parts[1], n);
                             break;
+                        case "long" when parts.Length > 1:
+                            error = screen.Tap(line.Substring(5).Trim(), true);
+                            break;
+                        case "longitem" when parts.Length == 3 && int.TryParse(parts[2], out int row):
+                            error = screen.Item(parts[1], row, true);
+                            break;
+                        case "png" when parts.Length == 3:
+                            error = screen.Png(parts[1], parts[2]);
+                            break;
+                        case "sleep" when parts.Length == 2 && int.TryParse(parts[1], out int seconds):
+                            sleepUntil = DateTime.UtcNow.AddSeconds(seconds);
+                            break;
                         case "menu":
                             if (parts.Length == 1)
                             {
@@ -203,7 +222,8 @@ namespace AndroidHost
                             Environment.Exit(0);
                             break;
                         default:
-                            error = "commands: show | tap <view> | type <view> <text> | item <list> <n> | menu [<item>|home] | back | wait <text> | quit";
+                            error = "commands: show | tap <view> | type <view> <text> | item <list> <n> | menu [<item>|home] | back | wait <text> | quit"
+                                + " | long <view> | longitem <list> <n> | png <view> <file> | sleep <seconds>";
                             break;
                     }
                     if (error != null)
