@@ -60,10 +60,25 @@ namespace Zentevik.CareTouch.Android
             // when no screen of the app is shown; it goes back to the login screen on log off.
             StartForegroundService(new Intent(this, typeof(AndroidForegroundService)));
 
-            if (!ProcessIntent(Intent))
+            if (!ProcessIntent(Intent) && !ProcessExternalLaunch())
             {
                 _navigationDrawerView.ViewModel.SetSelectedMenuItem.Execute(ApplicationScreens.Alerts).Subscribe();
             }
+        }
+
+        /// <summary>
+        /// Opens the link received while logged off; false when there is none or it can't be opened.
+        /// </summary>
+        private bool ProcessExternalLaunch()
+        {
+            string data = ApplicationState.Instance.ExternalLaunchString;
+            if (string.IsNullOrEmpty(data))
+            {
+                return false;
+            }
+            ApplicationState.Instance.ExternalLaunchString = string.Empty;
+            using ApplicationExternalLaunchMgr applicationExternalLaunchMgr = new ApplicationExternalLaunchMgr(new AlertHandler(this), NavigationMgr);
+            return applicationExternalLaunchMgr.HandleUriRequest(data);
         }
 
         protected override void OnNewIntent(Intent intent)

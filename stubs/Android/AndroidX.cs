@@ -1044,6 +1044,10 @@ namespace AndroidX.Preference
     /// <summary>One setting: shown as a row with its title and summary.</summary>
     public class Preference : Java.Lang.Object
     {
+        private string _title;
+        private string _summary;
+        private bool _enabled = true;
+
         public Preference(Context context) { Context = context; }
 
         public Preference(Context context, IAttributeSet attrs) : this(context) { }
@@ -1052,7 +1056,15 @@ namespace AndroidX.Preference
 
         public string Key { get; set; }
 
-        public string Title { get; set; }
+        public string Title
+        {
+            get => _title;
+            set
+            {
+                _title = value;
+                ShowInRow();
+            }
+        }
 
         public Java.Lang.ICharSequence TitleFormatted
         {
@@ -1060,11 +1072,43 @@ namespace AndroidX.Preference
             set => Title = value?.ToString();
         }
 
-        public string Summary { get; set; }
+        public string Summary
+        {
+            get => _summary;
+            set
+            {
+                _summary = value;
+                ShowInRow();
+            }
+        }
 
-        public bool Enabled { get; set; } = true;
+        public bool Enabled
+        {
+            get => _enabled;
+            set
+            {
+                _enabled = value;
+                ShowInRow();
+            }
+        }
 
         public bool Visible { get; set; } = true;
+
+        /// <summary>The row listing it, once shown: its title, then its summary (gone when empty).</summary>
+        internal LinearLayout Row { get; set; }
+
+        internal void ShowInRow()
+        {
+            if (Row != null)
+            {
+                var title = (TextView)Row.GetChildAt(0);
+                var summary = (TextView)Row.GetChildAt(1);
+                title.Text = Title;
+                title.Enabled = Enabled;
+                summary.Text = Summary;
+                summary.Visibility = string.IsNullOrEmpty(Summary) ? ViewStates.Gone : ViewStates.Visible;
+            }
+        }
 
         public PreferenceGroup Parent { get; internal set; }
 
@@ -1220,7 +1264,11 @@ namespace AndroidX.Preference
                 {
                     continue;
                 }
-                var row = new TextView(Activity) { Text = preference.Title, Enabled = preference.Enabled, Tag = preference };
+                var row = new LinearLayout(Activity) { Orientation = Orientation.Vertical, Tag = preference };
+                row.AddView(new TextView(Activity));
+                row.AddView(new TextView(Activity));
+                preference.Row = row;
+                preference.ShowInRow();
                 row.Click += (s, e) => preference.PerformClick();
                 list.AddView(row);
                 if (preference is PreferenceGroup child)

@@ -359,14 +359,24 @@ namespace Android.App
 
         public virtual void OnTaskRemoved(Intent rootIntent) { }
 
+        private int _foregroundId;
+
         public void StartForeground(int id, Notification notification)
         {
             IsForeground = true;
             ForegroundNotification = notification;
+            _foregroundId = id;
             PlatformHost.Notifications[id] = notification;
         }
 
-        public void StopForeground(bool removeNotification) => IsForeground = false;
+        public void StopForeground(bool removeNotification)
+        {
+            IsForeground = false;
+            if (removeNotification)
+            {
+                PlatformHost.Notifications.TryRemove(_foregroundId, out _);
+            }
+        }
     }
 
     public class ActivityManager : Java.Lang.Object
@@ -777,18 +787,26 @@ namespace Android.App
 
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(Kind.Broadcast, context, requestCode, intent);
 
-        public void Send()
+        public void Send() => Send(null, 0, null);
+
+        /// <summary>Sends the intent, with the sender's intent filled in (its action where there is none, its extras).</summary>
+        public void Send(Context context, int code, Intent intent)
         {
+            var sent = new Intent(Intent);
+            if (intent != null)
+            {
+                sent.FillIn(intent);
+            }
             switch (_kind)
             {
                 case Kind.Activity:
-                    _context.StartActivity(new Intent(Intent));
+                    _context.StartActivity(sent);
                     break;
                 case Kind.Broadcast:
-                    _context.SendBroadcast(new Intent(Intent));
+                    _context.SendBroadcast(sent);
                     break;
                 default:
-                    _context.StartService(new Intent(Intent));
+                    _context.StartService(sent);
                     break;
             }
         }

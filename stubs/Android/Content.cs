@@ -160,6 +160,7 @@ namespace Android.Content
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string ActionCall = "android.intent.action.CALL";
         public const string ActionView = "android.intent.action.VIEW";
+        public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
 
         private Bundle _extras;
@@ -170,12 +171,13 @@ namespace Android.Content
 
         public Intent(string action, Android.Net.Uri uri) : this(action) { Data = uri; }
 
-        public Intent(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); }
+        public Intent(Context packageContext, System.Type type) { Component = new ComponentName(packageContext, type); }
 
         public Intent(Intent other)
         {
             Action = other.Action;
             Data = other.Data;
+            Type = other.Type;
             Component = other.Component;
             Package = other.Package;
             Flags = other.Flags;
@@ -192,6 +194,9 @@ namespace Android.Content
 
         public string DataString => Data?.ToString();
 
+        /// <summary>The MIME type of the data.</summary>
+        public string Type { get; private set; }
+
         public ComponentName Component { get; private set; }
 
         public string Package { get; private set; }
@@ -205,6 +210,18 @@ namespace Android.Content
         public Intent SetData(Android.Net.Uri data)
         {
             Data = data;
+            return this;
+        }
+
+        public Intent SetType(string type)
+        {
+            Type = type;
+            return this;
+        }
+
+        public Intent SetComponent(ComponentName component)
+        {
+            Component = component;
             return this;
         }
 
@@ -252,6 +269,18 @@ namespace Android.Content
 
         public Intent PutExtra(string name, IParcelable value) => Put(name, value);
 
+        public Intent PutExtra(string name, IParcelable[] value) => Put(name, value);
+
+        /// <summary>What a sender adds to a pending intent: the action where it has none, and the extras.</summary>
+        internal void FillIn(Intent other)
+        {
+            Action = Action ?? other.Action;
+            if (other._extras != null)
+            {
+                (_extras ?? (_extras = new Bundle())).PutAll(other._extras);
+            }
+        }
+
         public string GetStringExtra(string name) => _extras?.Read<string>(name, null);
 
         public int GetIntExtra(string name, int defaultValue) => _extras == null ? defaultValue : _extras.Read(name, defaultValue);
@@ -274,6 +303,9 @@ namespace Android.Content
     {
         private readonly List<string> _actions = new List<string>();
         private readonly List<string> _categories = new List<string>();
+        private readonly List<string> _schemes = new List<string>();
+        private readonly List<string> _hosts = new List<string>();
+        private readonly List<string> _types = new List<string>();
 
         public IntentFilter() { }
 
@@ -283,7 +315,35 @@ namespace Android.Content
 
         public void AddCategory(string category) => _categories.Add(category);
 
+        public void AddDataScheme(string scheme) => _schemes.Add(scheme);
+
+        public void AddDataAuthority(string host, string port) => _hosts.Add(host);
+
+        public void AddDataType(string type) => _types.Add(type);
+
         public bool HasAction(string action) => _actions.Contains(action);
+
+        /// <summary>
+        /// As Android matches: the action is one of the filter's, each category of the intent is one of
+        /// the filter's (an activity start asks for DEFAULT too), the type is one of the filter's, and the
+        /// data's scheme and host are among the filter's, or there is no data when the filter names no scheme.
+        /// </summary>
+        internal bool Matches(Intent intent, bool isActivity)
+        {
+            if (!HasAction(intent.Action) || intent.Categories.Concat(isActivity ? new[] { Intent.CategoryDefault } : new string[0]).Any(c => !_categories.Contains(c)))
+            {
+                return false;
+            }
+            if ((_types.Count > 0 || intent.Type != null) && !_types.Contains(intent.Type))
+            {
+                return false;
+            }
+            if (_schemes.Count == 0)
+            {
+                return intent.Data == null;
+            }
+            return Uri.TryCreate(intent.DataString, UriKind.Absolute, out var uri) && _schemes.Contains(uri.Scheme) && (_hosts.Count == 0 || _hosts.Contains(uri.Host));
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -300,7 +360,10 @@ namespace Android.Content
         public abstract void OnReceive(Context context, Intent intent);
     }
 
-    /// <summary>Receivers registered by filter; a sent intent reaches each whose filter has its action.</summary>
+    /// <summary>
+    /// Receivers registered by filter; a sent intent reaches each whose filter has its action, and the
+    /// manifest's receivers that it names or whose filter it matches (a new instance each time).
+    /// </summary>
     internal sealed class BroadcastRegistry
     {
         private readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> _receivers = new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
@@ -330,8 +393,11 @@ namespace Android.Content
             List<BroadcastReceiver> matching;
             lock (_receivers)
             {
-                matching = _receivers.Where(pair => pair.Value.HasAction(intent.Action)).Select(pair => pair.Key).Distinct().ToList();
+                matching = _receivers.Where(pair => intent.Component == null && pair.Value.HasAction(intent.Action)).Select(pair => pair.Key).Distinct().ToList();
             }
+            matching.AddRange(PlatformHost.ManifestReceivers
+                .Where(pair => intent.Component != null ? pair.Key.ClassName == intent.Component.ClassName : pair.Value.Matches(intent, false))
+                .Select(pair => pair.Key.ClassName).Distinct().Select(name => (BroadcastReceiver)Activator.CreateInstance(Type.GetType(name, true))));
             foreach (var receiver in matching)
             {
                 PlatformHost.RunOnMainThread(() => receiver.OnReceive(context, intent));
@@ -608,8 +674,8 @@ namespace Android.Content
 
     public sealed class RestrictionsManager : Java.Lang.Object
     {
-        /// <summary>No device management hands this app restrictions here.</summary>
-        public Bundle ApplicationRestrictions => new Bundle();
+        /// <summary>What device management set for this app (the host sets them).</summary>
+        public Bundle ApplicationRestrictions => new Bundle(PlatformHost.ApplicationRestrictions);
     }
 }
 

@@ -1,10 +1,12 @@
 // Stands in for the Android platform: the host's side of it. A host program (a console stand-in for
 // the device) sets these hooks and carries out what the app asks of the platform: activity and
 // service starts, finishing activities, showing dialogs, notifications, alarms and main-thread work.
+// It also holds what the host declares: the manifests' intent filters, Wi-Fi and app restrictions.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Views;
@@ -112,6 +114,17 @@ namespace Android.App
         /// <summary>Alarms set, with the time (ms since the epoch) they are due.</summary>
         public static ConcurrentDictionary<PendingIntent, long> Alarms { get; } = new ConcurrentDictionary<PendingIntent, long>();
 
+        /// <summary>The activities of the installed apps (this app's and the phone's own) and their intent filters.</summary>
+        public static List<KeyValuePair<ComponentName, IntentFilter>> ManifestActivities { get; } = new List<KeyValuePair<ComponentName, IntentFilter>>();
+
+        /// <summary>The receivers of the app's manifest and their intent filters (one with an empty filter when it has none).</summary>
+        public static List<KeyValuePair<ComponentName, IntentFilter>> ManifestReceivers { get; } = new List<KeyValuePair<ComponentName, IntentFilter>>();
+
+        /// <summary>The app restrictions that device management set for this app.</summary>
+        public static Android.OS.Bundle ApplicationRestrictions { get; } = new Android.OS.Bundle();
+
+        public static bool IsWifiConnected { get; set; } = true;
+
         /// <summary>Queues work for the main thread.</summary>
         public static void Post(Action action)
         {
@@ -198,14 +211,12 @@ namespace Android.App
             RequestQueued?.Invoke(null, EventArgs.Empty);
         }
 
-        /// <summary>Only the app's own activities can be started: an intent naming no class has no activity to handle it.</summary>
+        /// <summary>An intent naming no class goes to the first activity whose manifest filter it matches.</summary>
         internal static void RequestActivityStart(Context source, Intent intent, int? requestCode)
         {
-            if (intent.Component == null)
-            {
-                throw new ActivityNotFoundException("No Activity found to handle Intent { act=" + intent.Action + " dat=" + intent.DataString + " }");
-            }
-            Request(new HostRequest(HostRequestKind.StartActivity, source, new Intent(intent), null, requestCode ?? -1));
+            var component = intent.Component ?? ManifestActivities.FirstOrDefault(pair => pair.Value.Matches(intent, true)).Key
+                ?? throw new ActivityNotFoundException("No Activity found to handle Intent { act=" + intent.Action + " dat=" + intent.DataString + " }");
+            Request(new HostRequest(HostRequestKind.StartActivity, source, new Intent(intent).SetComponent(component), null, requestCode ?? -1));
         }
 
         internal static void RequestServiceStart(Context source, Intent intent) => Request(new HostRequest(HostRequestKind.StartService, source, new Intent(intent)));

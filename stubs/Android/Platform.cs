@@ -1,6 +1,7 @@
 // Stands in for the Android platform: Android.Util, Android.Text (+ .Format, .Method), Android.Net
 // (+ .Wifi), Android.Nfc (+ .Tech), Android.Media, Android.Provider, Android.Webkit and
-// Android.Telephony. The host is taken as a device on Wi-Fi, with no NFC, telephony or sound.
+// Android.Telephony. The host is taken as a device on Wi-Fi (which the host may turn off), with NFC
+// (tags are presented by the host), and no telephony or sound.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -244,7 +245,7 @@ namespace Android.Net
         }
     }
 
-    /// <summary>The host's network, seen as one Wi-Fi network that is always connected.</summary>
+    /// <summary>The host's network, seen as one Wi-Fi network, connected unless the host turned Wi-Fi off.</summary>
     public class ConnectivityManager : Java.Lang.Object
     {
         /// <summary>The broadcast sent when the device's network connection changes.</summary>
@@ -252,17 +253,20 @@ namespace Android.Net
 
         private static readonly Network _network = new Network();
 
-        public Network ActiveNetwork => _network;
+        public Network ActiveNetwork => PlatformHost.IsWifiConnected ? _network : null;
 
-        public NetworkInfo ActiveNetworkInfo => new NetworkInfo();
+        public NetworkInfo ActiveNetworkInfo => PlatformHost.IsWifiConnected ? new NetworkInfo() : null;
 
         public NetworkCapabilities GetNetworkCapabilities(Network network) => network == null ? null : new NetworkCapabilities();
 
         public void RegisterNetworkCallback(NetworkRequest request, NetworkCallback networkCallback) =>
             PlatformHost.RunOnMainThread(() =>
             {
-                networkCallback.OnAvailable(_network);
-                networkCallback.OnCapabilitiesChanged(_network, new NetworkCapabilities());
+                if (PlatformHost.IsWifiConnected)
+                {
+                    networkCallback.OnAvailable(_network);
+                    networkCallback.OnCapabilitiesChanged(_network, new NetworkCapabilities());
+                }
             });
 
         public void RequestNetwork(NetworkRequest request, NetworkCallback networkCallback) => RegisterNetworkCallback(request, networkCallback);
@@ -309,7 +313,8 @@ namespace Android.Net.Wifi
     {
         public WifiInfo ConnectionInfo => WifiInfo.Host;
 
-        public bool StartScan() => true;
+        /// <summary>No scan starts while Wi-Fi is off.</summary>
+        public bool StartScan() => PlatformHost.IsWifiConnected;
 
         public WifiLock CreateWifiLock(WifiMode lockType, string tag) => new WifiLock();
 
@@ -326,7 +331,7 @@ namespace Android.Net.Wifi
 
 namespace Android.Nfc
 {
-    /// <summary>The host has no NFC: there is no default adapter, and tags only come in intents the host makes.</summary>
+    /// <summary>The device's NFC, on. The host presents tags: to the activity that asked for them while in front, else by intent.</summary>
     public sealed class NfcAdapter : Java.Lang.Object
     {
         public const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
@@ -334,15 +339,37 @@ namespace Android.Nfc
         public const string ExtraNdefMessages = "android.nfc.extra.NDEF_MESSAGES";
         public const string ExtraTag = "android.nfc.extra.TAG";
 
+        private static readonly NfcAdapter _default = new NfcAdapter();
+
         private NfcAdapter() { }
 
-        public static NfcAdapter GetDefaultAdapter(Context context) => null;
+        public static NfcAdapter GetDefaultAdapter(Context context) => _default;
 
-        public bool IsEnabled => false;
+        public bool IsEnabled => true;
 
-        public void EnableForegroundDispatch(Activity activity, PendingIntent intent, IntentFilter[] filters, string[][] techLists) { }
+        /// <summary>The activity that has tags sent to it while in front, the intent to send and its filters; null when none.</summary>
+        public Activity ForegroundActivity { get; private set; }
 
-        public void DisableForegroundDispatch(Activity activity) { }
+        public PendingIntent ForegroundIntent { get; private set; }
+
+        public IntentFilter[] ForegroundFilters { get; private set; }
+
+        public void EnableForegroundDispatch(Activity activity, PendingIntent intent, IntentFilter[] filters, string[][] techLists)
+        {
+            ForegroundActivity = activity;
+            ForegroundIntent = intent;
+            ForegroundFilters = filters;
+        }
+
+        public void DisableForegroundDispatch(Activity activity)
+        {
+            if (ForegroundActivity == activity)
+            {
+                ForegroundActivity = null;
+                ForegroundIntent = null;
+                ForegroundFilters = null;
+            }
+        }
     }
 
     public sealed class NdefRecord : Java.Lang.Object, IParcelable
@@ -363,6 +390,9 @@ namespace Android.Nfc
         public short Tnf { get; }
 
         public byte[] GetPayload() => _payload;
+
+        /// <summary>The MIME type of a MIME media record, else null.</summary>
+        public string ToMimeType() => Tnf == TnfMimeMedia ? System.Text.Encoding.ASCII.GetString(_type) : null;
 
         internal int ByteLength => 6 + _type.Length + _payload.Length;
 

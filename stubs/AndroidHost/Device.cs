@@ -1,17 +1,22 @@
-// Stands in for the Android host (the phone's OS that runs the app): its main thread and activity
-// manager. It creates the app's Application and calls OnCreate, starts the launcher activity, carries
-// out what the app asks (activity starts with their launch modes and flags, finishes, recreates,
-// service starts and stops), runs the activities' lifecycles (the fragments follow them), lays the
-// screen out and builds its options menu.
+// Stands in for the Android host (the phone's OS that runs the app): its main thread, package and
+// activity manager, and the phone's own dialer and browser. It installs the app from its manifest
+// (the intent filters of its activities and receivers), creates the app's Application and calls
+// OnCreate, starts the launcher activity, carries out what the app asks (activity starts with their
+// launch modes and flags, finishes, recreates, service starts and stops), delivers links and NFC
+// tags, removes the app's task when it is swiped away, runs the activities' lifecycles (the fragments follow them), lays the screen out and builds
+// its options menu.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Xml.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
+using Android.Nfc;
+using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using AndroidX.Fragment.App;
@@ -92,6 +97,112 @@ namespace AndroidHost
         /// <summary>The activity on screen, or null when the app shows none.</summary>
         public Activity Top => _task.LastOrDefault();
 
+        /// <summary>
+        /// Installs the app: the intent filters of its manifest's activities and receivers (a component
+        /// without one gets an empty filter), and beside it the phone's dialer and browser.
+        /// </summary>
+        public void Install(XDocument manifest)
+        {
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            foreach (var component in manifest.Root.Element("application").Elements())
+            {
+                var declared = component.Name == "activity" ? PlatformHost.ManifestActivities : component.Name == "receiver" ? PlatformHost.ManifestReceivers : null;
+                if (declared == null)
+                {
+                    continue;
+                }
+                var name = new ComponentName(PlatformHost.PackageName, _app.GetType((string)component.Attribute(android + "name"), true).AssemblyQualifiedName);
+                foreach (var element in component.Elements("intent-filter").DefaultIfEmpty(new XElement("intent-filter")))
+                {
+                    var filter = new IntentFilter();
+                    foreach (var value in element.Elements("action").Select(e => (string)e.Attribute(android + "name")))
+                    {
+                        filter.AddAction(value);
+                    }
+                    foreach (var value in element.Elements("category").Select(e => (string)e.Attribute(android + "name")))
+                    {
+                        filter.AddCategory(value);
+                    }
+                    foreach (var data in element.Elements("data"))
+                    {
+                        if (data.Attribute(android + "scheme") != null)
+                        {
+                            filter.AddDataScheme((string)data.Attribute(android + "scheme"));
+                        }
+                        if (data.Attribute(android + "host") != null)
+                        {
+                            filter.AddDataAuthority((string)data.Attribute(android + "host"), null);
+                        }
+                        if (data.Attribute(android + "mimeType") != null)
+                        {
+                            filter.AddDataType((string)data.Attribute(android + "mimeType"));
+                        }
+                    }
+                    declared.Add(new KeyValuePair<ComponentName, IntentFilter>(name, filter));
+                }
+            }
+            var call = new IntentFilter(Intent.ActionCall);
+            call.AddCategory(Intent.CategoryDefault);
+            call.AddDataScheme("tel");
+            PlatformHost.ManifestActivities.Add(new KeyValuePair<ComponentName, IntentFilter>(new ComponentName("com.android.dialer", "dialer"), call));
+            var view = new IntentFilter(Intent.ActionView);
+            view.AddCategory(Intent.CategoryDefault);
+            view.AddCategory(Intent.CategoryBrowsable);
+            view.AddDataScheme("http");
+            view.AddDataScheme("https");
+            PlatformHost.ManifestActivities.Add(new KeyValuePair<ComponentName, IntentFilter>(new ComponentName("com.android.browser", "browser"), view));
+        }
+
+        /// <summary>A link opened in another app: a VIEW intent for it, to the activity that takes it.</summary>
+        public string Open(string uri)
+        {
+            try
+            {
+                PlatformHost.Application.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri)).AddCategory(Intent.CategoryBrowsable).AddFlags(ActivityFlags.NewTask));
+                return null;
+            }
+            catch (ActivityNotFoundException e)
+            {
+                return e.Message;
+            }
+        }
+
+        /// <summary>
+        /// A tag held to the device: the activity in front that asked for tags gets its pending intent,
+        /// filled in with TAG_DISCOVERED, the tag and its message; else NDEF_DISCOVERED, typed by the
+        /// message's first record, goes to the activity whose manifest filter takes it.
+        /// </summary>
+        public string PresentTag(Tag tag)
+        {
+            var adapter = NfcAdapter.GetDefaultAdapter(PlatformHost.Application);
+            var found = new Intent(NfcAdapter.ActionTagDiscovered).PutExtra(NfcAdapter.ExtraTag, tag);
+            if (tag.Message != null)
+            {
+                found.PutExtra(NfcAdapter.ExtraNdefMessages, new IParcelable[] { tag.Message });
+            }
+            if (adapter.ForegroundActivity != null && adapter.ForegroundActivity == Top
+                && (adapter.ForegroundFilters == null || adapter.ForegroundFilters.Any(f => f.HasAction(NfcAdapter.ActionTagDiscovered))))
+            {
+                adapter.ForegroundIntent.Send(Top, 0, found);
+                return null;
+            }
+            var type = tag.Message?.GetRecords().FirstOrDefault()?.ToMimeType();
+            if (type == null)
+            {
+                return "no app takes the tag: it holds no typed message";
+            }
+            found.Action = NfcAdapter.ActionNdefDiscovered;
+            try
+            {
+                PlatformHost.Application.StartActivity(found.SetType(type).AddFlags(ActivityFlags.NewTask));
+                return null;
+            }
+            catch (ActivityNotFoundException e)
+            {
+                return "no app takes the tag: " + e.Message;
+            }
+        }
+
         /// <summary>Creates the [Application] class and calls OnCreate.</summary>
         public void StartApplication()
         {
@@ -148,6 +259,12 @@ namespace AndroidHost
         private void StartActivity(HostRequest request)
         {
             var intent = request.Intent;
+            if (intent.Component.PackageName != PlatformHost.PackageName)
+            {
+                // The phone's dialer or browser: it tells what it was handed, and the user comes back.
+                Console.WriteLine("-- " + intent.Component.ClassName + ": " + intent.Action + " " + intent.DataString);
+                return;
+            }
             var type = ComponentType(intent);
             var attribute = type.GetCustomAttribute<ActivityAttribute>() ?? new ActivityAttribute();
             var previous = Top;
@@ -171,15 +288,17 @@ namespace AndroidHost
             Activity shown;
             if (reuse)
             {
-                foreach (var above in _task.Skip(_task.IndexOf(existing) + 1).Reverse().ToList())
-                {
-                    Destroy(above);
-                }
+                // Started before those above it go, so the app stays in the foreground meanwhile.
+                var cleared = _task.Skip(_task.IndexOf(existing) + 1).Reverse().ToList();
                 if (_states[existing] == State.Stopped)
                 {
                     existing.PerformStart();
                     CountStart();
                     _states[existing] = State.Started;
+                }
+                foreach (var above in cleared)
+                {
+                    Destroy(above);
                 }
                 existing.PerformNewIntent(intent);
                 shown = existing;
@@ -339,6 +458,7 @@ namespace AndroidHost
         private void StartService(Intent intent)
         {
             var type = ComponentType(intent);
+            Console.WriteLine("-- start service: " + type.Name);
             if (!_services.TryGetValue(type, out var service))
             {
                 service = (Service)Activator.CreateInstance(type);
@@ -346,6 +466,26 @@ namespace AndroidHost
                 service.OnCreate();
             }
             service.OnStartCommand(intent, StartCommandFlags.None, ++_startId);
+        }
+
+        /// <summary>
+        /// The user swipes the app away from recents: its activities are destroyed, its services hear
+        /// OnTaskRemoved, then the app's process is killed, as on the phones the app queues its
+        /// restart for: its services stop (alarms, kept by the system, stay).
+        /// </summary>
+        public void RemoveTask()
+        {
+            var root = _task.FirstOrDefault()?.Intent;
+            foreach (var activity in Enumerable.Reverse(_task).ToList())
+            {
+                Destroy(activity);
+            }
+            foreach (var service in _services.Values.ToList())
+            {
+                service.OnTaskRemoved(root);
+                service.OnDestroy();
+            }
+            _services.Clear();
         }
 
         private void StopService(Intent intent)

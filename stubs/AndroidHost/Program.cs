@@ -5,6 +5,8 @@
 //
 // Commands: show | tap <view> | type <view> <text> | item <list> <n> | menu | menu <item> | menu home
 //           | back | wait <text> | quit      (<view>: an id name, @n from the last show, or its text)
+//           | notifications | notification <id> | open <uri> | broadcast <action> | wifi on|off
+//           | nfc new | nfc | restrict <key> <value> | swipe
 using System;
 using System.Collections.Concurrent;
 using Stopwatch = System.Diagnostics.Stopwatch;
@@ -80,6 +82,8 @@ namespace AndroidHost
             RxApp.MainThreadScheduler = new SynchronizationContextScheduler(looper);
 
             var device = new Device(typeof(Zentevik.CareTouch.Android.Resource).Assembly);
+            device.Install(XDocument.Load(Path.Combine(baseDir, "Properties", "AndroidManifest.xml")));
+            Android.Nfc.Tag tag = null;
             var screen = new Screen(device, resources);
             PlatformHost.RequestQueued += (sender, e) => looper.Enqueue(device.ProcessRequests);
             looper.Enqueue(() =>
@@ -136,7 +140,7 @@ namespace AndroidHost
                     }
                     if (waitText != null)
                     {
-                        if (screen.Describe().Contains(waitText))
+                        if (screen.Describe().Contains(waitText) || ListNotifications().Contains(waitText))
                         {
                             Console.WriteLine("seen \"" + waitText + "\"");
                             waitText = null;
@@ -198,12 +202,47 @@ namespace AndroidHost
                             waitText = line.Substring(5).Trim();
                             waitDeadline = DateTime.UtcNow.AddSeconds(WaitSeconds);
                             break;
+                        case "notifications":
+                            Console.Write(ListNotifications());
+                            break;
+                        case "notification" when parts.Length == 2 && int.TryParse(parts[1], out int id):
+                            if (PlatformHost.Notifications.TryGetValue(id, out var notification))
+                            {
+                                notification.ContentIntent?.Send();
+                            }
+                            else
+                            {
+                                error = "no notification " + id;
+                            }
+                            break;
+                        case "open" when parts.Length == 2:
+                            error = device.Open(parts[1]);
+                            break;
+                        case "broadcast" when parts.Length == 2:
+                            PlatformHost.Application.SendBroadcast(new Android.Content.Intent(parts[1]));
+                            break;
+                        case "wifi" when parts.Length == 2 && (parts[1] == "on" || parts[1] == "off"):
+                            PlatformHost.IsWifiConnected = parts[1] == "on";
+                            PlatformHost.Application.SendBroadcast(new Android.Content.Intent(Android.Net.ConnectivityManager.ConnectivityAction));
+                            break;
+                        case "nfc" when parts.Length == 1 || parts[1] == "new":
+                            // A new tag is empty, NDEF-formatted and writable; "nfc" alone presents the last one again.
+                            tag = parts.Length == 1 && tag != null ? tag : new Android.Nfc.Tag(true, true, 888);
+                            error = device.PresentTag(tag);
+                            break;
+                        case "restrict" when parts.Length == 3:
+                            PlatformHost.ApplicationRestrictions.PutString(parts[1], parts[2]);
+                            break;
+                        case "swipe":
+                            device.RemoveTask();
+                            break;
                         case "quit":
                             Console.Out.Flush();
                             Environment.Exit(0);
                             break;
                         default:
-                            error = "commands: show | tap <view> | type <view> <text> | item <list> <n> | menu [<item>|home] | back | wait <text> | quit";
+                            error = "commands: show | tap <view> | type <view> <text> | item <list> <n> | menu [<item>|home] | back | wait <text> | quit"
+                                + " | notifications | notification <id> | open <uri> | broadcast <action> | wifi on|off | nfc [new] | restrict <key> <value> | swipe";
                             break;
                     }
                     if (error != null)
@@ -228,6 +267,10 @@ namespace AndroidHost
             Environment.Exit(0);
             return 0;
         }
+
+        /// <summary>The posted notifications, one a line: id, title and text.</summary>
+        private static string ListNotifications() =>
+            string.Concat(PlatformHost.Notifications.OrderBy(n => n.Key).Select(n => n.Key + " " + n.Value.Title + ": " + n.Value.Text + "\n"));
 
         /// <summary>Tells of what the user would notice: a new screen, dialog or message.</summary>
         private sealed class Report
