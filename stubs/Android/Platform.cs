@@ -255,18 +255,15 @@ namespace Android.Net
 
         public Network ActiveNetwork => PlatformHost.IsWifiConnected ? _network : null;
 
-        public NetworkInfo ActiveNetworkInfo => PlatformHost.IsWifiConnected ? new NetworkInfo() : null;
+        public NetworkInfo ActiveNetworkInfo => new NetworkInfo();
 
         public NetworkCapabilities GetNetworkCapabilities(Network network) => network == null ? null : new NetworkCapabilities();
 
         public void RegisterNetworkCallback(NetworkRequest request, NetworkCallback networkCallback) =>
             PlatformHost.RunOnMainThread(() =>
             {
-                if (PlatformHost.IsWifiConnected)
-                {
-                    networkCallback.OnAvailable(_network);
-                    networkCallback.OnCapabilitiesChanged(_network, new NetworkCapabilities());
-                }
+                networkCallback.OnAvailable(_network);
+                networkCallback.OnCapabilitiesChanged(_network, new NetworkCapabilities());
             });
 
         public void RequestNetwork(NetworkRequest request, NetworkCallback networkCallback) => RegisterNetworkCallback(request, networkCallback);

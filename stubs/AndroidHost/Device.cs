@@ -3,8 +3,8 @@
 // (the intent filters of its activities and receivers), creates the app's Application and calls
 // OnCreate, starts the launcher activity, carries out what the app asks (activity starts with their
 // launch modes and flags, finishes, recreates, service starts and stops), delivers links and NFC
-// tags, removes the app's task when it is swiped away, runs the activities' lifecycles (the fragments follow them), lays the screen out and builds
-// its options menu.
+// tags, removes the app's task when it is swiped away, runs the activities' lifecycles (the fragments
+// follow them), lays the screen out and builds its options menu.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

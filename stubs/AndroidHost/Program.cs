@@ -6,7 +6,7 @@
 // Commands: show | tap <view> | type <view> <text> | item <list> <n> | menu | menu <item> | menu home
 //           | back | wait <text> | quit      (<view>: an id name, @n from the last show, or its text)
 //           | notifications | notification <id> | open <uri> | broadcast <action> | wifi on|off
-//           | nfc new | nfc | restrict <key> <value> | swipe
+//           | nfc new | nfc | restrict <key> <value> | swipe      (wait also sees the notifications)
 using System;
 using System.Collections.Concurrent;
 using Stopwatch = System.Diagnostics.Stopwatch;
