@@ -78,7 +78,7 @@ namespace App.Tests
             {
                 var output = AppStartTests.RunHost(Login(server, "casey", "casey123",
                     "wait screen: CareTouchMainActivity", "menu 7", "wait screen: SettingsActivity",
-                    "tap Phone number", "show", "type @8 5551234", "tap OK",
+                    "tap Phone number", "show", "type @11 5551234", "tap OK",
                     "back", "wait screen: CareTouchMainActivity", "menu 7", "wait screen: SettingsActivity",
                     "tap Phone number", "wait 5551234", "show"));
 
