@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using CareEventServer;
+using CareEvent.EventCommunication.Model;
+using MobilityServer;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// The app on the host against the Mobility server stand-in: alone, reached through the configuration screen's
+    /// CareEvent probe, and alongside the CareEvent stand-in, whose settings point at it.
+    /// </summary>
+    public class MobilityServerAppTests
+    {
+        private static MonitoringServer StartMobilityServer()
+        {
+            var server = new MonitoringServer(new Recordings(Path.Combine(AppContext.BaseDirectory, "DemoXMLFiles")),
+                UserDirectory.Load(Path.Combine(AppContext.BaseDirectory, "users.json")));
+            server.Start("127.0.0.1", 0);
+            return server;
+        }
+
+        /// <summary> The host's commands: from the app's start, casey logs in on the server at the port; then these. </summary>
+        private static string LogIn(int port, params string[] then)
+        {
+            var commands = new[]
+            {
+                "wait screen: UserLoginActivity", "menu loginMenu_config", "tap OK", "wait screen: ConfigurationActivity",
+                "type hostname_edit_text 127.0.0.1", "type port_edit_text " + port, "tap connect_button",
+                "wait screen: UserLoginActivity", "type usernameEditText casey", "type passwordEditText casey123", "tap loginButton"
+            };
+            return string.Join("\n", commands.Concat(then).Append("quit")) + "\n";
+        }
+
+        [Fact]
+        public void AloneTheServerIsFoundOnTheConfigurationScreenAndABedIsControlledAndFrozen()
+        {
+            using (var server = StartMobilityServer())
+            {
+                var output = AppStartTests.RunHost(LogIn(server.Port,
+                    "wait screen: MobileCaregiverMainActivity",
+                    "wait Bed1 Avery, Nora",
+                    "tap Bed1 Avery, Nora",
+                    "wait singleWaveView",
+                    "item list_view 3",
+                    "wait Start NBP",
+                    "tap Start NBP",
+                    "wait Stop NBP",
+                    // Freezing takes at least two seconds of waves: the double tap is tried until one holds.
+                    "tap rv_waves", "tap rv_waves", "tap rv_waves", "tap rv_waves", "tap rv_waves", "tap rv_waves",
+                    "wait frozenWaveView"));
+
+                Assert.Contains("seen \"screen: MobileCaregiverMainActivity\"", output);
+                Assert.Contains("seen \"Bed1 Avery, Nora\"", output);
+                Assert.Contains("seen \"Stop NBP\"", output);
+                Assert.Contains("seen \"frozenWaveView\"", output);
+            }
+        }
+
+        [Fact]
+        public void AlongsideCareEventABedsLiveDataComesFromTheServer()
+        {
+            using (var mobility = StartMobilityServer())
+            {
+                var data = ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
+                data.Server.Settings[EventManagementSettings.PatientMonitoringPort] = mobility.Port.ToString();
+                using (var careEvent = new EventServer(data, CareEventServer.Program.DefaultKey))
+                {
+                    careEvent.Start("127.0.0.1", 0);
+                    var output = AppStartTests.RunHost(LogIn(careEvent.Port,
+                        "wait screen: CareTouchMainActivity",
+                        "menu My assignments",
+                        // The monitored patient's name comes with the bed's live data.
+                        "wait ICU-1 Avery, Nora",
+                        "tap ICU-1 Avery, Nora",
+                        "wait singlePatientTabs",
+                        "show",
+                        "tap @8",
+                        "wait singleWaveView"));
+
+                    Assert.Contains("seen \"ICU-1 Avery, Nora\"", output);
+                    Assert.Contains("seen \"singleWaveView\"", output);
+                }
+            }
+        }
+    }
+}
