@@ -35,8 +35,9 @@ namespace MobilityServer
         public void Push(IMobileDeviceResponse response) => _communicator.SendData(MessageCodec.Encode(response, false));
 
         /// <summary>
-        /// Closes the socket; the receiver then reports the closed connection, on its own thread, which tears the
-        /// session down (disposing the communicator from another thread could meet a request being answered).
+        /// Closes the socket; the receiver then reports the closed connection on its own thread, which tears the
+        /// session down there (disposing the communicator from another thread can deadlock with a request being
+        /// answered: each holds one of the receiver's and the communicator's locks).
         /// </summary>
         public void Disconnect() => _client.Close();
 
@@ -82,9 +83,9 @@ namespace MobilityServer
                     settingsResponse.Settings.Add(new MobileSetting(MobileSettingTypes.AuthenticationTimeout, _server.Users.TimeoutSeconds.ToString()));
                     return settingsResponse;
                 case MobileAuthenticationRequest authentication:
-                    return new MobileAuthenticationResponse(authentication.RequestId, LogIn(_server.Users.Authenticate(authentication.User.UserName, authentication.User.Password, out var user), user));
+                    return new MobileAuthenticationResponse(authentication.RequestId, LogIn(_server.Users.Authenticate(authentication.User.UserName, authentication.User.Password, out var user), user, authentication.User.UserName));
                 case MobileIdentificationRequest identification:
-                    return new MobileIdentificationResponse(identification.RequestId, LogIn(_server.Users.Identify(identification.UserName, out var identified), identified));
+                    return new MobileIdentificationResponse(identification.RequestId, LogIn(_server.Users.Identify(identification.UserName, out var identified), identified, identification.UserName));
                 case MobileChangePasswordRequest changePassword:
                     var changed = _server.Users.ChangePassword(changePassword);
                     Console.WriteLine($"{Name}: {changePassword.UserName} changing the password: {changed.ResultCode}");
@@ -146,10 +147,10 @@ namespace MobilityServer
             return new MobileLockdownAccessResponse(lockdown.RequestId, MonitoringServer.ServerVersion, new MobileResult(MobileResultCodes.Success), challenge);
         }
 
-        private MobileResult LogIn(MobileResult result, UserData user)
+        private MobileResult LogIn(MobileResult result, UserData user, string username)
         {
             _user = result.ResultCode == MobileResultCodes.Success ? user : null;
-            Console.WriteLine($"{Name}: log-in of {user?.Username ?? "an unknown user"}: {(result.ResultCode == MobileResultCodes.Success ? "accepted" : "refused, " + result.ResultText)}");
+            Console.WriteLine($"{Name}: log-in of \"{username}\": {(result.ResultCode == MobileResultCodes.Success ? "accepted" : "refused, " + result.ResultText)}");
             return result;
         }
 
