@@ -96,7 +96,7 @@ namespace App.Tests
                     "wait screen: CareTouchMainActivity", "menu 2", "show", "tap @5", "wait New provider note",
                     "item conversations_list_view 0", "wait noteTextView", "show")));
                 var sender = AppStartTests.RunHost(Login(server, "evan", "evan123",
-                    "wait screen: CareTouchMainActivity", "menu 2", "tap Adams, Casey", "tap ProviderNoteButton",
+                    "wait screen: CareTouchMainActivity", "menu 2", "wait Adams, Casey", "tap Adams, Casey", "tap ProviderNoteButton",
                     "type EditTextPatientNameProviderNote Collins, Christopher", "type EditTextNotesProviderNote Start metoprolol",
                     "tap ButtonSubmitProviderNote", "wait noteTextView", "show"));
 
