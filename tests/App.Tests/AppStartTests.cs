@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using CareEventServer;
 using Xunit;
 
@@ -48,6 +49,45 @@ namespace App.Tests
             }
         }
 
+        /// <summary>The event server stand-in on a free loopback port, over data.json (changed as given).</summary>
+        internal static EventServer StartEventServer(Action<ServerData> change = null)
+        {
+            var data = ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
+            change?.Invoke(data);
+            var server = new EventServer(data, Program.DefaultKey);
+            server.Start("127.0.0.1", 0);
+            return server;
+        }
+
+        /// <summary>The host's commands: these lines, then quit.</summary>
+        internal static string Commands(params string[] lines) => string.Join("\n", lines.Append("quit")) + "\n";
+
+        /// <summary>The host's commands: from the app's start, the app is pointed at the server and the user logs in; then these, and quit.</summary>
+        internal static string Login(string host, int port, string user, string password, params string[] then) => Commands(new[]
+        {
+            "wait screen: UserLoginActivity",
+            "menu loginMenu_config",
+            "tap OK",
+            "wait screen: ConfigurationActivity",
+            "type hostname_edit_text " + host,
+            "type port_edit_text " + port,
+            "tap connect_button",
+            "wait screen: UserLoginActivity",
+            "type usernameEditText " + user,
+            "type passwordEditText " + password,
+            "tap loginButton",
+        }.Concat(then).ToArray());
+
+        /// <summary>What the first `show` after the marker printed.</summary>
+        internal static string ShownAfter(string output, string marker)
+        {
+            var start = output.IndexOf(marker, StringComparison.Ordinal);
+            Assert.True(start >= 0, "not in the output: " + marker);
+            start = output.IndexOf("> show\n", start, StringComparison.Ordinal) + 7;
+            var end = output.IndexOf("\n> ", start, StringComparison.Ordinal);
+            return end < 0 ? output.Substring(start) : output.Substring(start, end - start);
+        }
+
         [Fact]
         public void DemoLoginReachesTheMainScreenWithItsDrawer()
         {
@@ -79,27 +119,14 @@ namespace App.Tests
         [Fact]
         public void LoginAgainstTheEventServerShowsItsEventOnTheMainScreen()
         {
-            using (var server = new EventServer(ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data.json")), Program.DefaultKey))
+            using (var server = StartEventServer())
             {
-                server.Start("127.0.0.1", 0);
                 // Raised before the login: the server hands it to casey, assigned to ICU-1, on login.
                 server.RaiseEvent("ICU-1, High, Tachy 162>140");
 
-                var output = RunHost(string.Join("\n",
-                    "wait screen: UserLoginActivity",
-                    "menu loginMenu_config",
-                    "tap OK",
-                    "wait screen: ConfigurationActivity",
-                    "type hostname_edit_text 127.0.0.1",
-                    "type port_edit_text " + server.Port,
-                    "tap connect_button",
-                    "wait screen: UserLoginActivity",
-                    "type usernameEditText casey",
-                    "type passwordEditText casey123",
-                    "tap loginButton",
+                var output = RunHost(Login("127.0.0.1", server.Port, "casey", "casey123",
                     "wait screen: CareTouchMainActivity",
-                    "wait Tachy 162>140",
-                    "quit") + "\n");
+                    "wait Tachy 162>140"));
 
                 Assert.Contains("seen \"screen: CareTouchMainActivity\"", output);
                 Assert.Contains("seen \"Tachy 162>140\"", output);
@@ -109,18 +136,8 @@ namespace App.Tests
         [Fact]
         public void MobilityDemoLoginReachesTheBedsScreen()
         {
-            var output = RunHost(string.Join("\n",
-                "wait screen: UserLoginActivity",
-                "menu loginMenu_config",
-                "tap OK",
-                "wait screen: ConfigurationActivity",
-                "type hostname_edit_text mcgdemo",
-                "tap connect_button",
-                "wait screen: UserLoginActivity",
-                "type usernameEditText demo",
-                "tap loginButton",
-                "wait screen: MobileCaregiverMainActivity",
-                "quit") + "\n");
+            var output = RunHost(Login("mcgdemo", 5280, "demo", string.Empty,
+                "wait screen: MobileCaregiverMainActivity"));
 
             Assert.Contains("seen \"screen: MobileCaregiverMainActivity\"", output);
         }

@@ -1,7 +1,4 @@
 using System;
-using System.IO;
-using System.Linq;
-using CareEventServer;
 using Xunit;
 
 namespace App.Tests
@@ -12,42 +9,14 @@ namespace App.Tests
     /// </summary>
     public class HostOsJobsTests
     {
-        /// <summary>The commands that point the app at a server and log in.</summary>
-        private static string[] Login(string host, string port, string user, string password) => new[]
-        {
-            "wait screen: UserLoginActivity",
-            "menu loginMenu_config",
-            "tap OK",
-            "wait screen: ConfigurationActivity",
-            "type hostname_edit_text " + host,
-            "type port_edit_text " + port,
-            "tap connect_button",
-            "wait screen: UserLoginActivity",
-            "type usernameEditText " + user,
-            "type passwordEditText " + password,
-            "tap loginButton",
-            "wait screen: CareTouchMainActivity",
-        };
-
-        private static string Run(params string[][] commands) => AppStartTests.RunHost(string.Join("\n", commands.SelectMany(c => c)) + "\nquit\n");
-
-        private static EventServer StartServer(Action<ServerData> change = null)
-        {
-            var data = ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
-            change?.Invoke(data);
-            var server = new EventServer(data, CareEventServer.Program.DefaultKey);
-            server.Start("127.0.0.1", 0);
-            return server;
-        }
-
         [Fact]
         public void TappedLabNotificationOpensTheLabResults()
         {
-            using (var server = StartServer())
+            using (var server = AppStartTests.StartEventServer())
             {
                 // data.json hands casey a lab result; its group's summary (id 5) is tapped.
-                var output = Run(Login("127.0.0.1", server.Port.ToString(), "casey", "casey123"),
-                    new[] { "wait Atkins, Annabel: Chemistry", "notifications", "notification 5", "wait Lab results" });
+                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
+                    "wait screen: CareTouchMainActivity", "wait Atkins, Annabel: Chemistry", "notifications", "notification 5", "wait Lab results"));
 
                 Assert.Contains("5 ICU-1: Atkins, Annabel: Chemistry", output);
                 Assert.Contains("seen \"Lab results\"", output);
@@ -57,11 +26,11 @@ namespace App.Tests
         [Fact]
         public void LinksOpenTheEventAndThePatientAlsoAfterALogin()
         {
-            using (var server = StartServer(data => data.Events.Clear()))
+            using (var server = AppStartTests.StartEventServer(data => data.Events.Clear()))
             {
                 var eventId = server.RaiseEvent("ICU-1, High, Tachy 162>140").Split(' ')[1];
-                var output = Run(Login("127.0.0.1", server.Port.ToString(), "casey", "casey123"), new[]
-                {
+                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
+                    "wait screen: CareTouchMainActivity",
                     "wait buttonClose",
                     "tap buttonClose",
                     "open zentevikcareassist://alarmsnippet?eventid=" + eventId,
@@ -77,8 +46,7 @@ namespace App.Tests
                     "type usernameEditText casey",
                     "type passwordEditText casey123",
                     "tap loginButton",
-                    "wait ICU-2 Collins, Christopher",
-                });
+                    "wait ICU-2 Collins, Christopher"));
 
                 Assert.Contains("seen \"buttonClose\"", output.Substring(output.IndexOf("> open zentevikcareassist://alarmsnippet")));
                 Assert.Contains("seen \"ICU-1 Atkins, Annabel\"", output);
@@ -90,20 +58,19 @@ namespace App.Tests
         public void CallBackAndNeolookVideoReachTheDialerAndBrowser()
         {
             // The video tab needs a server of version 7.2.
-            using (var server = StartServer(data => data.Server.Version = 7.2))
+            using (var server = AppStartTests.StartEventServer(data => data.Server.Version = 7.2))
             {
-                var output = Run(Login("127.0.0.1", server.Port.ToString(), "casey", "casey123"), new[]
-                {
+                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
+                    "wait screen: CareTouchMainActivity",
                     "wait buttonCallback",
                     "tap buttonCallback",
                     "open zentevikcareassist://patientwindow?institution=General+Hospital&unit=ICU&bed=ICU-1",
                     "wait ICU-1 Atkins, Annabel",
                     "show",
-                    "tap @10",
+                    "tap @12",
                     "wait Open camera",
                     "tap neolook_launch_button",
-                    "wait Open camera",
-                });
+                    "wait Open camera"));
 
                 Assert.Contains("-- dialer: android.intent.action.CALL tel:10002", output);
                 Assert.Contains("-- browser: android.intent.action.VIEW http://127.0.0.1/neolook/ICU-1", output);
@@ -113,14 +80,13 @@ namespace App.Tests
         [Fact]
         public void BootRestartAndWifiBroadcastsReachTheReceivers()
         {
-            var output = Run(Login("demo", "5280", "demo", "cedemo"), new[]
-            {
+            var output = AppStartTests.RunHost(AppStartTests.Login("demo", 5280, "demo", "cedemo",
+                "wait screen: CareTouchMainActivity",
                 "wifi off",
                 "wifi on",
                 "broadcast android.intent.action.BOOT_COMPLETED",
                 "swipe",
-                "wait Running in demo mode",
-            });
+                "wait Running in demo mode"));
 
             Assert.Contains("Wi-Fi scan failed to start while disconnected", output);
             var boot = output.Substring(output.IndexOf("> broadcast"));
@@ -131,8 +97,7 @@ namespace App.Tests
         [Fact]
         public void NfcTagWrittenOnTheConfigurationScreenConfiguresTheLoggedOffApp()
         {
-            var output = Run(new[]
-            {
+            var output = AppStartTests.RunHost(AppStartTests.Commands(
                 "wait screen: UserLoginActivity",
                 "menu loginMenu_config",
                 "tap OK",
@@ -159,8 +124,7 @@ namespace App.Tests
                 "type passwordEditText cedemo",
                 "tap loginButton",
                 "wait screen: CareTouchMainActivity",
-                "nfc",
-            });
+                "nfc"));
 
             Assert.Contains("-- message: Configuration saved to the tag", output);
             Assert.Contains("-- message: Configuration loaded", output);
@@ -171,8 +135,7 @@ namespace App.Tests
         [Fact]
         public void RestrictionsFillTheConfigurationAndSettingsScreens()
         {
-            var output = Run(new[]
-            {
+            var output = AppStartTests.RunHost(AppStartTests.Commands(
                 "wait screen: UserLoginActivity",
                 "restrict ServerHostname 127.0.0.1",
                 "restrict ServerPort 5290",
@@ -188,8 +151,7 @@ namespace App.Tests
                 "back",
                 "menu loginMenu_settings",
                 "wait screen: SettingsActivity",
-                "show",
-            });
+                "show"));
 
             Assert.Contains("hostname_edit_text EditText \"127.0.0.1\" hint \"Host name\" (disabled)", output);
             Assert.Contains("port_edit_text EditText \"5290\" hint \"Port\" (disabled)", output);

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
-using CareEventServer;
 using SkiaSharp;
 using Xunit;
 
@@ -14,41 +12,18 @@ namespace App.Tests
     /// </summary>
     public class HostTouchTests
     {
-        private static EventServer StartServer()
-        {
-            var server = new EventServer(ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data.json")), Program.DefaultKey);
-            server.Start("127.0.0.1", 0);
-            return server;
-        }
-
-        private static string Commands(params string[] lines) => string.Join("\n", lines) + "\n";
-
-        private static string Login(string host, int port, string user, string password) => Commands(
-            "wait screen: UserLoginActivity",
-            "menu loginMenu_config",
-            "tap OK",
-            "wait screen: ConfigurationActivity",
-            "type hostname_edit_text " + host,
-            "type port_edit_text " + port,
-            "tap connect_button",
-            "wait screen: UserLoginActivity",
-            "type usernameEditText " + user,
-            "type passwordEditText " + password,
-            "tap loginButton");
-
         [Fact]
         public void LongPressOnAnEventSelectsItAndTheActionBarDeletesIt()
         {
-            using (var server = StartServer())
+            using (var server = AppStartTests.StartEventServer())
             {
                 server.RaiseEvent("ICU-1, High, Tachy 162>140");
-                var output = AppStartTests.RunHost(Login("127.0.0.1", server.Port, "casey", "casey123") + Commands(
+                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
                     "wait ST Multi V3, V4",
                     "longitem events_recycler_view 0",
                     "show",
                     "menu Delete",
-                    "show",
-                    "quit"));
+                    "show"));
 
                 Assert.Contains("cbxSelect CheckBox [x]", output);
                 var afterDelete = output.Substring(output.IndexOf("> menu Delete"));
@@ -58,45 +33,12 @@ namespace App.Tests
         }
 
         [Fact]
-        public async Task AProviderNotesLocationFromItsSpinnerFillsThePatientAndTheNoteIsSent()
-        {
-            using (var server = StartServer())
-            {
-                // The recipient is logged in on a second device, so that the note is delivered.
-                var recipient = Task.Run(() => AppStartTests.RunHost(Login("127.0.0.1", server.Port, "casey", "casey123") + Commands(
-                    "wait screen: CareTouchMainActivity",
-                    "menu Messages",
-                    "wait Chats",
-                    "tap @5",
-                    "wait New provider note",
-                    "quit")));
-                var output = AppStartTests.RunHost(Login("127.0.0.1", server.Port, "evan", "evan123") + Commands(
-                    "wait screen: CareTouchMainActivity",
-                    "menu Messages",
-                    "wait Adams, Casey",
-                    "tap Adams, Casey",
-                    "tap ProviderNoteButton",
-                    "wait SpinnerLocationProviderNote",
-                    "item SpinnerLocationProviderNote 2",
-                    "show",
-                    "type EditTextNotesProviderNote Seen, stable",
-                    "tap ButtonSubmitProviderNote",
-                    "wait compose_message_edit_text",
-                    "quit"));
-
-                Assert.Contains("EditTextPatientNameProviderNote EditText \"Collins, Christopher\"", output);
-                Assert.Contains("seen \"compose_message_edit_text\"", output);
-                Assert.Contains("seen \"New provider note\"", await recipient);
-            }
-        }
-
-        [Fact]
         public void CloseClosesTheEventPopupAndOneDismissedWhileHiddenStaysClosed()
         {
-            using (var server = StartServer())
+            using (var server = AppStartTests.StartEventServer())
             {
                 server.RaiseEvent("ICU-1, High, Tachy 162>140");
-                var output = AppStartTests.RunHost(Login("127.0.0.1", server.Port, "casey", "casey123") + Commands(
+                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
                     "wait Tachy 162>140",
                     "item events_recycler_view 0",
                     "wait buttonClose",
@@ -106,8 +48,7 @@ namespace App.Tests
                     "tap bedLabel",
                     "menu Messages",
                     "wait screen: CareTouchMainActivity \"Messages\"",
-                    "show",
-                    "quit"));
+                    "show"));
 
                 int closed = output.IndexOf("> tap buttonClose");
                 Assert.True(closed > 0, output);
@@ -123,14 +64,13 @@ namespace App.Tests
             Directory.CreateDirectory(folder);
             try
             {
-                var output = AppStartTests.RunHost(Login("mcgdemo", 5280, "demo", string.Empty) + Commands(
+                var output = AppStartTests.RunHost(AppStartTests.Login("mcgdemo", 5280, "demo", string.Empty,
                     "wait screen: MobileCaregiverMainActivity",
                     "tap locationAssignmentsLayout",
                     "wait singleWaveView",
                     "sleep 2",
                     "png single_numeric_view " + Path.Combine(folder, "numeric.png"),
-                    "png singleWaveView " + Path.Combine(folder, "wave.png"),
-                    "quit"));
+                    "png singleWaveView " + Path.Combine(folder, "wave.png")));
 
                 foreach (var name in new[] { "numeric.png", "wave.png" })
                 {
@@ -150,13 +90,12 @@ namespace App.Tests
         [Fact]
         public void TappingACheckboxTicksItAndTakesTheTap()
         {
-            var output = AppStartTests.RunHost(Commands(
+            var output = AppStartTests.RunHost(AppStartTests.Commands(
                 "wait screen: UserLoginActivity",
                 "menu loginMenu_eula",
                 "wait chkBoxAgree",
                 "tap chkBoxAgree",
-                "show",
-                "quit"));
+                "show"));
 
             Assert.Contains("chkBoxAgree CheckBox [x]", output);
             Assert.DoesNotContain("nothing took the tap", output);

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using CareEventServer;
 using CareEvent.EventCommunication.Model;
 using MobilityServer;
 using Xunit;
@@ -22,24 +20,12 @@ namespace App.Tests
             return server;
         }
 
-        /// <summary> The host's commands: from the app's start, casey logs in on the server at the port; then these. </summary>
-        private static string LogIn(int port, params string[] then)
-        {
-            var commands = new[]
-            {
-                "wait screen: UserLoginActivity", "menu loginMenu_config", "tap OK", "wait screen: ConfigurationActivity",
-                "type hostname_edit_text 127.0.0.1", "type port_edit_text " + port, "tap connect_button",
-                "wait screen: UserLoginActivity", "type usernameEditText casey", "type passwordEditText casey123", "tap loginButton"
-            };
-            return string.Join("\n", commands.Concat(then).Append("quit")) + "\n";
-        }
-
         [Fact]
         public void AloneTheServerIsFoundOnTheConfigurationScreenAndABedIsControlledAndFrozen()
         {
             using (var server = StartMobilityServer())
             {
-                var output = AppStartTests.RunHost(LogIn(server.Port,
+                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
                     "wait screen: MobileCaregiverMainActivity",
                     "wait Bed1 Avery, Nora",
                     "tap Bed1 Avery, Nora",
@@ -64,12 +50,9 @@ namespace App.Tests
         {
             using (var mobility = StartMobilityServer())
             {
-                var data = ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
-                data.Server.Settings[EventManagementSettings.PatientMonitoringPort] = mobility.Port.ToString();
-                using (var careEvent = new EventServer(data, CareEventServer.Program.DefaultKey))
+                using (var careEvent = AppStartTests.StartEventServer(data => data.Server.Settings[EventManagementSettings.PatientMonitoringPort] = mobility.Port.ToString()))
                 {
-                    careEvent.Start("127.0.0.1", 0);
-                    var output = AppStartTests.RunHost(LogIn(careEvent.Port,
+                    var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", careEvent.Port, "casey", "casey123",
                         "wait screen: CareTouchMainActivity",
                         "menu My assignments",
                         // The monitored patient's name comes with the bed's live data.
