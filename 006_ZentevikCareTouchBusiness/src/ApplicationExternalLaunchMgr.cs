@@ -41,7 +41,9 @@ namespace Zentevik.CareTouch.Business
             }
 
             var isCareEventUser = AuthenticationMgr.Instance.UserStatus != UserStatuses.LoggedOff;
-            var isMobilityUser = MobilityConnectionService.Instance.AuthenticationResult.ResultCode == MobileResultCodes.Success;
+            // A Mobility login counts only where Mobility is the primary connection: alongside CareEvent it outlives the log off.
+            var isMobilityUser = ConnectionConfigurationMgr.Instance.PrimaryConnectionInfo.ConnectionType == ConnectionInfoType.MobilityServer &&
+                                 MobilityConnectionService.Instance.AuthenticationResult.ResultCode == MobileResultCodes.Success;
             if (!isCareEventUser && !isMobilityUser)
             {
                 _appState.ExternalLaunchString = uriString;

@@ -641,6 +641,12 @@ namespace CareEventServer
             {
                 e.Actions[EventActions.Callback] = bed.Number;
             }
+            if (bed.Monitored)
+            {
+                // Display's value is the minutes live view stays offered; empty: always.
+                e.Actions[EventActions.Display] = string.Empty;
+                e.Actions[EventActions.TakeSnapshot] = string.Empty;
+            }
             _events.Add(e);
             _eventSentTo[e.EventId] = new HashSet<Guid>();
             Push(e);

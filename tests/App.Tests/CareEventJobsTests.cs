@@ -65,12 +65,12 @@ namespace App.Tests
                     "wait SpinnerLocationProviderNote", "item SpinnerLocationProviderNote 2", "show",
                     "type EditTextNotesProviderNote Start metoprolol", "tap ButtonSubmitProviderNote", "wait noteTextView", "show"));
 
-                Assert.Contains("EditTextPatientNameProviderNote EditText \"Collins, Christopher\"", sender);
+                Assert.Contains("EditTextPatientNameProviderNote EditText \"Brook, Elliot\"", sender);
                 foreach (var output in new[] { sender, await recipient })
                 {
                     var conversation = AppStartTests.ShownAfter(output, "seen \"noteTextView\"");
                     Assert.Contains("locationTextView TextView \"ICU-2\"", conversation);
-                    Assert.Contains("nameTextView TextView \"Collins, Christopher\"", conversation);
+                    Assert.Contains("nameTextView TextView \"Brook, Elliot\"", conversation);
                     Assert.Contains("noteTextView TextView \"Start metoprolol\"", conversation);
                 }
             }

@@ -16,9 +16,9 @@ namespace App.Tests
             {
                 // data.json hands casey a lab result; its group's summary (id 5) is tapped.
                 var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
-                    "wait screen: CareTouchMainActivity", "wait Atkins, Annabel: Chemistry", "notifications", "notification 5", "wait Lab results"));
+                    "wait screen: CareTouchMainActivity", "wait Avery, Nora: Chemistry", "notifications", "notification 5", "wait Lab results"));
 
-                Assert.Contains("5 ICU-1: Atkins, Annabel: Chemistry", output);
+                Assert.Contains("5 ICU-1: Avery, Nora: Chemistry", output);
                 Assert.Contains("seen \"Lab results\"", output);
             }
         }
@@ -37,7 +37,7 @@ namespace App.Tests
                     "wait buttonClose",
                     "tap buttonClose",
                     "open zentevikcareassist://patientwindow?institution=General+Hospital&unit=ICU&bed=ICU-1",
-                    "wait ICU-1 Atkins, Annabel",
+                    "wait ICU-1 Avery, Nora",
                     "tap statusImageView",
                     "tap Log off",
                     "tap OK",
@@ -46,11 +46,11 @@ namespace App.Tests
                     "type usernameEditText casey",
                     "type passwordEditText casey123",
                     "tap loginButton",
-                    "wait ICU-2 Collins, Christopher"));
+                    "wait ICU-2 Brook, Elliot"));
 
                 Assert.Contains("seen \"buttonClose\"", output.Substring(output.IndexOf("> open zentevikcareassist://alarmsnippet")));
-                Assert.Contains("seen \"ICU-1 Atkins, Annabel\"", output);
-                Assert.Contains("seen \"ICU-2 Collins, Christopher\"", output);
+                Assert.Contains("seen \"ICU-1 Avery, Nora\"", output);
+                Assert.Contains("seen \"ICU-2 Brook, Elliot\"", output);
             }
         }
 
@@ -65,7 +65,7 @@ namespace App.Tests
                     "wait buttonCallback",
                     "tap buttonCallback",
                     "open zentevikcareassist://patientwindow?institution=General+Hospital&unit=ICU&bed=ICU-1",
-                    "wait ICU-1 Atkins, Annabel",
+                    "wait ICU-1 Avery, Nora",
                     "show",
                     "tap @12",
                     "wait Open camera",

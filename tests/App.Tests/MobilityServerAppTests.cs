@@ -68,5 +68,34 @@ namespace App.Tests
                 }
             }
         }
+
+        [Fact]
+        public void AlongsideCareEventAPatientLinkAfterTheLogOffWaitsForTheLogin()
+        {
+            using (var mobility = StartMobilityServer())
+            {
+                using (var careEvent = AppStartTests.StartEventServer(data => data.Server.Settings[EventManagementSettings.PatientMonitoringPort] = mobility.Port.ToString()))
+                {
+                    // The Mobility login outlives the CareEvent log off; the link still waits for the CareEvent login.
+                    var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", careEvent.Port, "casey", "casey123",
+                        "wait screen: CareTouchMainActivity",
+                        "menu My assignments",
+                        "wait ICU-1 Avery, Nora",
+                        "tap statusImageView",
+                        "tap Log off",
+                        "tap OK",
+                        "wait screen: UserLoginActivity",
+                        "open zentevikcareassist://patientwindow?institution=General+Hospital&unit=ICU&bed=ICU-2",
+                        "show",
+                        "type usernameEditText casey",
+                        "type passwordEditText casey123",
+                        "tap loginButton",
+                        "wait ICU-2 Brook, Elliot"));
+
+                    Assert.StartsWith("screen: UserLoginActivity", AppStartTests.ShownAfter(output, "> open "));
+                    Assert.Contains("seen \"ICU-2 Brook, Elliot\"", output);
+                }
+            }
+        }
     }
 }

@@ -157,7 +157,7 @@ namespace CareEvent.Tests
 
                 hope.Mgr.SendMessage(new GenericRequest("bed", GenericRequestTypes.BedInfo) { Institution = "General Hospital", Zone = "ICU", Location = "ICU-4" });
                 var bed = Assert.Single(Assert.Single(Assert.Single(hope.Expect<BedInfoResponse>().Institutions).Zones).Locations);
-                Assert.Equal("Macunzi, Monica", bed.Patient.DisplayName);
+                Assert.Equal("Dale, Ivy", bed.Patient.DisplayName);
                 Assert.Equal(new DateTime(1990, 2, 1), bed.Patient.Dob);
                 Assert.True(Assert.Single(bed.Roles.Single(r => r.Name == "Nurse").UserList).IsConnected);
             }
