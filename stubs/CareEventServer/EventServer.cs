@@ -646,6 +646,8 @@ namespace CareEventServer
                 // Display's value is the minutes live view stays offered; empty: always.
                 e.Actions[EventActions.Display] = string.Empty;
                 e.Actions[EventActions.TakeSnapshot] = string.Empty;
+                // The monitoring system's own patient id, which a wave strip names.
+                e.SourcePatientId = bed.Patient.Id;
             }
             _events.Add(e);
             _eventSentTo[e.EventId] = new HashSet<Guid>();
