@@ -432,8 +432,8 @@ namespace AndroidX.RecyclerView.Widget
 
         public void ScrollToPosition(int position) => CurrentLayoutManager?.ScrollToPosition(position);
 
-        /// <summary>The host's touch: item-touch listeners may take it before the list does.</summary>
-        public override bool DispatchTouchEvent(MotionEvent e)
+        /// <summary>A touch on the list or passing down to a row: an item-touch listener that intercepts it takes it.</summary>
+        public override bool OnInterceptTouchEvent(MotionEvent e)
         {
             foreach (var listener in _itemTouchListeners.ToArray())
             {
@@ -443,8 +443,11 @@ namespace AndroidX.RecyclerView.Widget
                     return true;
                 }
             }
-            return base.DispatchTouchEvent(e);
+            return false;
         }
+
+        /// <summary>The host's touch: item-touch listeners may take it before the list does.</summary>
+        public override bool DispatchTouchEvent(MotionEvent e) => OnInterceptTouchEvent(e) || base.DispatchTouchEvent(e);
 
         internal void RequestItemsLayout()
         {
@@ -1082,9 +1085,10 @@ namespace AndroidX.Preference
             }
         }
 
+        /// <summary>A preference is enabled only while its group is.</summary>
         public bool Enabled
         {
-            get => _enabled;
+            get => _enabled && (Parent?.Enabled ?? true);
             set
             {
                 _enabled = value;
@@ -1097,14 +1101,14 @@ namespace AndroidX.Preference
         /// <summary>The row listing it, once shown: its title, then its summary (gone when empty).</summary>
         internal LinearLayout Row { get; set; }
 
-        internal void ShowInRow()
+        internal virtual void ShowInRow()
         {
             if (Row != null)
             {
                 var title = (TextView)Row.GetChildAt(0);
                 var summary = (TextView)Row.GetChildAt(1);
                 title.Text = Title;
-                title.Enabled = Enabled;
+                Row.Enabled = title.Enabled = summary.Enabled = Enabled;
                 summary.Text = Summary;
                 summary.Visibility = string.IsNullOrEmpty(Summary) ? ViewStates.Gone : ViewStates.Visible;
             }
@@ -1129,6 +1133,13 @@ namespace AndroidX.Preference
         public PreferenceGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public int PreferenceCount => _preferences.Count;
+
+        /// <summary>Its rows and its preferences' rows, which follow its enabled state.</summary>
+        internal override void ShowInRow()
+        {
+            base.ShowInRow();
+            _preferences.ForEach(preference => preference.ShowInRow());
+        }
 
         public Preference GetPreference(int index) => _preferences[index];
 

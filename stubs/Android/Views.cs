@@ -409,6 +409,9 @@ namespace Android.Views
 
         public int ChildCount => _children.Count;
 
+        /// <summary>A touch passing down to a child: true takes it from the child.</summary>
+        public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
+
         public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
 
         /// <summary>Attaching or detaching a view does the same to the views in it.</summary>

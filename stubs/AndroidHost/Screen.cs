@@ -60,12 +60,29 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>What is on screen, bottom first: the activity, popup windows, dialogs.</summary>
+        /// <summary>The options menu's shown items that have an action view (it sits in the app bar).</summary>
+        private IEnumerable<IMenuItem> BarItems()
+        {
+            var menu = _device.Top?.OptionsMenu;
+            for (int i = 0; menu != null && i < menu.Size(); i++)
+            {
+                if (menu.GetItem(i).IsVisible && menu.GetItem(i).ActionView != null)
+                {
+                    yield return menu.GetItem(i);
+                }
+            }
+        }
+
+        /// <summary>What is on screen, bottom first: the activity and its bar's action views, popup windows, dialogs.</summary>
         public IEnumerable<View> Roots()
         {
             if (_device.Top != null)
             {
                 yield return _device.Top.ContentFrame;
+            }
+            foreach (var item in BarItems())
+            {
+                yield return item.ActionView;
             }
             foreach (var popup in Popups().OfType<PopupWindow>())
             {
@@ -116,6 +133,11 @@ namespace AndroidHost
                 for (int i = 0; i < top.ContentFrame.ChildCount; i++)
                 {
                     Describe(top.ContentFrame.GetChildAt(i), 1, text);
+                }
+                foreach (var item in BarItems())
+                {
+                    text.AppendLine("bar: " + IdName(item.ItemId));
+                    Describe(item.ActionView, 1, text);
                 }
             }
             foreach (var popup in Popups())
@@ -205,12 +227,16 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>A view by id name, by @n from the last listing, or by its text; the topmost window first.</summary>
+        /// <summary>A view by id name, by @n from the last listing, or by its text (a bar item's id names its action view); the topmost window first.</summary>
         private View Find(string key)
         {
             if (key.StartsWith("@") && int.TryParse(key.Substring(1), out int n))
             {
                 return n >= 1 && n <= _listed.Count ? _listed[n - 1] : null;
+            }
+            if (BarItems().FirstOrDefault(item => IdName(item.ItemId) == key) is IMenuItem barItem)
+            {
+                return barItem.ActionView;
             }
             foreach (var root in Roots().Reverse())
             {
@@ -237,14 +263,27 @@ namespace AndroidHost
             return -1;
         }
 
-        private bool IsInActivity(View view)
+        private static View RootOf(View view)
         {
             while (view.Parent is View parent)
             {
                 view = parent;
             }
-            return _device.Top != null && view == _device.Top.ContentFrame;
+            return view;
         }
+
+        private bool IsInActivity(View view) => _device.Top != null && (RootOf(view) == _device.Top.ContentFrame || BarItems().Any(item => item.ActionView == RootOf(view)));
+
+        /// <summary>Why what is in this window takes no input while a dialog shows: only the topmost dialog (and a popup) takes it.</summary>
+        private string UnderDialog(string key, View root)
+        {
+            var dialog = Dialogs().LastOrDefault(d => d.Window.DecorView != null);
+            return dialog == null || root == dialog.Window.DecorView || Popups().OfType<PopupWindow>().Any(p => p.ContentView == root) ? null
+                : key + " is under the open dialog \"" + dialog.Title + "\": only the dialog takes input";
+        }
+
+        /// <summary>Why the view takes no touch or typing: it is under an open dialog, or disabled.</summary>
+        private string Refused(View view, string key) => UnderDialog(key, RootOf(view)) ?? (view.Enabled ? null : key + " is disabled");
 
         /// <summary>A tap (or long press) goes to the view, or the nearest parent that takes it (a list takes its row's).</summary>
         public string Tap(string key, bool longPress = false)
@@ -254,9 +293,25 @@ namespace AndroidHost
             {
                 return "no view " + key;
             }
+            if (Refused(view, key) is string refused)
+            {
+                return refused;
+            }
             if (IsInActivity(view))
             {
                 _device.Top.OnUserInteraction();
+            }
+            var down = MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0);
+            // As on Android, a touch passes down through the view's parents first: one that intercepts it (a list's
+            // item-touch listener) takes the tap from the view.
+            var parents = new List<ViewGroup>();
+            for (var parent = view.Parent as ViewGroup; parent != null; parent = parent.Parent as ViewGroup)
+            {
+                parents.Insert(0, parent);
+            }
+            if (!longPress && parents.Any(parent => parent.OnInterceptTouchEvent(down)))
+            {
+                return null;
             }
             for (var target = view; target != null; target = target.Parent as View)
             {
@@ -269,7 +324,6 @@ namespace AndroidHost
             {
                 return "nothing took the long press on " + key;
             }
-            var down = MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0);
             var up = MotionEvent.Obtain(0, 50, MotionEventActions.Up, 0, 0, 0);
             return view.DispatchTouchEvent(down) | view.DispatchTouchEvent(up) ? null : "nothing took the tap on " + key;
         }
@@ -296,6 +350,10 @@ namespace AndroidHost
             if (row == null)
             {
                 return listKey + " has no row " + n;
+            }
+            if ((Refused(list, listKey) ?? Refused(row, "row " + n)) is string refused)
+            {
+                return refused;
             }
             if (IsInActivity(list))
             {
@@ -341,6 +399,10 @@ namespace AndroidHost
         public string Type(string key, string text)
         {
             var view = Find(key);
+            if (view != null && Refused(view, key) is string refused)
+            {
+                return refused;
+            }
             if (view != null && IsInActivity(view))
             {
                 _device.Top.OnUserInteraction();
@@ -413,6 +475,10 @@ namespace AndroidHost
         /// <summary>The user selects a menu item (by id name or title), or the bar's home button ("home").</summary>
         public string SelectMenuItem(string key)
         {
+            if (!Popups().OfType<PopupMenu>().Any() && UnderDialog("menu " + key, null) is string refused)
+            {
+                return refused;
+            }
             if (key == "home" && _device.Top != null)
             {
                 var home = new Android.Views.Menu(_device.Top).Add(0, HomeId, 0, "home");

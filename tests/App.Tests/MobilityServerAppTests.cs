@@ -46,6 +46,27 @@ namespace App.Tests
         }
 
         [Fact]
+        public void SearchingAllBedsNarrowsTheListAndClearingItRestoresIt()
+        {
+            using (var server = StartMobilityServer())
+            {
+                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
+                    "wait Bed1 Avery, Nora",
+                    "menu findMoreBeds",
+                    "wait All beds",
+                    "type action_search Bed2",
+                    "show",
+                    "tap search_close_btn",
+                    "show"));
+
+                var found = AppStartTests.ShownAfter(output, "> type action_search Bed2");
+                Assert.Contains("\"Bed2:\"", found);
+                Assert.DoesNotContain("\"Bed1:\"", found);
+                Assert.Contains("\"Bed1:\"", AppStartTests.ShownAfter(output, "> tap search_close_btn"));
+            }
+        }
+
+        [Fact]
         public void AlongsideCareEventABedsLiveDataComesFromTheServer()
         {
             using (var mobility = StartMobilityServer())
