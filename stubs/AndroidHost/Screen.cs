@@ -1,5 +1,5 @@
 // Stands in for the Android host (the phone's OS that runs the app): its screen and touch input.
-// It lists what is on screen (the activity's views, popups and dialogs above it) and delivers the
+// It lists what is on screen (the activity's views and its bar's action views, popups and dialogs above it) and delivers the
 // user's touches: taps, long presses, typing, list items, menu items (options menu, popup menu, action mode,
 // navigation drawer, the bar's home button) and the back button.
 using System;

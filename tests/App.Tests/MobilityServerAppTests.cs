@@ -75,6 +75,8 @@ namespace App.Tests
                 {
                     var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", careEvent.Port, "casey", "casey123",
                         "wait screen: CareTouchMainActivity",
+                        "wait buttonClose",
+                        "tap buttonClose",
                         "menu My assignments",
                         // The monitored patient's name comes with the bed's live data.
                         "wait ICU-1 Avery, Nora",
