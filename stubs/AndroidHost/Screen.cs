@@ -313,6 +313,13 @@ namespace AndroidHost
             {
                 return null;
             }
+            // A view drawn over it (a later child filling the same FrameLayout) that takes a tap takes it first.
+            var over = view.Parent is FrameLayout frame ? Enumerable.Range(0, frame.ChildCount).Select(frame.GetChildAt).SkipWhile(child => child != view).Skip(1)
+                .LastOrDefault(child => child.IsShown && child.LayoutParameters?.Width == ViewGroup.LayoutParams.MatchParent && child.LayoutParameters.Height == ViewGroup.LayoutParams.MatchParent) : null;
+            if (!longPress && over != null && over.PerformClick())
+            {
+                return null;
+            }
             for (var target = view; target != null; target = target.Parent as View)
             {
                 if (longPress ? target.PerformLongClick() || ClickItem(target, true) : target.PerformClick() || ClickItem(target))
