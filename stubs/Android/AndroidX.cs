@@ -799,6 +799,10 @@ namespace AndroidX.ViewPager.Widget
 
         public virtual void DestroyItem(ViewGroup container, int position, Java.Lang.Object item) { }
 
+        public abstract bool IsViewFromObject(View view, Java.Lang.Object @object);
+
+        public virtual void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object) { }
+
         public virtual void StartUpdate(ViewGroup container) { }
 
         public virtual void FinishUpdate(ViewGroup container) { }
@@ -816,13 +820,15 @@ namespace AndroidX.ViewPager.Widget
         }
     }
 
-    /// <summary>Pages from an adapter, one current; only the current page's item is instantiated.</summary>
+    /// <summary>Pages from an adapter, one current; the current page's item and those next to it (the offscreen page limit, 1) are instantiated.</summary>
     public class ViewPager : ViewGroup
     {
+        private const int OffscreenPageLimit = 1;
+
         private readonly List<IOnPageChangeListener> _listeners = new List<IOnPageChangeListener>();
+        private readonly SortedDictionary<int, Java.Lang.Object> _items = new SortedDictionary<int, Java.Lang.Object>();
         private PagerAdapter _adapter;
-        private Java.Lang.Object _currentObject;
-        private int _currentObjectPosition = -1;
+        private int _primaryPosition = -1;
         private bool _isPopulatePosted;
 
         public ViewPager(Context context) : base(context) { }
@@ -843,7 +849,7 @@ namespace AndroidX.ViewPager.Widget
                 if (_adapter != null)
                 {
                     _adapter.DetachFrom(this);
-                    DestroyCurrent();
+                    DestroyItems(int.MaxValue, int.MinValue);
                 }
                 _adapter = value;
                 CurrentItem = 0;
@@ -900,31 +906,44 @@ namespace AndroidX.ViewPager.Widget
             });
         }
 
-        /// <summary>Instantiates the current page (and drops the previous one) now.</summary>
+        /// <summary>Whether a child is the current page's view (the pages next to it are laid out off the screen).</summary>
+        public bool IsCurrentPage(View child) => _items.TryGetValue(CurrentItem, out var item) && _adapter.IsViewFromObject(child, item);
+
+        /// <summary>Instantiates the current page, then those next to it, and drops the others, now.</summary>
         public void Populate()
         {
-            if (_adapter == null || (_currentObjectPosition == CurrentItem && _currentObject != null))
+            int first = Math.Max(0, CurrentItem - OffscreenPageLimit);
+            int last = Math.Min(CurrentItem + OffscreenPageLimit, (_adapter?.Count ?? 0) - 1);
+            if (_adapter == null || (_primaryPosition == CurrentItem && _items.Count == last - first + 1 && _items.Keys.All(p => p >= first && p <= last)))
             {
                 return;
             }
             _adapter.StartUpdate(this);
-            DestroyCurrent();
-            if (CurrentItem < _adapter.Count)
+            DestroyItems(first, last);
+            foreach (int position in Enumerable.Range(first, Math.Max(0, last - first + 1)).OrderBy(p => p != CurrentItem))
             {
-                _currentObject = _adapter.InstantiateItem(this, CurrentItem);
-                _currentObjectPosition = CurrentItem;
+                if (!_items.ContainsKey(position))
+                {
+                    _items[position] = _adapter.InstantiateItem(this, position);
+                }
+            }
+            if (_items.TryGetValue(CurrentItem, out var current))
+            {
+                _adapter.SetPrimaryItem(this, CurrentItem, current);
+                _primaryPosition = CurrentItem;
             }
             _adapter.FinishUpdate(this);
         }
 
-        private void DestroyCurrent()
+        /// <summary>Destroys the items outside first..last.</summary>
+        private void DestroyItems(int first, int last)
         {
-            if (_currentObject != null)
+            foreach (var position in _items.Keys.Where(p => p < first || p > last).ToList())
             {
-                _adapter.DestroyItem(this, _currentObjectPosition, _currentObject);
-                _currentObject = null;
-                _currentObjectPosition = -1;
+                _adapter.DestroyItem(this, position, _items[position]);
+                _items.Remove(position);
             }
+            _primaryPosition = _items.ContainsKey(_primaryPosition) ? _primaryPosition : -1;
         }
 
         public interface IOnPageChangeListener : IJavaObject

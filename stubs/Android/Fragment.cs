@@ -40,6 +40,9 @@ namespace AndroidX.Fragment.App
 
         internal int State { get; set; }
 
+        /// <summary>The state the fragment goes no further than (a pager's pages beside the current one stay started).</summary>
+        internal int MaxState { get; set; } = Resumed;
+
         internal FragmentManager Manager { get; set; }
 
         internal int ContainerId { get; set; }
@@ -80,6 +83,8 @@ namespace AndroidX.Fragment.App
 
         public bool HasOptionsMenu { get; set; }
 
+        public bool IsMenuVisible { get; private set; } = true;
+
         public Android.Content.Res.Resources Resources => (Context ?? Application.Context).Resources;
 
         public LayoutInflater LayoutInflater => new LayoutInflater(Activity);
@@ -91,6 +96,18 @@ namespace AndroidX.Fragment.App
         public void StartActivity(Intent intent) => RequireActivity().StartActivity(intent);
 
         public void StartActivityForResult(Intent intent, int requestCode) => RequireActivity().StartActivityForResult(intent, requestCode);
+
+        public virtual void SetMenuVisibility(bool menuVisible)
+        {
+            if (IsMenuVisible != menuVisible)
+            {
+                IsMenuVisible = menuVisible;
+                if (HasOptionsMenu && IsAdded && !IsHidden)
+                {
+                    Activity?.InvalidateOptionsMenu();
+                }
+            }
+        }
 
         public virtual void OnAttach(Context context) { }
 
@@ -175,6 +192,7 @@ namespace AndroidX.Fragment.App
         /// <summary>Moves this fragment, then its children, up or down its lifecycle to the target state.</summary>
         internal void MoveToState(int target)
         {
+            target = Math.Min(target, MaxState);
             while (State < target)
             {
                 switch (State)
@@ -226,7 +244,7 @@ namespace AndroidX.Fragment.App
 
         internal void CollectOptionsMenu(IMenu menu, MenuInflater inflater)
         {
-            if (IsHidden || State < ViewCreated)
+            if (IsHidden || !IsMenuVisible || State < ViewCreated)
             {
                 return;
             }
@@ -244,7 +262,7 @@ namespace AndroidX.Fragment.App
             {
                 return false;
             }
-            return (HasOptionsMenu && OnOptionsItemSelected(item)) || (_childFragmentManager?.DispatchOptionsItemSelected(item) ?? false);
+            return (HasOptionsMenu && IsMenuVisible && OnOptionsItemSelected(item)) || (_childFragmentManager?.DispatchOptionsItemSelected(item) ?? false);
         }
     }
 
@@ -609,6 +627,16 @@ namespace AndroidX.Fragment.App
             fragment.MoveToState(_state);
         }
 
+        /// <summary>Caps a fragment's state and moves it there when it is added.</summary>
+        internal void SetMaxState(Fragment fragment, int maxState)
+        {
+            fragment.MaxState = maxState;
+            if (_added.Contains(fragment))
+            {
+                fragment.MoveToState(_state);
+            }
+        }
+
         /// <summary>A fragment kept for the back stack only loses its view; any other is destroyed.</summary>
         private void RemoveFragment(Fragment fragment, bool keepForBackStack)
         {
@@ -789,13 +817,14 @@ namespace AndroidX.Fragment.App
 
     /// <summary>
     /// A fragment shown in a dialog: the dialog is made by OnCreateDialog, holds the fragment's view,
-    /// shows while the fragment is started, and dismissing it removes the fragment.
+    /// shows while the fragment is started, and dismissing it removes the fragment. Added to a
+    /// container, it shows there as a plain fragment, without a dialog.
     /// </summary>
     public class DialogFragment : Fragment, IDialogInterfaceOnDismissListener
     {
         public const int StyleNoTitle = 1;
 
-        private bool _isDismissed = true;
+        private bool _isDismissed;
         private bool _isViewDestroyed;
         private FragmentManager _shownOn;
 
@@ -856,6 +885,11 @@ namespace AndroidX.Fragment.App
         internal override void PerformCreateView(ViewGroup container)
         {
             _isViewDestroyed = false;
+            if (ContainerId != 0)
+            {
+                base.PerformCreateView(container);
+                return;
+            }
             var dialog = OnCreateDialog(null);
             dialog.SetCancelable(Cancelable);
             dialog.CancelEvent += (sender, e) => OnCancel(dialog);
@@ -889,18 +923,27 @@ namespace AndroidX.Fragment.App
         }
     }
 
-    /// <summary>Gives a ViewPager its pages as fragments, attached while current and detached otherwise.</summary>
+    /// <summary>
+    /// Gives a ViewPager its pages as fragments, attached while instantiated and detached otherwise; only
+    /// the current (primary) one shows its menu, and with BehaviorResumeOnlyCurrentFragment only it is resumed.
+    /// </summary>
     public abstract class FragmentPagerAdapter : AndroidX.ViewPager.Widget.PagerAdapter
     {
         public const int BehaviorSetUserVisibleHint = 0;
         public const int BehaviorResumeOnlyCurrentFragment = 1;
 
         private readonly FragmentManager _manager;
+        private readonly int _behavior;
         private FragmentTransaction _transaction;
+        private Fragment _currentPrimaryItem;
 
         protected FragmentPagerAdapter(FragmentManager fm) : this(fm, BehaviorSetUserVisibleHint) { }
 
-        protected FragmentPagerAdapter(FragmentManager fm, int behavior) { _manager = fm; }
+        protected FragmentPagerAdapter(FragmentManager fm, int behavior)
+        {
+            _manager = fm;
+            _behavior = behavior;
+        }
 
         public abstract Fragment GetItem(int position);
 
@@ -922,13 +965,49 @@ namespace AndroidX.Fragment.App
                 fragment = GetItem(position);
                 _transaction.Add(container.Id, fragment, name);
             }
+            if (fragment != _currentPrimaryItem)
+            {
+                fragment.SetMenuVisibility(false);
+                if (_behavior == BehaviorResumeOnlyCurrentFragment)
+                {
+                    _manager.SetMaxState(fragment, Fragment.Started);
+                }
+            }
             return fragment;
+        }
+
+        public override bool IsViewFromObject(View view, Java.Lang.Object @object) => ((Fragment)@object).View == view;
+
+        public override void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object)
+        {
+            var fragment = (Fragment)@object;
+            if (fragment != _currentPrimaryItem)
+            {
+                if (_currentPrimaryItem != null)
+                {
+                    _currentPrimaryItem.SetMenuVisibility(false);
+                    if (_behavior == BehaviorResumeOnlyCurrentFragment)
+                    {
+                        _manager.SetMaxState(_currentPrimaryItem, Fragment.Started);
+                    }
+                }
+                fragment.SetMenuVisibility(true);
+                if (_behavior == BehaviorResumeOnlyCurrentFragment)
+                {
+                    _manager.SetMaxState(fragment, Fragment.Resumed);
+                }
+                _currentPrimaryItem = fragment;
+            }
         }
 
         public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object item)
         {
             _transaction = _transaction ?? _manager.BeginTransaction();
             _transaction.Detach((Fragment)item);
+            if (item == _currentPrimaryItem)
+            {
+                _currentPrimaryItem = null;
+            }
         }
 
         public override void FinishUpdate(ViewGroup container)

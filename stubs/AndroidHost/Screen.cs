@@ -80,7 +80,7 @@ namespace AndroidHost
         /// <summary>The views of a tree, parents first; shownOnly leaves out what is gone or invisible.</summary>
         public static IEnumerable<View> Views(View root, bool shownOnly)
         {
-            if (root == null || (shownOnly && root.Visibility != ViewStates.Visible))
+            if (root == null || (shownOnly && (root.Visibility != ViewStates.Visible || IsOffscreenPage(root))))
             {
                 yield break;
             }
@@ -96,6 +96,9 @@ namespace AndroidHost
                 }
             }
         }
+
+        /// <summary>A pager's page next to the current one: made, but off the screen.</summary>
+        private static bool IsOffscreenPage(View view) => view.Parent is AndroidX.ViewPager.Widget.ViewPager pager && !pager.IsCurrentPage(view);
 
         private string IdName(int id) => _idNames.TryGetValue(id, out var name) ? name : id == View.NoId ? "-" : id.ToString();
 
@@ -141,7 +144,7 @@ namespace AndroidHost
 
         private void Describe(View view, int depth, StringBuilder text)
         {
-            if (view == null || view.Visibility != ViewStates.Visible)
+            if (view == null || view.Visibility != ViewStates.Visible || IsOffscreenPage(view))
             {
                 return;
             }
