@@ -1,11 +1,13 @@
-// Stands in for the Android platform: Android.Util, Android.Text (+ .Format, .Method), Android.Net
+// Stands in for the Android platform: Android.Util, Android.Text (+ .Format, .Method, .Style), Android.Net
 // (+ .Wifi), Android.Nfc (+ .Tech), Android.Media, Android.Provider, Android.Webkit and
 // Android.Telephony. The host is taken as a device on Wi-Fi (which the host may turn off), with NFC
 // (tags are presented by the host), and no telephony or sound.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using Android.App;
 using Android.Content;
@@ -107,10 +109,16 @@ namespace Android.Text
     public class SpannableStringBuilder : Java.Lang.Object, IEditable, ISpanned
     {
         private readonly string _text;
+        private readonly List<Tuple<Java.Lang.Object, int, int>> _spans = new List<Tuple<Java.Lang.Object, int, int>>();
 
         public SpannableStringBuilder(string text) { _text = text ?? string.Empty; }
 
         public override string ToString() => _text;
+
+        internal void SetSpan(Java.Lang.Object what, int start, int end) => _spans.Add(Tuple.Create(what, start, end));
+
+        /// <summary>The spans of type T that overlap start..end.</summary>
+        internal T[] GetSpans<T>(int start, int end) => _spans.Where(s => s.Item2 <= end && s.Item3 >= start).Select(s => s.Item1).OfType<T>().ToArray();
     }
 
     public class TextChangedEventArgs : EventArgs
@@ -153,14 +161,41 @@ namespace Android.Text
         ModeLegacy = 0,
     }
 
-    /// <summary>HTML as its plain text: tags go, line breaks and paragraphs become new lines, entities are decoded.</summary>
+    /// <summary>
+    /// HTML as its plain text: tags go, line breaks and paragraphs become new lines, entities are decoded;
+    /// a link (a href) becomes a URLSpan over its text.
+    /// </summary>
     public static class Html
     {
         public static ISpanned FromHtml(string source, FromHtmlOptions flags)
         {
-            var text = Regex.Replace(source ?? string.Empty, @"<\s*(br|/p)\s*/?\s*>", "\n", RegexOptions.IgnoreCase);
-            text = Regex.Replace(text, "<[^>]*>", string.Empty);
-            return new SpannableStringBuilder(WebUtility.HtmlDecode(text));
+            var html = Regex.Replace(source ?? string.Empty, @"<\s*(br|/p)\s*/?\s*>", "\n", RegexOptions.IgnoreCase);
+            var text = new StringBuilder();
+            var links = new List<Tuple<string, int, int>>();
+            string href = null;
+            int at = 0, linkStart = 0;
+            foreach (Match tag in Regex.Matches(html, "<[^>]*>"))
+            {
+                text.Append(WebUtility.HtmlDecode(html.Substring(at, tag.Index - at)));
+                at = tag.Index + tag.Length;
+                var anchor = Regex.Match(tag.Value, @"^<\s*a\s[^>]*href\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
+                if (anchor.Success)
+                {
+                    href = WebUtility.HtmlDecode(anchor.Groups[1].Value);
+                    linkStart = text.Length;
+                }
+                else if (href != null && Regex.IsMatch(tag.Value, @"^<\s*/\s*a\s*>", RegexOptions.IgnoreCase))
+                {
+                    links.Add(Tuple.Create(href, linkStart, text.Length));
+                    href = null;
+                }
+            }
+            var spanned = new SpannableStringBuilder(text.Append(WebUtility.HtmlDecode(html.Substring(at))).ToString());
+            foreach (var link in links)
+            {
+                spanned.SetSpan(new Style.URLSpan(link.Item1), link.Item2, link.Item3);
+            }
+            return spanned;
         }
     }
 }
@@ -178,11 +213,55 @@ namespace Android.Text.Method
 {
     public interface IMovementMethod : IJavaObject
     {
+        bool OnTouchEvent(Android.Widget.TextView widget, ISpanned text, MotionEvent e);
     }
 
+    /// <summary>
+    /// A tap on a link in the text opens it when the finger lifts. The stand-in lays out no text, so a
+    /// tap lands on the text's first link.
+    /// </summary>
     public class LinkMovementMethod : Java.Lang.Object, IMovementMethod
     {
         public static IMovementMethod Instance { get; } = new LinkMovementMethod();
+
+        public bool OnTouchEvent(Android.Widget.TextView widget, ISpanned text, MotionEvent e)
+        {
+            var link = (text as SpannableStringBuilder)?.GetSpans<Style.ClickableSpan>(0, text.ToString().Length).FirstOrDefault();
+            if (link != null && e.Action == MotionEventActions.Up)
+            {
+                link.OnClick(widget);
+            }
+            return link != null;
+        }
+    }
+}
+
+namespace Android.Text.Style
+{
+    public abstract class ClickableSpan : Java.Lang.Object
+    {
+        public abstract void OnClick(View widget);
+    }
+
+    /// <summary>A link: a click opens its address with a VIEW intent.</summary>
+    public class URLSpan : ClickableSpan
+    {
+        public URLSpan(string url) { URL = url; }
+
+        public string URL { get; }
+
+        public override void OnClick(View widget)
+        {
+            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(URL));
+            try
+            {
+                widget.Context.StartActivity(intent);
+            }
+            catch (ActivityNotFoundException)
+            {
+                Android.Util.Log.Warn("URLSpan", "Activity was not found for intent, " + intent);
+            }
+        }
     }
 }
 

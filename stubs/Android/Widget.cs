@@ -23,6 +23,7 @@ namespace Android.Widget
     public class TextView : View
     {
         private string _text = string.Empty;
+        private ISpanned _spanned;
 
         public TextView(Context context) : base(context) { }
 
@@ -45,6 +46,7 @@ namespace Android.Widget
             set
             {
                 var text = value ?? string.Empty;
+                _spanned = null;
                 if (text == _text)
                 {
                     return;
@@ -62,7 +64,11 @@ namespace Android.Widget
         public Java.Lang.ICharSequence TextFormatted
         {
             get => new Java.Lang.String(_text);
-            set => Text = value?.ToString();
+            set
+            {
+                Text = value?.ToString();
+                _spanned = value as ISpanned;
+            }
         }
 
         public string Hint { get; set; }
@@ -84,6 +90,9 @@ namespace Android.Widget
         public Paint Paint { get; } = new Paint();
 
         public void SetText(string text) => Text = text;
+
+        /// <summary>A touch on text with spans goes to the movement method (a link's tap opens it).</summary>
+        public override bool OnTouchEvent(MotionEvent e) => (MovementMethod != null && _spanned != null && MovementMethod.OnTouchEvent(this, _spanned, e)) || base.OnTouchEvent(e);
 
         public void SetTextColor(Color color) => TextColor = color;
 

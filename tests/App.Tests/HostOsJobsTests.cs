@@ -78,6 +78,15 @@ namespace App.Tests
         }
 
         [Fact]
+        public void EulaPrivacyLinkReachesTheBrowser()
+        {
+            var output = AppStartTests.RunHost(AppStartTests.Commands(
+                "wait screen: UserLoginActivity", "menu loginMenu_eula", "wait screen: EulaActivity", "tap txtPrivacyPolicyLink"));
+
+            Assert.Contains("-- browser: android.intent.action.VIEW http://www.vendor.example/privacypolicy", output);
+        }
+
+        [Fact]
         public void BootRestartAndWifiBroadcastsReachTheReceivers()
         {
             var output = AppStartTests.RunHost(AppStartTests.Login("demo", 5280, "demo", "cedemo",
