@@ -935,7 +935,7 @@ namespace AndroidX.ViewPager.Widget
             _adapter.FinishUpdate(this);
         }
 
-        /// <summary>Destroys the items outside first..last.</summary>
+        /// <summary>Destroys the items outside first..last (every item when last is below first).</summary>
         private void DestroyItems(int first, int last)
         {
             foreach (var position in _items.Keys.Where(p => p < first || p > last).ToList())
