@@ -74,6 +74,8 @@ namespace App.Tests
             "tap connect_button",
             "wait screen: UserLoginActivity",
             "type usernameEditText " + user,
+            // The password field shows once the server says a password is needed.
+            "wait passwordEditText",
             "type passwordEditText " + password,
             "tap loginButton",
         }.Concat(then).ToArray());

@@ -102,6 +102,8 @@ namespace App.Tests
                     // The Mobility login outlives the CareEvent log off; the link still waits for the CareEvent login.
                     var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", careEvent.Port, "casey", "casey123",
                         "wait screen: CareTouchMainActivity",
+                        "wait buttonClose",
+                        "tap buttonClose",
                         "menu My assignments",
                         "wait ICU-1 Avery, Nora",
                         "tap statusImageView",
