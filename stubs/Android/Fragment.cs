@@ -967,13 +967,19 @@ namespace AndroidX.Fragment.App
             }
             if (fragment != _currentPrimaryItem)
             {
-                fragment.SetMenuVisibility(false);
-                if (_behavior == BehaviorResumeOnlyCurrentFragment)
-                {
-                    _manager.SetMaxState(fragment, Fragment.Started);
-                }
+                SetPrimary(fragment, false);
             }
             return fragment;
+        }
+
+        /// <summary>Only the primary item shows its menu and, with BehaviorResumeOnlyCurrentFragment, is resumed.</summary>
+        private void SetPrimary(Fragment fragment, bool primary)
+        {
+            fragment.SetMenuVisibility(primary);
+            if (_behavior == BehaviorResumeOnlyCurrentFragment)
+            {
+                _manager.SetMaxState(fragment, primary ? Fragment.Resumed : Fragment.Started);
+            }
         }
 
         public override bool IsViewFromObject(View view, Java.Lang.Object @object) => ((Fragment)@object).View == view;
@@ -985,17 +991,9 @@ namespace AndroidX.Fragment.App
             {
                 if (_currentPrimaryItem != null)
                 {
-                    _currentPrimaryItem.SetMenuVisibility(false);
-                    if (_behavior == BehaviorResumeOnlyCurrentFragment)
-                    {
-                        _manager.SetMaxState(_currentPrimaryItem, Fragment.Started);
-                    }
+                    SetPrimary(_currentPrimaryItem, false);
                 }
-                fragment.SetMenuVisibility(true);
-                if (_behavior == BehaviorResumeOnlyCurrentFragment)
-                {
-                    _manager.SetMaxState(fragment, Fragment.Resumed);
-                }
+                SetPrimary(fragment, true);
                 _currentPrimaryItem = fragment;
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using CareEvent.EventCommunication.Model;
+using CareEventServer;
 using MobilityServer;
 using Xunit;
 
@@ -19,6 +20,10 @@ namespace App.Tests
             server.Start("127.0.0.1", 0);
             return server;
         }
+
+        /// <summary>The event server stand-in, its patient monitoring pointed at this Mobility server.</summary>
+        private static EventServer StartEventServerAlongside(MonitoringServer mobility) =>
+            AppStartTests.StartEventServer(data => data.Server.Settings[EventManagementSettings.PatientMonitoringPort] = mobility.Port.ToString());
 
         [Fact]
         public void AloneTheServerIsFoundOnTheConfigurationScreenAndABedIsControlledAndFrozen()
@@ -71,7 +76,7 @@ namespace App.Tests
         {
             using (var mobility = StartMobilityServer())
             {
-                using (var careEvent = AppStartTests.StartEventServer(data => data.Server.Settings[EventManagementSettings.PatientMonitoringPort] = mobility.Port.ToString()))
+                using (var careEvent = StartEventServerAlongside(mobility))
                 {
                     var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", careEvent.Port, "casey", "casey123",
                         "wait screen: CareTouchMainActivity",
@@ -97,7 +102,7 @@ namespace App.Tests
         {
             using (var mobility = StartMobilityServer())
             {
-                using (var careEvent = AppStartTests.StartEventServer(data => data.Server.Settings[EventManagementSettings.PatientMonitoringPort] = mobility.Port.ToString()))
+                using (var careEvent = StartEventServerAlongside(mobility))
                 {
                     // The Mobility login outlives the CareEvent log off; the link still waits for the CareEvent login.
                     var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", careEvent.Port, "casey", "casey123",
