@@ -18,7 +18,7 @@ namespace App.Tests
             {
                 server.RaiseEvent("ICU-2, Low, Potassium 5.9, 1, Lab");
                 var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
-                    "wait screen: CareTouchMainActivity", "wait buttonAccept", "tap buttonAccept",
+                    "wait screen: CareTouchMainActivity", "wait buttonClose", "tap buttonClose",
                     "menu 10", "wait Event history", "show",
                     "menu 4", "wait Potassium 5.9", "show",
                     "menu 11", "wait Tele 3S", "item bedsExpandableList 0", "show"));

@@ -66,11 +66,13 @@ namespace App.Tests
                     "tap buttonCallback",
                     "open zentevikcareassist://patientwindow?institution=General+Hospital&unit=ICU&bed=ICU-1",
                     "wait ICU-1 Avery, Nora",
-                    "show",
+                    // The video tab, the fourth, comes with the answer to the bed's location settings.
+                    "wait @12 - FrameLayout tab",
                     "tap @12",
                     "wait Open camera",
                     "tap neolook_launch_button",
-                    "wait Open camera"));
+                    // The browser opens with the server's answer; nothing on the app's screen changes.
+                    "sleep 3"));
 
                 Assert.Contains("-- dialer: android.intent.action.CALL tel:10002", output);
                 Assert.Contains("-- browser: android.intent.action.VIEW http://127.0.0.1/neolook/ICU-1", output);
