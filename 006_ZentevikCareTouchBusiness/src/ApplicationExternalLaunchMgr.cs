@@ -40,11 +40,9 @@ namespace Zentevik.CareTouch.Business
                 return false;
             }
 
-            var isCareEventUser = AuthenticationMgr.Instance.UserStatus != UserStatuses.LoggedOff;
-            // A Mobility login counts only where Mobility is the primary connection: alongside CareEvent it outlives the log off.
-            var isMobilityUser = ConnectionConfigurationMgr.Instance.PrimaryConnectionInfo.ConnectionType == ConnectionInfoType.MobilityServer &&
-                                 MobilityConnectionService.Instance.AuthenticationResult.ResultCode == MobileResultCodes.Success;
-            if (!isCareEventUser && !isMobilityUser)
+            // Either server's login sets the user status, and its log off clears it; the primary connection picks the screen.
+            var isMobilityPrimary = ConnectionConfigurationMgr.Instance.PrimaryConnectionInfo.ConnectionType == ConnectionInfoType.MobilityServer;
+            if (AuthenticationMgr.Instance.UserStatus == UserStatuses.LoggedOff)
             {
                 _appState.ExternalLaunchString = uriString;
                 _navigationMgr.DisplayLoginScreen();
@@ -54,7 +52,7 @@ namespace Zentevik.CareTouch.Business
             var parameters = GetQueryParameters(uri);
             if (uri.Host.Equals(AlarmSnippetHost, StringComparison.OrdinalIgnoreCase))
             {
-                var eventInfo = isCareEventUser && Guid.TryParse(GetValue(parameters, "eventid"), out var eventId)
+                var eventInfo = !isMobilityPrimary && Guid.TryParse(GetValue(parameters, "eventid"), out var eventId)
                     ? CareTouchProvider.Instance.GetEvent(eventId)
                     : null;
                 if (eventInfo == null)
@@ -81,7 +79,7 @@ namespace Zentevik.CareTouch.Business
             }
 
             _appState.ExitActivityOnBackButton = true;
-            if (isCareEventUser)
+            if (!isMobilityPrimary)
             {
                 _navigationMgr.DisplaySinglePatientViewScreen(new SinglePatientViewArguments
                 {

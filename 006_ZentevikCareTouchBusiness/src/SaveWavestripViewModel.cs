@@ -18,6 +18,7 @@ using Zentevik.iX.MobilePhysioData;
 using Zentevik.Platform;
 using ReactiveUI.Fody.Helpers;
 using Splat;
+using Zentevik.iX.DependencyInjection;
 
 namespace Zentevik.CareTouch.Business
 {
@@ -153,6 +154,9 @@ namespace Zentevik.CareTouch.Business
          _dismissPopupSubject = new Subject<bool>();
          _popupSettings = settings;
          _mobilityService = mobilityService;
+         PopupHeaderText = LocalResource.SaveWavestrip;
+         var timeFormat = ComponentResolver.ResolveInterface<ILocalize>().IsMilitaryTime() ? DateTimeFormat24 : DateTimeFormat12;
+         WavestripTitle = $"{settings.DefaultTitle} {settings.Timestamp.ToLocalTime().ToString(timeFormat, localizationMgr.GetCultureInfo())}";
 
          _mobilityService.SaveWavestripResponseReceived
             .ObserveOn(_mainScheduler)

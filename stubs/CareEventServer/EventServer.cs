@@ -584,6 +584,14 @@ namespace CareEventServer
                 _online.Remove(user.Id);
                 c.User = null;
             }
+            else
+            {
+                // What came while the user was busy.
+                foreach (var e in _events.Where(e => !e.IsEnded).ToList())
+                {
+                    Push(e);
+                }
+            }
         }
 
         private EventUserSettingsResponse UserSettings(UserData user, string requestId, EventResult result)
@@ -657,7 +665,7 @@ namespace CareEventServer
 
         /// <summary>
         /// The users an event goes to: those holding a role on its bed, once escalated also those
-        /// holding a role on its unit, and the delegates of all of them.
+        /// holding a role on its unit, and the delegates of all of them, less those who are busy.
         /// </summary>
         private HashSet<Guid> Recipients(EventInfo e)
         {
@@ -671,6 +679,8 @@ namespace CareEventServer
                     users.Add(delegateId);
                 }
             }
+            // A busy user is not announced events; their delegate still is.
+            users.RemoveWhere(id => UserById(id).Status == UserStatuses.Busy);
             return users;
         }
 

@@ -26,7 +26,7 @@ namespace App.Tests
             AppStartTests.StartEventServer(data => data.Server.Settings[EventManagementSettings.PatientMonitoringPort] = mobility.Port.ToString());
 
         [Fact]
-        public void AloneTheServerIsFoundOnTheConfigurationScreenAndABedIsControlledAndFrozen()
+        public void AloneTheServerIsFoundOnTheConfigurationScreenAndABedIsControlledFrozenAndSaved()
         {
             using (var server = StartMobilityServer())
             {
@@ -41,12 +41,19 @@ namespace App.Tests
                     "wait Stop NBP",
                     // Freezing takes at least two seconds of waves: the double tap is tried until one holds.
                     "tap rv_waves", "tap rv_waves", "tap rv_waves", "tap rv_waves", "tap rv_waves", "tap rv_waves",
-                    "wait frozenWaveView"));
+                    "wait frozenWaveView",
+                    "menu action_save",
+                    "wait saveWavestripButton",
+                    "show",
+                    "tap saveWavestripButton",
+                    "sleep 2"));
 
                 Assert.Contains("seen \"screen: MobileCaregiverMainActivity\"", output);
                 Assert.Contains("seen \"Bed1 Avery, Nora\"", output);
                 Assert.Contains("seen \"Stop NBP\"", output);
                 Assert.Contains("seen \"frozenWaveView\"", output);
+                Assert.Contains("saveWavestripPopupTitle TextView \"Save wave strip\"", output);
+                Assert.Contains("casey: wave strip \"Wave strip ", Assert.Single(server.SavedWavestrips));
             }
         }
 
@@ -68,6 +75,35 @@ namespace App.Tests
                 Assert.Contains("\"Bed2:\"", found);
                 Assert.DoesNotContain("\"Bed1:\"", found);
                 Assert.Contains("\"Bed1:\"", AppStartTests.ShownAfter(output, "> tap search_close_btn"));
+            }
+        }
+
+        [Fact]
+        public void AloneAPatientLinkOpensTheLiveScreenAndAfterTheLogOffWaitsForTheLogin()
+        {
+            using (var server = StartMobilityServer())
+            {
+                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
+                    "wait Bed2 Brook, Elliot",
+                    "open zentevikcareassist://patientwindow?institution=My+Institution&unit=ICU&bed=Bed1",
+                    "wait singleWaveView",
+                    "show",
+                    "menu logOffMenu",
+                    "wait screen: UserLoginActivity",
+                    "open zentevikcareassist://patientwindow?institution=My+Institution&unit=ICU&bed=Bed1",
+                    "show",
+                    "type usernameEditText casey",
+                    "wait passwordEditText",
+                    "type passwordEditText casey123",
+                    "tap loginButton",
+                    "wait singleWaveView",
+                    "show"));
+
+                var linked = AppStartTests.ShownAfter(output, "> wait singleWaveView");
+                Assert.StartsWith("screen: MobileCaregiverMainActivity", linked);
+                Assert.Contains("patientNameTextView TextView \"Bed1 Avery, Nora\"", linked);
+                Assert.StartsWith("screen: UserLoginActivity", AppStartTests.ShownAfter(output, "> menu logOffMenu"));
+                Assert.Contains("patientNameTextView TextView \"Bed1 Avery, Nora\"", AppStartTests.ShownAfter(output, "> tap loginButton"));
             }
         }
 
