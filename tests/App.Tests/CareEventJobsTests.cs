@@ -42,9 +42,9 @@ namespace App.Tests
             {
                 var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
                     // The ST Multi event's popup is closed first: while it shows, it takes the input.
-                    "wait screen: CareTouchMainActivity", "wait buttonClose", "tap buttonClose", "menu 7", "wait screen: SettingsActivity",
+                    "wait screen: CareTouchMainActivity", "wait buttonClose", "tap buttonClose", "menu 7", "wait Phone number",
                     "tap Phone number", "show", "type @11 5551234", "tap OK",
-                    "back", "wait screen: CareTouchMainActivity", "menu 7", "wait screen: SettingsActivity",
+                    "back", "wait screen: CareTouchMainActivity", "menu 7", "wait Phone number",
                     "tap Phone number", "wait 5551234", "show"));
 
                 Assert.Contains("seen \"5551234\"", output);

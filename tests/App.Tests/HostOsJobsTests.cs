@@ -92,7 +92,8 @@ namespace App.Tests
         public void BootRestartAndWifiBroadcastsReachTheReceivers()
         {
             var output = AppStartTests.RunHost(AppStartTests.Login("demo", 5280, "demo", "cedemo",
-                "wait screen: CareTouchMainActivity",
+                // The service's notification shows once it has started and listens to Wi-Fi changes.
+                "wait Running in demo mode",
                 "wifi off",
                 "wifi on",
                 "broadcast android.intent.action.BOOT_COMPLETED",
