@@ -520,10 +520,7 @@ namespace CareEventServer
             Send(c, response);
             Send(c, UserSettings(user, string.Empty, new EventResult()));
             // What came for the user while logged off.
-            foreach (var e in _events.Where(e => !e.IsEnded).ToList())
-            {
-                Push(e);
-            }
+            PushOpenEvents();
             DeliverMessages();
         }
 
@@ -587,10 +584,7 @@ namespace CareEventServer
             else
             {
                 // What came while the user was busy.
-                foreach (var e in _events.Where(e => !e.IsEnded).ToList())
-                {
-                    Push(e);
-                }
+                PushOpenEvents();
             }
         }
 
@@ -697,6 +691,15 @@ namespace CareEventServer
                     Send(connection, e);
                     sentTo.Add(id);
                 }
+            }
+        }
+
+        /// <summary>Sends each open event to its connected recipients that have not had it yet.</summary>
+        private void PushOpenEvents()
+        {
+            foreach (var e in _events.Where(e => !e.IsEnded).ToList())
+            {
+                Push(e);
             }
         }
 

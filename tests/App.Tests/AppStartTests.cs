@@ -80,6 +80,28 @@ namespace App.Tests
             "tap loginButton",
         }.Concat(then).ToArray());
 
+        /// <summary>
+        /// casey logs in to the event server on this port and closes the ST Multi event's popup that her first login
+        /// brings (while it shows, it takes the input); then these, and quit.
+        /// </summary>
+        internal static string LoginAsCaseyAndCloseThePopup(int port, params string[] then) => Login("127.0.0.1", port, "casey", "casey123",
+            new[] { "wait screen: CareTouchMainActivity", "wait buttonClose", "tap buttonClose" }.Concat(then).ToArray());
+
+        /// <summary>casey logs off, a link to ICU-2 comes (the screen is shown), she logs in again and ICU-2's patient shows.</summary>
+        internal static readonly string[] LinkAfterTheLogOffThenTheLogin =
+        {
+            "tap statusImageView",
+            "tap Log off",
+            "tap OK",
+            "wait screen: UserLoginActivity",
+            "open zentevikcareassist://patientwindow?institution=General+Hospital&unit=ICU&bed=ICU-2",
+            "show",
+            "type usernameEditText casey",
+            "type passwordEditText casey123",
+            "tap loginButton",
+            "wait ICU-2 Brook, Elliot"
+        };
+
         /// <summary>What the first `show` after the marker printed.</summary>
         internal static string ShownAfter(string output, string marker)
         {

@@ -17,8 +17,7 @@ namespace App.Tests
             using (var server = AppStartTests.StartEventServer())
             {
                 server.RaiseEvent("ICU-2, Low, Potassium 5.9, 1, Lab");
-                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
-                    "wait screen: CareTouchMainActivity", "wait buttonClose", "tap buttonClose",
+                var output = AppStartTests.RunHost(AppStartTests.LoginAsCaseyAndCloseThePopup(server.Port,
                     "menu 10", "wait Event history", "show",
                     "menu 4", "wait Potassium 5.9", "show",
                     "menu 11", "wait Tele 3S", "item bedsExpandableList 0", "show"));
@@ -40,10 +39,8 @@ namespace App.Tests
         {
             using (var server = AppStartTests.StartEventServer())
             {
-                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
-                    // The ST Multi event's popup is closed first: while it shows, it takes the input.
-                    "wait screen: CareTouchMainActivity", "wait buttonClose", "tap buttonClose", "menu 7", "wait Phone number",
-                    "tap Phone number", "show", "type @11 5551234", "tap OK",
+                var output = AppStartTests.RunHost(AppStartTests.LoginAsCaseyAndCloseThePopup(server.Port,
+                    "menu 7", "wait Phone number", "tap Phone number", "show", "type @11 5551234", "tap OK",
                     "back", "wait screen: CareTouchMainActivity", "menu 7", "wait Phone number",
                     "tap Phone number", "wait 5551234", "show"));
 
@@ -58,8 +55,8 @@ namespace App.Tests
             using (var server = AppStartTests.StartEventServer())
             {
                 // The recipient is logged in on a second device, so that the note is delivered.
-                var recipient = Task.Run(() => AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
-                    "wait screen: CareTouchMainActivity", "wait buttonClose", "tap buttonClose", "menu 2", "wait Chats", "tap @5", "wait New provider note",
+                var recipient = Task.Run(() => AppStartTests.RunHost(AppStartTests.LoginAsCaseyAndCloseThePopup(server.Port,
+                    "menu 2", "wait Chats", "tap @5", "wait New provider note",
                     "item conversations_list_view 0", "wait noteTextView", "show")));
                 var sender = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "evan", "evan123",
                     "wait screen: CareTouchMainActivity", "menu 2", "wait Adams, Casey", "tap Adams, Casey", "tap ProviderNoteButton",

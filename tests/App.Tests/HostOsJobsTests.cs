@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace App.Tests
@@ -29,24 +30,14 @@ namespace App.Tests
             using (var server = AppStartTests.StartEventServer(data => data.Events.Clear()))
             {
                 var eventId = server.RaiseEvent("ICU-1, High, Tachy 162>140").Split(' ')[1];
-                var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", server.Port, "casey", "casey123",
-                    "wait screen: CareTouchMainActivity",
-                    "wait buttonClose",
-                    "tap buttonClose",
+                var output = AppStartTests.RunHost(AppStartTests.LoginAsCaseyAndCloseThePopup(server.Port, new[]
+                {
                     "open zentevikcareassist://alarmsnippet?eventid=" + eventId,
                     "wait buttonClose",
                     "tap buttonClose",
                     "open zentevikcareassist://patientwindow?institution=General+Hospital&unit=ICU&bed=ICU-1",
-                    "wait ICU-1 Avery, Nora",
-                    "tap statusImageView",
-                    "tap Log off",
-                    "tap OK",
-                    "wait screen: UserLoginActivity",
-                    "open zentevikcareassist://patientwindow?institution=General+Hospital&unit=ICU&bed=ICU-2",
-                    "type usernameEditText casey",
-                    "type passwordEditText casey123",
-                    "tap loginButton",
-                    "wait ICU-2 Brook, Elliot"));
+                    "wait ICU-1 Avery, Nora"
+                }.Concat(AppStartTests.LinkAfterTheLogOffThenTheLogin).ToArray()));
 
                 Assert.Contains("seen \"buttonClose\"", output.Substring(output.IndexOf("> open zentevikcareassist://alarmsnippet")));
                 Assert.Contains("seen \"ICU-1 Avery, Nora\"", output);

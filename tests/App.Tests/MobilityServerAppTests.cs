@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using CareEvent.EventCommunication.Model;
 using CareEventServer;
 using MobilityServer;
@@ -114,10 +115,7 @@ namespace App.Tests
             {
                 using (var careEvent = StartEventServerAlongside(mobility))
                 {
-                    var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", careEvent.Port, "casey", "casey123",
-                        "wait screen: CareTouchMainActivity",
-                        "wait buttonClose",
-                        "tap buttonClose",
+                    var output = AppStartTests.RunHost(AppStartTests.LoginAsCaseyAndCloseThePopup(careEvent.Port,
                         "menu My assignments",
                         // The monitored patient's name comes with the bed's live data.
                         "wait ICU-1 Avery, Nora",
@@ -141,22 +139,8 @@ namespace App.Tests
                 using (var careEvent = StartEventServerAlongside(mobility))
                 {
                     // The Mobility login outlives the CareEvent log off; the link still waits for the CareEvent login.
-                    var output = AppStartTests.RunHost(AppStartTests.Login("127.0.0.1", careEvent.Port, "casey", "casey123",
-                        "wait screen: CareTouchMainActivity",
-                        "wait buttonClose",
-                        "tap buttonClose",
-                        "menu My assignments",
-                        "wait ICU-1 Avery, Nora",
-                        "tap statusImageView",
-                        "tap Log off",
-                        "tap OK",
-                        "wait screen: UserLoginActivity",
-                        "open zentevikcareassist://patientwindow?institution=General+Hospital&unit=ICU&bed=ICU-2",
-                        "show",
-                        "type usernameEditText casey",
-                        "type passwordEditText casey123",
-                        "tap loginButton",
-                        "wait ICU-2 Brook, Elliot"));
+                    var output = AppStartTests.RunHost(AppStartTests.LoginAsCaseyAndCloseThePopup(careEvent.Port,
+                        new[] { "menu My assignments", "wait ICU-1 Avery, Nora" }.Concat(AppStartTests.LinkAfterTheLogOffThenTheLogin).ToArray()));
 
                     Assert.StartsWith("screen: UserLoginActivity", AppStartTests.ShownAfter(output, "> open "));
                     Assert.Contains("seen \"ICU-2 Brook, Elliot\"", output);
