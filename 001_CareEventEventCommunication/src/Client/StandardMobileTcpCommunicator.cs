@@ -112,9 +112,12 @@ namespace CareEvent.EventCommunication.Client
         {
             try
             {
-                // A second block arriving before the wait consumes the first signal makes Release
-                // throw. The finally still forwards that block before the exception propagates.
+                // A second block arriving before the wait consumes the first signal finds the
+                // semaphore full. A signal is already pending then, so that block is only forwarded.
                 _signal?.Release();
+            }
+            catch (SemaphoreFullException)
+            {
             }
             finally
             {
