@@ -377,10 +377,11 @@ namespace CareEvent.EventCommunication.Model
                 this._type       = (MessageStatuses)EventXmlParseHelper.GetIntAttribute(reader, "Status", -1 );
 		        this._isSingleMessageUpdate  = EventXmlParseHelper.GetBoolAttribute ( reader ,"SingleMsgUpdate", false );
 
+                bool isEmpty = reader.IsEmptyElement;
                 reader.ReadStartElement( "MessageStatusUpdate" );
 
                 // be sure there are recipients
-                if ( reader.NodeType != XmlNodeType.None )
+                if ( !isEmpty && reader.NodeType != XmlNodeType.None )
                 {
                     while ( reader.NodeType != XmlNodeType.EndElement )
                     {
