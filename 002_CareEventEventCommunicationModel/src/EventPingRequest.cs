@@ -75,7 +75,12 @@ namespace CareEvent.EventCommunication.Model
         public void FromXml(XmlReader reader)
         {
             reader.MoveToContent();
+            bool isEmpty = reader.IsEmptyElement;
             reader.ReadStartElement("PingRequest");
+            if (isEmpty)
+            {
+                return;
+            }
             // Only RequestId is read. Every other child is skipped, so the loop always advances.
             while (reader.NodeType != XmlNodeType.EndElement)
             {
