@@ -146,7 +146,12 @@ namespace CareEvent.EventCommunication.Model
                 _settingsRequestType = (SettingsRequestType) requestType;
             }
 
+            bool isEmptyRequest = reader.IsEmptyElement;
             reader.ReadStartElement("SettingsRequest");
+            if (isEmptyRequest)
+            {
+                return;
+            }
 
             while (reader.NodeType != XmlNodeType.EndElement)
             {
