@@ -120,6 +120,7 @@ namespace CareEvent.EventCommunication.Model
                                     {
                                         _delegate.Id = new Guid(delegateId);
                                     }
+                                    if (reader.IsEmptyElement) { reader.Read(); break; }
                                     reader.ReadStartElement("Delegate");
                                     while (reader.NodeType != XmlNodeType.EndElement)
                                     {
@@ -141,6 +142,7 @@ namespace CareEvent.EventCommunication.Model
                                     {
                                         _delegator.Id = new Guid(delegatorId);
                                     }
+                                    if (reader.IsEmptyElement) { reader.Read(); break; }
                                     reader.ReadStartElement("Delegator");
                                     while (reader.NodeType != XmlNodeType.EndElement)
                                     {
