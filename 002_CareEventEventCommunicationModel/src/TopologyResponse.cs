@@ -119,9 +119,9 @@ namespace CareEvent.EventCommunication.Model
 						else
 						{
 							reader.Skip();
-							// Any non-Zone child ends the zone loop after it is skipped, so the
-							// zones that follow it are not read.
-							break;
+							// Any non-Zone child is skipped, and the zones that follow it are
+							// still read.
+							continue;
 						}
 					}
 				}
@@ -159,8 +159,8 @@ namespace CareEvent.EventCommunication.Model
 					else
 					{
 						reader.Skip();
-						// Any non-Bed child ends the bed loop after it is skipped.
-						break;
+						// Any non-Bed child is skipped, and the bed loop goes on.
+						continue;
 					}
 				}
 			}
