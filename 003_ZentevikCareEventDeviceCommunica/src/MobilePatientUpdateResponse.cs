@@ -89,7 +89,7 @@ namespace Zentevik.CareEvent.DeviceCommunication
 			mobilePatient.Bed.Label = reader.ReadElementString("Label");
 			// MobileBedLabel is optional and checked by name before reading. A missing one leaves
 			// the bed label unchanged.
-			if (String.Equals(reader.Name, "MobileBedLabel", StringComparison.OrdinalIgnoreCase))
+			if (reader.MoveToContent() == XmlNodeType.Element && String.Equals(reader.Name, "MobileBedLabel", StringComparison.OrdinalIgnoreCase))
 			{
 				mobilePatient.Bed.MobileBedLabel = reader.ReadElementString("MobileBedLabel");
 			}
@@ -136,7 +136,7 @@ namespace Zentevik.CareEvent.DeviceCommunication
 			mobilePatient.Info.Category = (MobilePatientCategories)short.Parse(reader.ReadElementString("Category"));
 			mobilePatient.Info.ResuscitationStatus = (MobileResuscitationStatusValues)short.Parse(reader.ReadElementString("ResuscitationStatus"));
 			// TransportLocation is optional and must be the last child of PatientInfo.
-			if (String.Equals(reader.Name, "TransportLocation", StringComparison.OrdinalIgnoreCase))
+			if (reader.MoveToContent() == XmlNodeType.Element && String.Equals(reader.Name, "TransportLocation", StringComparison.OrdinalIgnoreCase))
 			{
 				mobilePatient.Info.TransportLocation = reader.ReadElementString("TransportLocation");
 			}
@@ -159,7 +159,7 @@ namespace Zentevik.CareEvent.DeviceCommunication
 			// SignalSource is required and must come right after MonitorState.
 			mobilePatient.Equipment.SignalSource = reader.ReadElementString("SignalSource");
 			// Battery is optional. A value such as "67" is parsed as a short.
-			if (string.Equals(reader.Name, "Battery", StringComparison.OrdinalIgnoreCase))
+			if (reader.MoveToContent() == XmlNodeType.Element && string.Equals(reader.Name, "Battery", StringComparison.OrdinalIgnoreCase))
 			{
 				mobilePatient.Equipment.BatteryLevel = short.Parse(reader.ReadElementString("Battery"));
 			}
