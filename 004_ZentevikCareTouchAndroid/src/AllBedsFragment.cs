@@ -179,7 +179,7 @@ namespace Zentevik.CareTouch.Android
             _allBedsList = view.FindViewById<ExpandableListView>(Resource.Id.allBedsExpList);
             _allBedsList.SetAdapter(_adapater);
 
-            // The dialog is created only once. The 5000 argument is passed to ProgressDialogEx,
+            // The dialog is created once per view. The 5000 argument is passed to ProgressDialogEx,
             // whose Timeout status brings up the no-response error in OnProgressDialogDismissed.
             if (_saveChangesProgressDialog == null)
             {
@@ -240,6 +240,7 @@ namespace Zentevik.CareTouch.Android
             _allBedsList = null;
             _saveChangesProgressDialog.Dismissed -= OnProgressDialogDismissed;
             Dispose(_saveChangesProgressDialog);
+            _saveChangesProgressDialog = null;
             
             base.OnDestroyView();
         }
