@@ -26,7 +26,8 @@ namespace Zentevik.CareTouch.Android
     public class CareTouchFragment : FragmentEx
     {
         private readonly CompositeDisposable _disposables = new CompositeDisposable();
-        private readonly CompositeDisposable _viewDisposables = new CompositeDisposable();
+        private CompositeDisposable _viewDisposables = new CompositeDisposable();
+        private readonly List<System.Threading.Timer> _pendingTimers = new List<System.Threading.Timer>();
         private readonly object _lock = new object();
         protected View CustomHeaderView { get; private set; }
         private long _disposeDelay = 0;
@@ -35,12 +36,38 @@ namespace Zentevik.CareTouch.Android
         {
             // Both timer callbacks run on a pool thread, so the clearing is moved to the main
             // thread.
-            ReactiveUI.RxApp.MainThreadScheduler.Schedule(() => DisposeObjects(false)).DisposeWith(_disposables);
+            var views = (CompositeDisposable)o;
+            ReactiveUI.RxApp.MainThreadScheduler.Schedule(() =>
+            {
+                lock (_lock)
+                {
+                    _disposables.Remove(views);
+                }
+            }).DisposeWith(_disposables);
         }
 
         private void DisposeAllDisposables(object o)
         {
             ReactiveUI.RxApp.MainThreadScheduler.Schedule(() => DisposeObjects(true)).DisposeWith(_disposables);
+        }
+
+        private void StartDisposeTimer(TimerCallback callback, object state)
+        {
+            System.Threading.Timer timer = null;
+            timer = new System.Threading.Timer(o =>
+            {
+                lock (_lock)
+                {
+                    _pendingTimers.Remove(timer);
+                }
+                timer.Dispose();
+                callback(o);
+            }, state, Timeout.Infinite, Timeout.Infinite);
+            lock (_lock)
+            {
+                _pendingTimers.Add(timer);
+            }
+            timer.Change(_disposeDelay, Timeout.Infinite);
         }
 
         private void DisposeObjects(bool disposeAll)
@@ -187,7 +214,14 @@ namespace Zentevik.CareTouch.Android
             
             // If we dispose the views immediately then we can get a null reference exception during animations.
             // Instead we dispose them after a delay (See #68310)
-            new System.Threading.Timer(DisposeAllViews, null, _disposeDelay, Timeout.Infinite);
+            CompositeDisposable views;
+            lock (_lock)
+            {
+                views = _viewDisposables;
+                _viewDisposables = new CompositeDisposable();
+                _disposables.Add(views);
+            }
+            StartDisposeTimer(DisposeAllViews, views);
         }
 
         public override void OnDestroy()
@@ -196,7 +230,7 @@ namespace Zentevik.CareTouch.Android
 
             // If we dispose the deisposables immediately then we can get a null reference exception during animations.
             // Instead we dispose them after a delay (See #68310)
-            new System.Threading.Timer(DisposeAllDisposables, null, _disposeDelay, Timeout.Infinite);
+            StartDisposeTimer(DisposeAllDisposables, null);
         }
 
         public BaseCareTouchActivity BaseActivity
