@@ -62,7 +62,7 @@ namespace Zentevik.CareTouch.Android
             _loadingIndicator = rootView.FindViewById<ProgressBar>(Resource.Id.loading_indicator);
 
             // get arguments
-            var argsJson = Arguments.GetString("IntentKeys.JsonSerializedArguments");
+            var argsJson = Arguments.GetString(IntentKeys.JsonSerializedArguments);
             // The screen expects its arguments as a JSON string under this key; deserializing
             // gives the model the view model is built from.
             var argsModel = JsonConvert.DeserializeObject<ChangePasswordScreenArguments>(argsJson);
