@@ -64,7 +64,7 @@ namespace Zentevik.CareTouch.Android
 
             // The fragment requires a serialized TextMessagesScreenArguments under this key. If
             // the argument is missing, deserialization fails before any view is shown.
-            TextMessagesScreenArguments args = JsonConvert.DeserializeObject<TextMessagesScreenArguments>(Arguments.GetString("IntentKeys.JsonSerializedArguments"));
+            TextMessagesScreenArguments args = JsonConvert.DeserializeObject<TextMessagesScreenArguments>(Arguments.GetString(IntentKeys.JsonSerializedArguments));
             _attachedEvent = args.AttachedEvent;
 
             return root;
