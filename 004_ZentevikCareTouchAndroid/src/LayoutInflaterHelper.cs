@@ -26,11 +26,16 @@ namespace Zentevik.CareTouch.Android
 			var patientNameTextView = view.FindViewById<TextView>(Resource.Id.patientNameTextView);
 
 			bedLabelTextView.Text = eventInfo.GetDisplayBedLabel();
+			bedLabelTextView.Visibility = ViewStates.Visible;
 
 			if (!string.IsNullOrEmpty(eventInfo.PatientDisplayName))
 			{
 				patientNameTextView.Visibility = ViewStates.Visible;
 				patientNameTextView.Text = eventInfo.PatientDisplayName;
+			}
+			else
+			{
+				patientNameTextView.Visibility = ViewStates.Gone;
 			}
 
 			// The bed label is checked after being set. When it is empty, the operator name is
@@ -70,6 +75,7 @@ namespace Zentevik.CareTouch.Android
 			}
 			else
 			{
+				additionalTextTextView.Visibility = ViewStates.Visible;
 				additionalTextTextView.Text = eventInfo.AdditionalText;
 			}
 
@@ -154,7 +160,9 @@ namespace Zentevik.CareTouch.Android
 								{
 									if (bitmapWidth > mainViewGroup.Width)
 									{
-										imageView.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
+										var layoutParameters = imageView.LayoutParameters;
+										layoutParameters.Width = ViewGroup.LayoutParams.MatchParent;
+										imageView.LayoutParameters = layoutParameters;
 									}
 								}
 								catch
