@@ -46,14 +46,16 @@ namespace Zentevik.CareTouch.Android
 
         public override void OnTabUnselected(TabLayout.Tab tab)
         {
-            // Unlike the selected path, this assumes every tab has a custom view and throws on a
-            // tab without one.
-            ImageView image = tab.CustomView.FindViewById<ImageView>(Resource.Id.patient_details_fragment_imageview);
-            image.SetColorFilter(global::Android.Graphics.Color.Gray);
-            global::Android.Views.ViewGroup.LayoutParams layoutParams = image.LayoutParameters;
-            layoutParams.Height = normalImageTabSize;
-            layoutParams.Width = normalImageTabSize;
-            image.LayoutParameters = layoutParams;
+            // As in the selected path, a tab without a custom view is skipped.
+            if (tab.CustomView != null)
+            {
+                ImageView image = tab.CustomView.FindViewById<ImageView>(Resource.Id.patient_details_fragment_imageview);
+                image.SetColorFilter(global::Android.Graphics.Color.Gray);
+                global::Android.Views.ViewGroup.LayoutParams layoutParams = image.LayoutParameters;
+                layoutParams.Height = normalImageTabSize;
+                layoutParams.Width = normalImageTabSize;
+                image.LayoutParameters = layoutParams;
+            }
             base.OnTabUnselected(tab);
         }
     }
