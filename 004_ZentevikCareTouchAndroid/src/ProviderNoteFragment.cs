@@ -71,6 +71,12 @@ namespace Zentevik.CareTouch.Android
         bool _shouldStorePendingProviderNote = true;
 
         /// <summary>
+        /// The spinner position whose patient name is already shown. The spinner reports this
+        /// position again on its first layout, and that report is ignored.
+        /// </summary>
+        int _appliedLocationPosition = -1;
+
+        /// <summary>
         /// A patient name is required only when a location is selected. Note text is always
         /// required. Each failure shows its own error dialog and stops the submit.
         /// </summary>
@@ -161,9 +167,10 @@ namespace Zentevik.CareTouch.Android
             _toContactsTextView.Text = EventMessageHelper.GetUserDisplayNamesString(_chatDetails.UsersDisplayNames);
 
             _locationSpinner.Adapter = _locationSpinnerAdapter;
-            // Passing false selects the first entry without animation. ItemSelected is only
-            // attached in OnResume, so this selection does not overwrite the patient name.
+            // Passing false selects the first entry without animation. The position is recorded,
+            // so its later report from the spinner does not overwrite the patient name.
             _locationSpinner.SetSelection(0, false);
+            _appliedLocationPosition = 0;
 
             // Checks for a stored provider note for this conversation
             var pendingMessage = CareTouchProvider.Instance.GetPendingProviderNoteMessage(_chatDetails.ConversationId);
@@ -190,9 +197,10 @@ namespace Zentevik.CareTouch.Android
                         if(selectedLocationPosition != -1)
                         {
                             // Setting the selection here runs before OnResume attaches
-                            // ItemSelected. Because of that order, the draft's patient name set
-                            // below is not replaced with the location's patient.
+                            // ItemSelected. The position is recorded, so the draft's patient name
+                            // set below is not replaced with the location's patient.
                             _locationSpinner.SetSelection(selectedLocationPosition, false);
+                            _appliedLocationPosition = selectedLocationPosition;
                         }
                     }
 
@@ -381,6 +389,12 @@ namespace Zentevik.CareTouch.Android
 
         void OnLocationSelected (object sender, AdapterView.ItemSelectedEventArgs args)
         {
+            if (args.Position == _appliedLocationPosition)
+            {
+                return;
+            }
+
+            _appliedLocationPosition = args.Position;
             PopulatePatientNameFromLocation(args.Position);
         }
 
