@@ -129,6 +129,11 @@ namespace Zentevik.CareTouch.Android
 #pragma warning restore FAIL005 // Fix the field naming to be consistent
 
         /// <summary>
+        /// Whether the worker is sleeping in muted mode and will advance the queue itself.
+        /// </summary>
+        private bool m_IsWaitingMuted;
+
+        /// <summary>
         /// Whether the instance is disposed.
         /// </summary>
         private bool m_IsDisposed;
@@ -300,12 +305,16 @@ namespace Zentevik.CareTouch.Android
                     SettingsMgr.Instance.SetEventIdAsRemoved(eventId.ToString());
                 }
                 // Reset suppresses the Completion callback, so the queue must be advanced by hand
-                // here; stopping an event that is only queued leaves the current alert playing.
+                // here unless the muted worker will advance it; stopping an event that is only
+                // queued leaves the current alert playing.
                 if (m_CurrentEventId == eventId || (eventId == Guid.Empty && !m_IsDisposed))
                 {
                     m_MediaPlayer.Reset();
                     m_CurrentEventId = Guid.Empty;
-                    MethodHelper.AsyncInvoke(ProcessRingtones);
+                    if (!m_IsWaitingMuted)
+                    {
+                        MethodHelper.AsyncInvoke(ProcessRingtones);
+                    }
                 }
             }
         }
@@ -338,6 +347,7 @@ namespace Zentevik.CareTouch.Android
             int vibrate;
             lock (m_Lock)
             {
+                m_IsWaitingMuted = false;
                 if (m_IsDisposed)
                 {
                     return;
@@ -360,6 +370,7 @@ namespace Zentevik.CareTouch.Android
                     m_EventInfoQueue.Remove(m_CurrentEventId);
                 }
                 isMutedMode = (m_AudioMgr.GetStreamVolume(m_AudioStream) == 0);
+                m_IsWaitingMuted = isMutedMode;
                 vibrate = pair.Value.VibrateDuration;
                 // Closing the descriptor once SetDataSource has returned does not affect playback.
                 using (FileDescriptor fd = FindRingtoneResources(pair.Value, out var offset, out var length))
