@@ -23,6 +23,7 @@ namespace Zentevik.CareTouch.Android
     {
         private const int RequestIdCallbackPermission = 1;
         private const string DefaultCallbackUriPrefix = "tel:";
+        private static bool _callbackPermissionRequested;
 
         /// <summary>
         /// Determines if the user has accepted the permissions required to make a direct
@@ -43,9 +44,12 @@ namespace Zentevik.CareTouch.Android
         /// <param name="context">The application context</param>
         public static bool IsCallbackPermissionPermanentlyDenied(Activity context)
         {
-            // ShouldShowRequestPermissionRationale also returns false before the first request. In
-            // that state the permissions are treated as permanently denied, and a toast is shown
-            // instead of a prompt.
+            // ShouldShowRequestPermissionRationale also returns false before the first request, so
+            // the permissions are not treated as permanently denied until they have been requested.
+            if (!_callbackPermissionRequested)
+            {
+                return false;
+            }
             return !ActivityCompat.ShouldShowRequestPermissionRationale(context, Manifest.Permission.CallPhone) && !ActivityCompat.ShouldShowRequestPermissionRationale(context, Manifest.Permission.UseSip);
         }
 
@@ -84,6 +88,7 @@ namespace Zentevik.CareTouch.Android
                     // The result comes back through the activity's permission callback under
                     // RequestIdCallbackPermission. This call always returns false, so the user
                     // must tap again after granting.
+                    _callbackPermissionRequested = true;
                     ActivityCompat.RequestPermissions(context, new string[]{ Manifest.Permission.CallPhone, Manifest.Permission.UseSip}, RequestIdCallbackPermission);
                 }
                 return false;
