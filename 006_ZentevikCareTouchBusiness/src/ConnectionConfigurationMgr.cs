@@ -96,6 +96,7 @@ namespace Zentevik.CareTouch.Business
             // unchanged.
             _provider.StoreConnectionInfo(connectionInfo);
             PrimaryConnectionInfo = connectionInfo;
+            ProcessSecondaryConnection(_provider.GetServerSettings());
         }
 
         /// <summary>
