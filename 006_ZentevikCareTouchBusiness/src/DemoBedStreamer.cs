@@ -31,6 +31,7 @@ namespace Zentevik.CareTouch.Business
         private readonly string _bedId;
 
         private bool _isStopped;
+        private bool _isRunning;
         readonly object _lock = new object();
 
 		/// <summary>
@@ -111,7 +112,11 @@ namespace Zentevik.CareTouch.Business
             lock (_lock)
             {
                 _isStopped = false;
-                MethodHelper.AsyncInvoke(SimulatePhysioDataResponse);
+                if (!_isRunning)
+                {
+                    _isRunning = true;
+                    MethodHelper.AsyncInvoke(SimulatePhysioDataResponse);
+                }
             }
         }
 
@@ -281,6 +286,19 @@ namespace Zentevik.CareTouch.Business
                 }
 
                 demoFileIndex++;
+            }
+
+            lock (_lock)
+            {
+                // A Start that came after the loop saw the stop relies on this loop, so run again.
+                if (!_isStopped && !_isDisposed)
+                {
+                    MethodHelper.AsyncInvoke(SimulatePhysioDataResponse);
+                }
+                else
+                {
+                    _isRunning = false;
+                }
             }
         }
 
