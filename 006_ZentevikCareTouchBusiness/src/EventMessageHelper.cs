@@ -574,7 +574,6 @@ namespace Zentevik.CareTouch.Business
             providerNote.Zone = zone;
             providerNote.Institution = institution;
             providerNote.EventTime = DateTimeOffset.Now;
-            providerNote.EventId = Guid.NewGuid();
             providerNote.Actions.Add(EventActions.AssigmentSample, string.Empty);
             providerNote.Vendor = VendorName;
             providerNote.Product = ProductName;
