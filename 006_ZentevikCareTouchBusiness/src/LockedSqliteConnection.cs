@@ -44,16 +44,27 @@ namespace Zentevik.CareTouch.Business
             // A second Dispose must not exit the monitor again.
             if (!_isDisposed)
             {
-                if (_sqliteTransaction != null)
+                try
                 {
-                    // With singleTransaction set, all work done through this wrapper is committed
-                    // together at Dispose.
-                    _sqliteTransaction.Commit();
-                    _sqliteTransaction.Dispose();
+                    if (_sqliteTransaction != null)
+                    {
+                        // With singleTransaction set, all work done through this wrapper is committed
+                        // together at Dispose.
+                        try
+                        {
+                            _sqliteTransaction.Commit();
+                        }
+                        finally
+                        {
+                            _sqliteTransaction.Dispose();
+                        }
+                    }
                 }
-
-                System.Threading.Monitor.Exit(_lock);
-                _isDisposed = true;
+                finally
+                {
+                    _isDisposed = true;
+                    System.Threading.Monitor.Exit(_lock);
+                }
             }
         }
 
