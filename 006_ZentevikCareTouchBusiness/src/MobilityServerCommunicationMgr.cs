@@ -678,12 +678,12 @@ namespace Zentevik.CareTouch.Business
                 // Special case: We need to format with pre4.0-style serialization.
                 // This occurs when the server returns a Version error even though it supports JSON
                 if (lockdownResponse.Result.ResultCode == MobileResultCodes.UnsupportedProtocolVersion
-                    && lockdownResponse.ServerVersion < 3.4
+                    && lockdownResponse.ServerVersion >= 3.4
                     && !DataFormatter.IsPre40ServerConfig)
                 {
                     // The retry happens at most once per formatter. IsPre40ServerConfig is checked
                     // before this call, so a second UnsupportedProtocolVersion reply falls through
-                    // and is reported as an error instead of looping. For example, a 3.3 server
+                    // and is reported as an error instead of looping. For example, a 3.4 server
                     // that rejects the first lockdown triggers one resend; if it rejects again,
                     // that result reaches ErrorsOccurred.
                     DataFormatter.SetIsPre40Server(true);

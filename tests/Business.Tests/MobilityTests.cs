@@ -179,7 +179,7 @@ namespace Business.Tests
             {
                 var errors = new List<MobileResultList>();
                 mgr.ErrorsOccurred.Subscribe(errors.Add);
-                var rejection = new MobileLockdownAccessResponse(string.Empty, 3.3, new MobileResult(MobileResultCodes.UnsupportedProtocolVersion), string.Empty);
+                var rejection = new MobileLockdownAccessResponse(string.Empty, 3.4, new MobileResult(MobileResultCodes.UnsupportedProtocolVersion), string.Empty);
 
                 mgr.Receive(rejection);
                 mgr.Receive(rejection);
