@@ -30,8 +30,12 @@ namespace Zentevik.CareTouch.Business
 
         private Unit SaveChangesImpl()
         {
-            _settingsMgr.BedSectorViewType = _displayOptionsList.Items.First(x => x.IsSelected).DisplayType;
-            _settingsMgr.AssignmentScreenColumnCount = _columnOptionsList.Items.First(x => x.IsSelected).Value;
+            var selectedDisplay = _displayOptionsList.Items.FirstOrDefault(x => x.IsSelected);
+            if (selectedDisplay != null)
+                _settingsMgr.BedSectorViewType = selectedDisplay.DisplayType;
+            var selectedColumn = _columnOptionsList.Items.FirstOrDefault(x => x.IsSelected);
+            if (selectedColumn != null)
+                _settingsMgr.AssignmentScreenColumnCount = selectedColumn.Value;
 
             _dismissPopupSubject.OnNext(Unit.Default);
             return Unit.Default;
