@@ -91,7 +91,7 @@ namespace Zentevik.CareTouch.Business
 
             GetAvailableControlsCommand = ReactiveCommand.Create(() =>
             {
-                commands.GetAvailableControls(numeric);
+                commands.GetAvailableControls(Numeric);
             });
 
             GetAvailablePopupControlsCommand = ReactiveCommand.Create(() =>
