@@ -326,7 +326,7 @@ namespace Zentevik.CareTouch.Business
 
             // This block is what creates or sends any commands that are handled by the class
             InvokeControlsCommand = ReactiveCommand.Create(
-                (MobileNumericControl numericInvoke) => { return InvokeNumericControlImpl(numericInvoke); }, Observable.Return(IsViewVisible));
+                (MobileNumericControl numericInvoke) => { return InvokeNumericControlImpl(numericInvoke); }, this.WhenAnyValue(x => x.IsViewVisible));
 
             // Reset the Numerics sorting and selection to initial settings on the device
             ResetPhysioNumericsCommand = ReactiveCommand.Create(() =>
