@@ -263,7 +263,12 @@ namespace Zentevik.CareTouch.Business
                 })
                 .Subscribe((ushort minutes) =>
                 {
-                    SetScreenTimeout(minutes);
+                    // While hidden the countdown stays stopped; OnViewVisible reads the current
+                    // settings again.
+                    if (IsViewVisible)
+                    {
+                        SetScreenTimeout(minutes);
+                    }
                 })
                 .DisposeWith(Disposables);
 
