@@ -81,9 +81,9 @@ namespace Zentevik.CareTouch.Business
                 });
 
 
-            // Skip(1) drops the first changeset. With a loaded cache, that changeset is the
-            // snapshot of the settings read from the store.
-            PatientPhysioOrder.Connect().Skip(1).ObserveOn(_orderedScheduler).ForEachChange(x =>
+            // With a loaded cache, Skip(1) drops the first changeset, which is the snapshot of
+            // the settings read from the store. An empty cache emits no first changeset.
+            PatientPhysioOrder.Connect().Skip(_patientToPhysioOrder.Count > 0 ? 1 : 0).ObserveOn(_orderedScheduler).ForEachChange(x =>
             {
                 // Removals delete by key. Adds, updates and refreshes store the whole item.
                 if (x.Reason == ChangeReason.Remove)
