@@ -21,7 +21,7 @@ namespace Zentevik.CareTouch.Business
             // The chunk must split into whole groups. For example, 12 samples with a group size of
             // 4 give 3 outputs, while 10 samples are rejected. In that case the wave and the
             // carried state are left untouched.
-            if ((currentWaveSamples.Length < numberOfSamples) || (currentWaveSamples.Length % numberOfSamples != 0))
+            if ((numberOfSamples == 0) || (currentWaveSamples.Length < numberOfSamples) || (currentWaveSamples.Length % numberOfSamples != 0))
             {
                 return false;
             }
@@ -103,6 +103,7 @@ namespace Zentevik.CareTouch.Business
                     {
                         isExpanded = true;
                         acceptedSampleFromNextChunk = selectedSamples[1].CandidateWaveSample;
+                        prevChunkFreqConversionResult.PreviouslyAcceptedSample.PacedPulse = selectedSamples[1].PacedPulse;
                     }
                     else
                     {
@@ -127,8 +128,9 @@ namespace Zentevik.CareTouch.Business
             prevChunkFreqConversionResult.IsFirstSampleAnalyzed = isExpanded;
 
             // The samples array is replaced with the downconverted array. The pace indices from
-            // this chunk are appended to the existing list and the old entries are not removed.
+            // this chunk replace the entries of the existing list.
             wave.WaveSegments[0].WaveSamples.Samples = frequencyConvertedSamples;
+            wave.WaveSegments[0].PacePulseSamples.Clear();
             wave.WaveSegments[0].PacePulseSamples.AddRange(pacedPulsesInChunk);
 
             return true;
@@ -527,6 +529,8 @@ namespace Zentevik.CareTouch.Business
 
                 int freqDnConvNumOfSamples = upsampledWaveSamples.Length;
 
+                var pacePulseLookup = new List<ushort>(upsampledPacePulseSamples);
+
                 for (ushort ii = 0; ii < n; ii++)
                 {
                     int pacePulseSampleIdentifier = 0;
@@ -543,14 +547,14 @@ namespace Zentevik.CareTouch.Business
                     {
                         upsampledWaveSamples[2 * jj] = currentWaveSamples[jj];
 
-                        var isPacedPulse = currentWaveSegment.PacePulseSamples.Contains(jj);
+                        var isPacedPulse = pacePulseLookup.Contains(jj);
                         if (isPacedPulse)
                         {
                             // the new location to add the paced pulse is one behind the corresponding sample
                             upsampledPacePulseSamples[pacePulseSampleIdentifier++] = (ushort)(2 * jj);
                         }
 
-                        var nextSampleIsPacedPulse = currentWaveSegment.PacePulseSamples.Contains((ushort)(jj + 1));
+                        var nextSampleIsPacedPulse = pacePulseLookup.Contains((ushort)(jj + 1));
                         // pp are sampled at 8 by interpolation one will never sample a pp at a new location
                         // replicate the same value in that case
                         // if a constant slope has started at a pace pulse then running
@@ -580,7 +584,7 @@ namespace Zentevik.CareTouch.Business
                     // since the next wave's paced flag will be as well set
 
                     // check if the current sample has been a paced pulse
-                    bool currentSampleIsPacedPulse = currentWaveSegment.PacePulseSamples.Contains(jj);
+                    bool currentSampleIsPacedPulse = pacePulseLookup.Contains(jj);
                     if (currentSampleIsPacedPulse)
                     {
                         upsampledPacePulseSamples[pacePulseSampleIdentifier++] = (ushort)(2 * jj);
@@ -604,6 +608,8 @@ namespace Zentevik.CareTouch.Business
                     }
 
                     freqDnConvNumOfSamples = expectedLength;
+
+                    pacePulseLookup = new List<ushort>(upsampledPacePulseSamples);
 
                     currentWaveSamples = upsampledWaveSamples;
                 }
@@ -661,7 +667,10 @@ namespace Zentevik.CareTouch.Business
 
             // The pace indices are copied unscaled. This branch is only reached when the list is
             // null or empty.
-            upsampledWave.WaveSegments[0].PacePulseSamples.AddRange(currentWave.WaveSegments[0].PacePulseSamples);
+            if (currentWave.WaveSegments[0].PacePulseSamples != null)
+            {
+                upsampledWave.WaveSegments[0].PacePulseSamples.AddRange(currentWave.WaveSegments[0].PacePulseSamples);
+            }
             upsampledWave.WaveSegments[0].SamplePeriod = 4;
             upsampledWave.WaveSegments[0].WaveSamples.Samples = upsampledWaveSamples;
 
