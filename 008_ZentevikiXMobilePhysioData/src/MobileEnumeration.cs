@@ -363,6 +363,7 @@ namespace Zentevik.iX.MobilePhysioData
                         writer.WriteEndElement();
                     }
                     writer.WriteEndElement();
+                    writer.WriteEndElement();
                 }
                 writer.WriteEndElement();
                 writer.WriteEndElement();
