@@ -538,7 +538,17 @@ namespace Zentevik.iX.MobilePhysioData
         /// Each instance has its own lock object. ShallowCopy shares the lock with the original,
         /// which causes no harm because the caches are separate.
         /// </summary>
-        private readonly object _lock = new object( );
+        private object _lock = new object( );
+
+        /// <summary>
+        /// Deserialization skips field initializers, so the lock object is created here.
+        /// </summary>
+        /// <param name="context">The streaming context</param>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            this._lock = new object();
+        }
         #endregion
     }
 }
