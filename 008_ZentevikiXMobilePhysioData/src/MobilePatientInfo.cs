@@ -498,9 +498,8 @@ namespace Zentevik.iX.MobilePhysioData
     /// <returns><c>True</c> if this instance is equal to the compare offset information; otherwise, <c>False</c>.</returns>
     public bool IsEqual(MobilePatientInfo patientInfo)
     {
-      // The other side is read through its null-safe enum getters while this side reads
-      // _genderLabel.Value and the other label fields directly, so a null label on this instance
-      // throws where the getter would have given Unknown.
+      // Both sides are read through the null-safe enum getters, so a null label on either
+      // instance reads as Unknown.
       return patientInfo.Id == _id &&
         patientInfo.DisplayName == _displayName &&
         patientInfo.PrimaryId == _primaryId &&
@@ -508,23 +507,23 @@ namespace Zentevik.iX.MobilePhysioData
         patientInfo.FirstName == _firstName &&
         patientInfo.LastName == _lastName &&
         patientInfo.MiddleName == _middleName &&
-        patientInfo.Gender == _genderLabel.Value &&
+        patientInfo.Gender == Gender &&
         patientInfo.DateOfBirth == _dateOfBirth &&
         patientInfo.AlternateId == _alternateId &&
         patientInfo.EncounterId == _encounterId &&
         patientInfo.LifetimeId == _lifetimeId &&
-        patientInfo.PacedState == _pacedLabel.Value &&
+        patientInfo.PacedState == PacedState &&
         patientInfo.IsPacedConflict == _isPacedConflict &&
         patientInfo.Category == _category &&
         patientInfo.ConflictState == _conflictState &&
         patientInfo.IsHisConflictDelayed == _isHisConflictDelayed &&
         patientInfo.AdmitState == _admitState &&
-        patientInfo.ResuscitationStatus == _resuscitationStatusLabel.Value &&
-        patientInfo.HeightUnit == _heightUnitLabel.Value &&
-        patientInfo.WeightUnit == _weightUnitLabel.Value &&
+        patientInfo.ResuscitationStatus == ResuscitationStatus &&
+        patientInfo.HeightUnit == HeightUnit &&
+        patientInfo.WeightUnit == WeightUnit &&
         patientInfo.PressureUnit == _pressureUnit &&
-        patientInfo.Height == _height &&
-        patientInfo.Weight == _weight &&
+        patientInfo.Height.Equals(_height) &&
+        patientInfo.Weight.Equals(_weight) &&
         patientInfo.TransportLocation == _transportLocation &&
         patientInfo.PatientGroup == _patientGroup &&
         patientInfo.PatientGroupColor == _patientGroupColor &&
