@@ -14,7 +14,7 @@ namespace Zentevik.iX.MobilePhysioData
         /// <summary>
         /// Guards the byte buffer and the serializer count when several serializations run at once.
         /// </summary>
-        private readonly object _serializationLock = new object();
+        private object _serializationLock = new object();
 
         /// <summary>
         /// Only this field is written; Samples itself is ignored by the serializers.
@@ -75,6 +75,12 @@ namespace Zentevik.iX.MobilePhysioData
         [OnDeserialized]
         private void OnDeserialized(StreamingContext context)
         {
+            // Field initializers do not run when the object is read back, so the lock is set here.
+            if (null == _serializationLock)
+            {
+                _serializationLock = new object();
+            }
+
             // When no buffer was read, Samples keeps the value set by the constructor.
             if (null != _serializedData)
             {
