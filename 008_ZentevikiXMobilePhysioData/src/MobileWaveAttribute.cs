@@ -63,7 +63,8 @@ namespace Zentevik.iX.MobilePhysioData
                    waveAttribute.ScaleUpper.Equals(ScaleUpper) &&
                    waveAttribute.UnitCode.Equals(UnitCode) &&
                    waveAttribute.UnitLabel.Equals(UnitLabel) &&
-                   waveAttribute.SourceDeviceId.Equals(SourceDeviceId);
+                   waveAttribute.SourceDeviceId.Equals(SourceDeviceId) &&
+                   string.Equals(waveAttribute.FilterType, FilterType);
         }
 
         private ushort _channel;
