@@ -77,7 +77,10 @@ namespace Zentevik.Platform
                if (nameValueCollectionDictionary != null)
                {
                   nameValueCollectionDictionary.Properties.Add(reader.Name, coll);
-                  ReadXml(reader, coll);
+                  if (reader.IsEmptyElement == false)
+                  {
+                     ReadXml(reader, coll);
+                  }
                }
             }
             else
@@ -96,7 +99,16 @@ namespace Zentevik.Platform
 
       public void ReadXml(XmlReader reader)
       {
+         if (reader.IsEmptyElement)
+         {
+            reader.Read();
+            return;
+         }
          ReadXml(reader, this);
+         if (reader.NodeType == XmlNodeType.EndElement)
+         {
+            reader.ReadEndElement();
+         }
       }
 
       public void WriteXml(XmlWriter writer)
