@@ -45,8 +45,8 @@ namespace Zentevik.Platform
          {
             RemoveAt(index);
          }
-         // Always returns true, even when no item matched and nothing was removed.
-         return (true);
+         // Returns true only when an item matched and was removed.
+         return (index != -1);
       }
 
       public int IndexOf(string strItem)
