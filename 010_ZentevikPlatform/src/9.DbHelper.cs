@@ -87,11 +87,11 @@ namespace Zentevik.Platform
             {
                table.WriteXml(writer, XmlWriteMode.IgnoreSchema);
             }
-            // Position may lag behind the bytes still buffered in the writer, and SetLength throws
-            // on a non-seekable stream.
-            stream.SetLength(stream.Position);
+            // Flush so Position covers every byte written; SetLength needs a seekable stream.
+            writer.Flush();
             if (stream.CanSeek)
             {
+               stream.SetLength(stream.Position);
                stream.Seek(0, SeekOrigin.Begin);
             }
          }
