@@ -86,6 +86,14 @@ namespace Zentevik.Platform
                                 // 1.5 is written as "1.5", never "1,5".
                                 serialized = Convert.ToDouble(currentRow[columnNumber]).ToString(System.Globalization.CultureInfo.InvariantCulture);
                             }
+                            else if (currentRow[columnNumber] is Decimal)
+                            {
+                                serialized = XmlConvert.ToString((Decimal)currentRow[columnNumber]);
+                            }
+                            else if (currentRow[columnNumber] is Single)
+                            {
+                                serialized = XmlConvert.ToString((Single)currentRow[columnNumber]);
+                            }
 
                             sw.WriteAttributeString(_columns[columnNumber].ColumnName, serialized);
                         }
