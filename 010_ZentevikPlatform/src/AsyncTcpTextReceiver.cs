@@ -15,6 +15,7 @@ namespace Zentevik.Platform
 
         private readonly AsyncTcpByteReceiver _byteReceiver = null!;
         private readonly Encoding _encoding;
+        private readonly Decoder _decoder;
 
         /// <summary>
         /// Defaults to ASCII and to disposing the TcpClient with the receiver.
@@ -43,6 +44,7 @@ namespace Zentevik.Platform
         public AsyncTcpTextReceiver(Encoding encoding, AsyncTcpByteReceiver asyncTcpByteReceiver)
         {
             _encoding = encoding;
+            _decoder = encoding.GetDecoder();
 
             _byteReceiver = asyncTcpByteReceiver;
             // The handlers are attached here, but nothing is read until Start is called.
@@ -100,9 +102,12 @@ namespace Zentevik.Platform
 
         private void OnDataReceived(object sender, GenericEventArgs<TcpClient, byte[]> e)
         {
-            // Each chunk is decoded on its own. No decoder state is kept between chunks, so the
-            // text depends on how the bytes were split on arrival.
-            var msg = _encoding.GetString(e.Object2);
+            // Chunks are decoded with a shared decoder, so a character whose bytes are split
+            // across chunks is completed when the remaining bytes arrive.
+            var bytes = e.Object2;
+            var chars = new char[_decoder.GetCharCount(bytes, 0, bytes.Length)];
+            var count = _decoder.GetChars(bytes, 0, bytes.Length, chars, 0);
+            var msg = new string(chars, 0, count);
             DelegateHelper.Fire(TextMsgReceived, this, new AsyncTcpTextMessageReceivedEventArgs(e.Object1, msg));
         }
 
