@@ -45,6 +45,8 @@ namespace Zentevik.Platform
         {
             lock (_lock1)
             {
+                if (_reverse.ContainsKey(value))
+                    throw new ArgumentException("An item with the same value has already been added.");
                 // A duplicate key throws here, before either map has changed.
                 _forward.Add(key, value);
                 _reverse.Add(value, key);
@@ -68,9 +70,11 @@ namespace Zentevik.Platform
         {
             lock (_lock1)
             {
-                // The indexer throws KeyNotFoundException for a missing key rather than returning
-                // false.
-                var removed = _reverse.Remove(_forward[key]);
+                // A missing key returns false before either map is touched.
+                TValue value;
+                if (!_forward.TryGetValue(key, out value))
+                    return false;
+                var removed = _reverse.Remove(value);
 
                 // The result is true if either map lost an entry.
                 removed |= _forward.Remove(key);
@@ -83,8 +87,10 @@ namespace Zentevik.Platform
         {
             lock (_lock1)
             {
-                // The key and the value are removed each on its own, so the result is true if
-                // either one was present.
+                // Only a pair that is present as given is removed, from both maps together.
+                TValue value;
+                if (!_forward.TryGetValue(kvp.Key, out value) || !EqualityComparer<TValue>.Default.Equals(value, kvp.Value))
+                    return false;
                 var removed = _forward.Remove(kvp.Key);
 
                 removed |= _reverse.Remove(kvp.Value);
@@ -117,7 +123,8 @@ namespace Zentevik.Platform
         {
             lock (_lock1)
             {
-                if (_forward.ContainsKey(kvp.Key) && _reverse.ContainsKey(kvp.Value))
+                TValue value;
+                if (_forward.TryGetValue(kvp.Key, out value) && EqualityComparer<TValue>.Default.Equals(value, kvp.Value))
                     return true;
             }
             return false;
@@ -220,6 +227,9 @@ namespace Zentevik.Platform
                 lock (_lock1)
                 {
                     TValue oldValue;
+                    TKey existingKey;
+                    if (_reverse.TryGetValue(value, out existingKey) && !EqualityComparer<TKey>.Default.Equals(existingKey, key))
+                        throw new ArgumentException("An item with the same value has already been added.");
                     // The old value's reverse entry is dropped first, so no stale mapping is left
                     // behind. For example, moving key A from 1 to 2 removes 1 -> A before adding 2
                     // -> A.
