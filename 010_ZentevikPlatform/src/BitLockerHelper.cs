@@ -77,7 +77,8 @@ namespace Zentevik.Platform
                 {
                     // Only the C: volume is checked; every other volume is ignored, and with no C:
                     // volume the result is false.
-                    if (!instance["DriveLetter"].ToString().IsExactlyEqual("C:")) continue;
+                    if (instance["DriveLetter"] == null ||
+                        !instance["DriveLetter"].ToString().IsExactlyEqual("C:")) continue;
 
                     // One slot per output parameter, indexed by ConversionStatusParams;
                     // PrecisionFactor is the only input set.
