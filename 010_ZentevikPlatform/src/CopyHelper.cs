@@ -54,8 +54,13 @@ namespace Zentevik.Platform
             PropertyInfo[] sourceProperties = sourceType.GetProperties();
             foreach (PropertyInfo sourceProp in sourceProperties)
             {
-                // Read before the target is checked, so every public source property must have a
-                // readable getter.
+                // Indexers and source properties without a getter are skipped; the rest are read
+                // before the target is checked.
+                if (!sourceProp.CanRead || sourceProp.GetIndexParameters().Length > 0)
+                {
+                    continue;
+                }
+
                 object sourceValue = sourceProp.GetValue(source);
 
                 PropertyInfo targetProp = targetType.GetProperty(sourceProp.Name);
