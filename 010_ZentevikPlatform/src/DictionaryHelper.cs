@@ -8,10 +8,11 @@ namespace Zentevik.Platform
     {
         public static IEnumerable<Dictionary<TKey, TValue>> Split<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, int groupSize)
         {
-            int count = 0;
-            // The key selector bumps a captured counter, so chunk numbers follow enumeration
-            // order; with groupSize 3, items 0 to 2 form group 0 and items 3 to 5 form group 1.
-            IEnumerable<IGrouping<int, KeyValuePair<TKey, TValue>>> chunks = dictionary.GroupBy(x => count++ / groupSize);
+            // Chunk numbers come from each item's position in enumeration order; with
+            // groupSize 3, items 0 to 2 form group 0 and items 3 to 5 form group 1.
+            IEnumerable<IGrouping<int, KeyValuePair<TKey, TValue>>> chunks = dictionary
+                .Select((x, i) => new KeyValuePair<int, KeyValuePair<TKey, TValue>>(i, x))
+                .GroupBy(p => p.Key / groupSize, p => p.Value);
             IEnumerable<Dictionary<TKey, TValue>> dicts = chunks.Select(x =>
             {
                 Dictionary<TKey, TValue> dict = new Dictionary<TKey, TValue>();
@@ -21,8 +22,8 @@ namespace Zentevik.Platform
                 }
                 return dict;
             });
-            // Nothing runs until the result is enumerated, and count is never reset, so
-            // enumerating the result a second time numbers from where the first pass stopped.
+            // Nothing runs until the result is enumerated, and positions are numbered afresh
+            // on each pass, so enumerating the result again gives the same groups.
             return dicts;
         }
 
