@@ -45,13 +45,20 @@ namespace Zentevik.Platform
         }
 
         /// <summary>
-        /// Turning raising off and on again restarts monitoring after an error, so later file
-        /// creations are still reported. Changes missed before the error are not replayed.
+        /// Turning raising off and on again restarts monitoring after an error while the folder is
+        /// reachable, so later file creations are still reported. Changes missed before the error are not replayed.
         /// </summary>
         private void OnError(object sender, ErrorEventArgs e)
         {
             _fileSystemWatcher.EnableRaisingEvents = false;
-            _fileSystemWatcher.EnableRaisingEvents = true;
+            try
+            {
+                _fileSystemWatcher.EnableRaisingEvents = true;
+            }
+            catch (Exception)
+            {
+                // The folder cannot be watched now; leave monitoring off rather than end the process.
+            }
         }
         
         private void OnCreated(object sender, FileSystemEventArgs e)
