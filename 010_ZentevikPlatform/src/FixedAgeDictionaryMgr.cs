@@ -33,7 +33,10 @@ namespace Zentevik.Platform
         /// <returns>enumerator of the items</returns>
         IEnumerator<KeyValuePair<TKey, TValue>> IEnumerable<KeyValuePair<TKey, TValue>>.GetEnumerator()
         {
-            return _dictionary.GetEnumerator();
+            lock (_dictionary)
+            {
+                return new List<KeyValuePair<TKey, TValue>>(_dictionary).GetEnumerator();
+            }
         }
 
         /// <summary>
@@ -392,7 +395,10 @@ namespace Zentevik.Platform
         /// <returns>Dictionary enumerator</returns>
         public IEnumerator GetEnumerator()
         {
-            return _dictionary.GetEnumerator();
+            lock (_dictionary)
+            {
+                return new List<KeyValuePair<TKey, TValue>>(_dictionary).GetEnumerator();
+            }
         }
 
         /// <summary>
