@@ -95,7 +95,8 @@ namespace Zentevik.Platform
             // longer draw on, save or export it.
             IntPtr hEmf = _metafile.GetHenhmetafile();
 
-            CopyEnhMetaFile(hEmf, filename);
+            IntPtr hCopy = CopyEnhMetaFile(hEmf, filename);
+            DeleteEnhMetaFile(hCopy);
 
             // The handle taken above belongs to this method, so it is deleted once the file copy
             // has been made.
@@ -150,22 +151,29 @@ namespace Zentevik.Platform
             // exported only once.
             var hEmf = metafile.GetHenhmetafile();
 
-            // Calculate the size of the enhanced metafile.
-            var bufferSize = GetEnhMetaFileBits(hEmf, 0, null);
-
-            // Create a buffer.
-            var buffer = new byte[bufferSize];
-
-            // Get the enhanced metafile.
-            if (GetEnhMetaFileBits(hEmf, bufferSize, buffer) <= 0)
-                throw new ExceptionEx("GetEnhMetaFileBits failed");
-
-            using (var ms = new MemoryStream())
+            try
             {
-                // The checked cast throws if the size exceeds int.MaxValue instead of wrapping to
-                // a negative count.
-                ms.Write(buffer, 0, checked((int)bufferSize));
-                return ms.ToArray();
+                // Calculate the size of the enhanced metafile.
+                var bufferSize = GetEnhMetaFileBits(hEmf, 0, null);
+
+                // Create a buffer.
+                var buffer = new byte[bufferSize];
+
+                // Get the enhanced metafile.
+                if (GetEnhMetaFileBits(hEmf, bufferSize, buffer) <= 0)
+                    throw new ExceptionEx("GetEnhMetaFileBits failed");
+
+                using (var ms = new MemoryStream())
+                {
+                    // The checked cast throws if the size exceeds int.MaxValue instead of wrapping to
+                    // a negative count.
+                    ms.Write(buffer, 0, checked((int)bufferSize));
+                    return ms.ToArray();
+                }
+            }
+            finally
+            {
+                DeleteEnhMetaFile(hEmf);
             }
         }
     }
