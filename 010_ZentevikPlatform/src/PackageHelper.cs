@@ -35,9 +35,9 @@ namespace Zentevik.Platform
             // The lock is static, so writes are serialized across all instances.
             lock (_lock)
             {
-                using (Package.Open(zipFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (var packageHelper = new PackageHelper(zipFilePath))
                 {
-                    AddStreamToPackage(valueStream, key, compressionOption);
+                    packageHelper.AddStreamToPackage(valueStream, key, compressionOption);
                 }
             }
         }
@@ -212,11 +212,11 @@ namespace Zentevik.Platform
                 // Every new part gets the "text/xml" content type, whatever the stream holds. A
                 // part that already exists is reused instead of being created again.
                 packagePart = _package.CreatePart(packUri, "text/xml", compressionOption);
+                // A relationship of PackageRelationshipType is added when a part is created. ExtractAll and
+                // GetDataStreams only find parts through these relationships.
+                _package.CreateRelationship(packagePart.Uri, TargetMode.Internal, PackageRelationshipType);
             }
-            Copy(dataStream, packagePart.GetStream());
-            // A relationship of PackageRelationshipType is added on every call. ExtractAll and
-            // GetDataStreams only find parts through these relationships.
-            _package.CreateRelationship(packagePart.Uri, TargetMode.Internal, PackageRelationshipType);
+            Copy(dataStream, packagePart.GetStream(FileMode.Create, FileAccess.ReadWrite));
 
         }
 
