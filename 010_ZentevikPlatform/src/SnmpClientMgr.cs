@@ -105,9 +105,9 @@ namespace Zentevik.Platform
                     _timer.Stop();
                     foreach (SnmpVarBind vb in msg.SnmpVarBinds)
                     {
-                        // The returned OID has left the requested table, so the walk is over and
-                        // the rows collected so far are delivered.
-                        if (_requestVB.GetIndexInTable(vb) == -1)
+                        // The returned OID has left the requested table, or the agent reports the
+                        // end of the MIB, so the walk is over and the rows collected so far are delivered.
+                        if (_requestVB.GetIndexInTable(vb) == -1 || vb.SnmpValue.ValueType == SnmpDefinitions.SnmpEndOfMib)
                         {
                             // no more vbs
                             lock (_snmpLock)
