@@ -67,6 +67,12 @@ namespace Zentevik.Platform
                 // do not proceed in case we are already disposed (since the socket will have been disposed as part of that)
                 bool proceed = true;
 
+                // A null socket means Stop has run, so the loop ends here without calling Restart.
+                if (_socket == null)
+                {
+                    return;
+                }
+
                 byte[] buff = null;
                 IPEndPoint ep = new IPEndPoint(IPAddress.Any, 0);
                 try
