@@ -95,7 +95,7 @@ namespace Zentevik.Platform
             var tcpClient = new TcpClient();
             try
             {
-                tcpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
+                tcpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
                 tcpClient.SendTimeout = _sendTimeoutInMs;
                 tcpClient.Connect(_hostname, _port);
             }
