@@ -57,7 +57,7 @@ namespace Zentevik.Platform.Android
 
         foreach (var view in _views.Values)
         {
-          view.Dispose();
+          view?.Dispose();
         }
 
         _otherItems.Clear();
