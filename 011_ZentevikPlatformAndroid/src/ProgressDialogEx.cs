@@ -332,6 +332,10 @@ namespace Zentevik.Platform.Android
                     _cancelButton = null;
 
                     _dialog.DismissEvent -= OnDismissed;
+                    if (_dialog.IsShowing)
+                    {
+                        _dialog.Dismiss();
+                    }
                     _dialog.Dispose();
                     _dialog = null;
                 }
