@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using CareEvent.EventCommunication.Client;
 using CareEvent.EventCommunication.Model;
 using Xunit;
@@ -91,6 +92,34 @@ namespace CareEvent.Tests
             var foreign = new EventInfoParser(OtherKey).GetEventObjectBinary(new GetUsersRequest { RequestId = "1" }, false);
             Assert.Null(_parser.GetEventObject(foreign, out var wrongKey));
             Assert.NotNull(wrongKey);
+        }
+
+        [Fact]
+        public void ParserReadsPastEmptyAndUnknownElements()
+        {
+            IEventMessage Read(string body)
+            {
+                var read = Task.Run(() => _parser.GetEventObject(new byte[] { 0 }.Concat(Encoding.UTF8.GetBytes(body)).ToArray(), out _));
+                Assert.True(read.Wait(5000), body);
+                return read.Result;
+            }
+
+            Assert.IsType<EventPingRequest>(Read("<PingRequest v=\"1.0\"/>"));
+            Assert.Equal(SettingsRequestType.Write, ((EventSettingsRequest)Read("<SettingsRequest v=\"1.0\" Type=\"1\"/>")).RequestType);
+
+            var delegator = Guid.NewGuid();
+            var update = (EventUserSettingsUpdate)Read("<UserSettingsUpdate v=\"1.0\"><Settings><Delegate Id=\"" + Guid.Empty +
+                "\"/><Delegator Id=\"" + delegator + "\"><DisplayName>Dana</DisplayName></Delegator><UserStatus>2</UserStatus></Settings></UserSettingsUpdate>");
+            Assert.True(update.IsDelegateRemoved);
+            Assert.Equal(delegator, update.Delegator.Id);
+            Assert.Equal(UserStatuses.Busy, update.UserStatus);
+
+            var topology = (TopologyResponse)Read("<TopologyResponse v=\"1.2\" RequestId=\"1\"><Institution Name=\"North\"><Alias Name=\"N\"/>" +
+                "<Zone Name=\"ICU\"><Bed Label=\"ICU-1\"/><Alias Name=\"I\"/><Bed Label=\"ICU-2\"/></Zone><Zone Name=\"Ward\"/></Institution>" +
+                "<Institution Name=\"South\"/></TopologyResponse>");
+            Assert.Equal(new[] { "North", "South" }, topology.InstitutionList.Select(i => i.Name));
+            Assert.Equal(new[] { "ICU", "Ward" }, topology.InstitutionList[0].Zones.Select(z => z.Name));
+            Assert.Equal(new[] { "ICU-1", "ICU-2" }, topology.InstitutionList[0].Zones[0].Locations.Select(l => l.Label));
         }
 
         [Fact]
