@@ -1,5 +1,6 @@
 using System;
 using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
 using System.Reactive.Disposables;
 
 namespace Zentevik.CareTouch.Business
@@ -15,6 +16,7 @@ namespace Zentevik.CareTouch.Business
             }
         }
 
+        [Reactive]
         public bool IsViewVisible { get; private set; }
         public IAlertHandler AlertHandler { get; set; }
         public INavigationMgr NavigationMgr { get; set; }
