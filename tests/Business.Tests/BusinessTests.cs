@@ -32,6 +32,25 @@ namespace Business.Tests
             Assert.Equal(new[] { false, true }, visibilities);
             Assert.True(viewModel.IsCancelButtonVisible);
         }
+
+        [Fact]
+        public void DisplaySettingsSaveWithAStoredColumnCountThisDeviceLacksStillDismisses()
+        {
+            var provider = new CareTouchProvider(Path.Combine(Path.GetTempPath(), $"caretouch-display-{Guid.NewGuid():N}.db"));
+            var settingsMgr = new SettingsMgr(ImmediateScheduler.Instance, provider) { AssignmentScreenColumnCount = 3 };
+            using (provider)
+            using (var service = new MobilityConnectionService(new MobilityServerCommunicationMgrFactory(), provider,
+                       new ConnectionConfigurationMgr(provider), new AuthenticationMgr(ImmediateScheduler.Instance, provider)))
+            {
+                var viewModel = new MyAssignmentsDisplaySettingsViewModel(ImmediateScheduler.Instance, settingsMgr, service, new TestDeviceInfoHelper());
+                var dismissed = false;
+                viewModel.DismissPopup.Subscribe(_ => dismissed = true);
+
+                viewModel.SaveChangesCommand.Execute().Subscribe(_ => { }, _ => { });
+
+                Assert.True(dismissed);
+            }
+        }
     }
 
     public class DemoModeTests

@@ -158,5 +158,17 @@ namespace Business.Tests
                 Assert.Equal(new[] { "recent" }, provider.GetPatientPhysioSettings().Select(x => x.PatientId));
             }
         }
+
+        [Fact]
+        public void FirstPhysioOrderChangeOnAnEmptyStoreIsSaved()
+        {
+            using (var provider = new CareTouchProvider(NewDatabasePath()))
+            {
+                var settingsMgr = new SettingsMgr(ImmediateScheduler.Instance, provider);
+                settingsMgr.SetSortOrder("patient", "bed", new System.Collections.Generic.List<uint> { 2, 1 }, PatientPhysioSettingType.Waves);
+
+                Assert.Equal(new uint[] { 2, 1 }, provider.GetPatientPhysioSettings().Single().OrderedPhysioIds);
+            }
+        }
     }
 }
