@@ -30,7 +30,16 @@ namespace Zentevik.iX.MobilePhysioData
         MobileEnumerationAttributeList _enumerationAttributes = new MobileEnumerationAttributeList();
         MobileEnumerationCompoundList _enumerationCompounds = new MobileEnumerationCompoundList();
         string _cachedXml = string.Empty;
-        readonly object _lock = new object();
+        object _lock = new object();
+
+        /// <summary>
+        /// Deserialization skips field initializers, so the lock object is created here.
+        /// </summary>
+        [OnDeserializing]
+        void OnDeserializing(StreamingContext context)
+        {
+            _lock = new object();
+        }
 
         // Constants
         #region XML constants
