@@ -76,7 +76,16 @@ namespace Zentevik.iX.MobilePhysioData
         /// Guards only _cachedXml. It is a fresh object per instance, but MemberwiseClone copies
         /// the reference, so a shallow copy shares this lock with its source.
         /// </summary>
-        readonly object _lock = new object();
+        object _lock = new object();
+
+        /// <summary>
+        /// Deserialization skips field initializers, so the lock object is created here.
+        /// </summary>
+        [OnDeserializing]
+        void OnDeserializing(StreamingContext context)
+        {
+            _lock = new object();
+        }
 
         #region Properties
 
