@@ -450,7 +450,17 @@ namespace Zentevik.iX.MobilePhysioData
         }
 
         private string _cachedXml = string.Empty;
-        private readonly object _lock = new object();
+        private object _lock = new object();
+
+        /// <summary>
+        /// Deserialization skips field initializers, so the lock object is created here.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            _lock = new object();
+        }
+
         /// <summary>
         /// The first call builds the XML and caches it, so later calls return that text even if the
         /// wave has changed or different settings are passed.
