@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
@@ -78,6 +79,29 @@ namespace Foundation.Tests
             Assert.Equal((byte)'<', bytes[0]);
             var message = XElement.Parse(Encoding.UTF8.GetString(bytes));
             Assert.Equal("72", message.Element("Numeric").Descendants("DisplayValue").First().Value);
+        }
+
+        private static T DataContractCopy<T>(T value)
+        {
+            var serializer = new DataContractSerializer(typeof(T));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, value);
+            stream.Position = 0;
+            return (T)serializer.ReadObject(stream);
+        }
+
+        [Fact]
+        public void DataContractCopiesCanBeWrittenAgain()
+        {
+            // The data contract serializer runs no constructor or field initializer.
+            var settings = XmlHelper.InteroperabilityWriterSettings;
+            Assert.Equal("72", XElement.Parse(DataContractCopy(CreateHeartRate()).GetCachedXml(settings)).Descendants("DisplayValue").First().Value);
+            Assert.StartsWith("<Enumeration", DataContractCopy(new MobileEnumeration { BasePhysioId = 1 }).GetCachedXml(settings));
+            Assert.StartsWith("<Alert", DataContractCopy(new MobileAlert { Label = "HR high" }).GetCachedXml(settings));
+            Assert.StartsWith("<Wave", DataContractCopy(new MobileWave { BasePhysioId = 1 }).GetCachedXml(settings));
+
+            var samples = DataContractCopy(new MobileUshortCollection(new ushort[] { 1, 0x1234 }));
+            Assert.Equal(new ushort[] { 1, 0x1234 }, DataContractCopy(samples).Samples);
         }
     }
 }
