@@ -58,6 +58,21 @@ namespace Android.Tests
         }
 
         [Fact]
+        public void ProgressDialogExTakesItsDialogOffTheScreenWhenRestartedOrDisposed()
+        {
+            var dialog = new ProgressDialogEx(StartActivity());
+            dialog.Start();
+            var first = PlatformHost.ShowingDialogs[^1];
+            dialog.Start();
+            var second = PlatformHost.ShowingDialogs[^1];
+
+            Assert.False(first.IsShowing);
+            dialog.Dispose();
+            Assert.False(second.IsShowing);
+            Assert.DoesNotContain(second, PlatformHost.ShowingDialogs);
+        }
+
+        [Fact]
         public void SimpleDialogFragmentExRunsTheTappedButtonsHandlerAndReportsDismissal()
         {
             var activity = StartActivity();
@@ -75,6 +90,22 @@ namespace Android.Tests
             Assert.True(positiveTapped);
             Assert.True(dismissed);
             Assert.False(fragment.IsAdded);
+        }
+    }
+
+    public class ViewHolderTests
+    {
+        [Fact]
+        public void ViewHoldersCanBeDisposedAfterAddingAnIdTheLayoutLacks()
+        {
+            var context = new AppCompatActivity();
+            var recyclerHolder = new GenericRecyclerViewHolder(new LinearLayout(context));
+            recyclerHolder.AddView(12345);
+            var holder = new GenericViewHolder();
+            holder.AddView(new LinearLayout(context), 12345);
+
+            recyclerHolder.Dispose();
+            holder.Dispose();
         }
     }
 
