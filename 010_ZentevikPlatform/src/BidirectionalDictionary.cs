@@ -57,6 +57,8 @@ namespace Zentevik.Platform
         {
             lock (_lock1)
             {
+                if (_reverse.ContainsKey(kvp.Value))
+                    throw new ArgumentException("An item with the same value has already been added.");
                 _forward.Add(kvp.Key, kvp.Value);
                 _reverse.Add(kvp.Value, kvp.Key);
             }
