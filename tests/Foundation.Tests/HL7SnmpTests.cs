@@ -127,7 +127,11 @@ namespace Foundation.Tests
                     SnmpVarBind answer;
                     if (msg.PduType == SnmpDefinitions.SnmpGetNextRequest)
                     {
-                        _cache.GetNextSnmpVarBind(vb.Oid, out answer);
+                        // Past the last node an agent answers endOfMibView at the requested OID.
+                        if (!_cache.GetNextSnmpVarBind(vb.Oid, out answer))
+                        {
+                            answer = new SnmpVarBind(vb.OidString, Ber("82 00"));
+                        }
                     }
                     else
                     {
@@ -186,6 +190,42 @@ namespace Foundation.Tests
                 Assert.True(client.GetSnmpTableData(agentEp, deviceId, new SnmpVarBind("1.3.6.1.2.1.2.2.1.2")));
                 Assert.True(received.TryTake(out string walk, 5000));
                 Assert.Equal(deviceId + " 1.3.6.1.2.1.2.2.1.2.1=eth 1.3.6.1.2.1.2.2.1.2.2=lo", walk);
+            }
+        }
+
+        [Fact]
+        public void SnmpClient_WalkOfTheLastTableEndsAtEndOfMib()
+        {
+            SnmpDataCache cache = new SnmpDataCache();
+            cache.InitializeMibTree("1.3.6.1.2.1", new List<SnmpMibNode>
+            {
+                new SnmpMibNode("1.3.6.1.2.1.2.2", SnmpDefinitions.SnmpNodeTypeTable),
+                new SnmpMibNode("1.3.6.1.2.1.2.2.1", SnmpDefinitions.SnmpNodeTypeTableEntry),
+                new SnmpMibNode("1.3.6.1.2.1.2.2.1.1", SnmpDefinitions.SnmpNodeTypeTableColumn),
+            });
+            cache.UpdateData(new Dictionary<string, SnmpMibTableRowDataList>
+            {
+                ["1.3.6.1.2.1.2.2"] = new SnmpMibTableRowDataList { new List<SnmpValue> { new SnmpValue(1) }, new List<SnmpValue> { new SnmpValue(7) } },
+            });
+
+            int port;
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            }
+            Guid deviceId = Guid.NewGuid();
+            BlockingCollection<string> received = new BlockingCollection<string>();
+
+            using (LoopbackAgent agent = new LoopbackAgent(port, cache))
+            using (SnmpClientMgr client = new SnmpClientMgr(IPAddress.Loopback))
+            {
+                client.SnmpDataReceived += (s, e) => received.Add(string.Join(" ", e.SnmpVarBinds.Select(vb => vb.OidString + "=" + vb.Value)));
+                Assert.True(agent.Start());
+                Assert.True(client.Start());
+
+                Assert.True(client.GetSnmpTableData(new IPEndPoint(IPAddress.Loopback, port), deviceId, new SnmpVarBind("1.3.6.1.2.1.2.2.1.1")));
+                Assert.True(received.TryTake(out string walk, 5000));
+                Assert.Equal("1.3.6.1.2.1.2.2.1.1.1=1 1.3.6.1.2.1.2.2.1.1.2=7", walk);
             }
         }
 

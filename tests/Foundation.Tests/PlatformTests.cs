@@ -421,5 +421,21 @@ namespace Foundation.Tests
             Assert.Equal(1, queue.Enqueue(3));
             Assert.Equal(new[] { 2, 3 }, queue);
         }
+
+        [Fact]
+        public void CompressingAFolderAgainReplacesItsParts()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var logs = Directory.CreateDirectory(Path.Combine(dir, "logs")).FullName;
+            var zip = Path.Combine(dir, "logs.zip");
+            File.WriteAllText(Path.Combine(logs, "a.txt"), "long content");
+            PackageHelper.Compress(new[] { logs }, zip);
+            File.WriteAllText(Path.Combine(logs, "a.txt"), "short");
+            PackageHelper.Compress(new[] { logs }, zip);
+
+            using (var streams = PackageHelper.GetDataStreams(zip, new StringList { "logs/a.txt" }))
+                Assert.Equal("short", Encoding.ASCII.GetString(((MemoryStream)streams["logs/a.txt"]).ToArray()));
+            Directory.Delete(dir, true);
+        }
     }
 }
