@@ -544,7 +544,10 @@ namespace Zentevik.CareTouch.Android
                     m_MediaPlayer.Reset();
                     SettingsMgr.Instance.SetEventIdAsRemoved(m_CurrentEventId.ToString());
                     m_CurrentEventId = Guid.Empty;
-                    MethodHelper.AsyncInvoke(ProcessRingtones);
+                    if (!m_IsWaitingMuted)
+                    {
+                        MethodHelper.AsyncInvoke(ProcessRingtones);
+                    }
                 }
             }
         }
