@@ -466,8 +466,8 @@ namespace Zentevik.CareTouch.Android
             {
                 // RawData holds the audio as Base64; invalid Base64 throws before the database is
                 // updated.
-                byte[] xxx = Convert.FromBase64String(ringtone.RawData);
-                oStream.Write(xxx, 0, xxx.Length);
+                byte[] audioBytes = Convert.FromBase64String(ringtone.RawData);
+                oStream.Write(audioBytes, 0, audioBytes.Length);
                 oStream.Close();
             }
             // Update database
