@@ -268,7 +268,7 @@ namespace CareEvent.EventCommunication.Client
             // a 100-byte body gives 101 without the length prefix or 105 with it.
             var messageSize = messageContents.Length + 1;
             if (includeMessageSize)
-                messageSize = messageContents.Length + 5;
+                messageSize = messageContents.Length + MessageHeaderSize;
 
             var bufferSize = messageSize;
             var byteBuffer = new byte[bufferSize];
@@ -281,7 +281,7 @@ namespace CareEvent.EventCommunication.Client
                 // Append the Message Header
                 byteBuffer[4] = (byte)messageContentFlags;
                 // Append the Message contents
-                Buffer.BlockCopy(messageContents, 0, byteBuffer, 5, messageContents.Length);
+                Buffer.BlockCopy(messageContents, 0, byteBuffer, MessageHeaderSize, messageContents.Length);
             }
             else
             {
