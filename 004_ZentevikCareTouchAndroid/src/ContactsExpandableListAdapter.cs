@@ -328,7 +328,7 @@ namespace Zentevik.CareTouch.Android
         {
             // For example, 20006 gives floor(20005 / 10000) = 2. The divisor must stay equal to
             // MaxChildCount.
-            return (int)Math.Floor(((double)childId - 1) / 10000);
+            return (int)Math.Floor(((double)childId - 1) / MaxChildCount);
         }
 
         #region BaseExpandableListAdapter Overrides
