@@ -112,30 +112,30 @@ namespace Zentevik.CareTouch.Android
                 // FrozenWavesInfo is read when the double-tap fires, so the strip reflects the
                 // waves at that moment.
                 _wavesFragment.WaveDoubleClicked.Subscribe(x => ShowFrozenWavesView(_wavesFragment.FrozenWavesInfo));
-                ChildFragmentManager.BeginTransaction().SetReorderingAllowed(true).Add(2131230913, _wavesFragment).Commit();
+                ChildFragmentManager.BeginTransaction().SetReorderingAllowed(true).Add(Resource.Id.wavesFragmentContainer, _wavesFragment).Commit();
 
                 var numericsFragment = new MultiPhysioNumericsFragment();
                 numericsFragment.Arguments = new Bundle();
                 numericsFragment.Arguments.PutString("IntentKeys.JsonSerializedArguments", JsonConvert.SerializeObject(_settings.SubscriptionInfo));
-                ChildFragmentManager.BeginTransaction().SetReorderingAllowed(true).Add(2131230912, numericsFragment).Commit();
+                ChildFragmentManager.BeginTransaction().SetReorderingAllowed(true).Add(Resource.Id.numericsFragmentContainer, numericsFragment).Commit();
             }
         }
         
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             BaseActivity.SupportActionBar.Title = AppResx.MobileCaregiverFragmentTitle;
-            View mainView = inflater.Inflate(2131427391, null);
+            View mainView = inflater.Inflate(Resource.Layout.FragmentLiveData, null);
             // Set before the bed subscriber is requested, so the subscription asks for every data
             // format.
             _settings.SubscriptionInfo.DataFormat = MobileDataFormats.All;
             ISingleBedSubscriberHandle bedSubscriberHandle = MobilityConnectionService.Instance.GetBedSubscriber(_settings.SubscriptionInfo);
 
-            _wavesViewContainer = mainView.FindViewById<FragmentContainerView>(2131230913);
-            _patientInfo = mainView.FindViewById<TextView>(2131230964);
-            _frozenWaveView = mainView.FindViewById<FrozenWaveView>(2131230863);
+            _wavesViewContainer = mainView.FindViewById<FragmentContainerView>(Resource.Id.wavesFragmentContainer);
+            _patientInfo = mainView.FindViewById<TextView>(Resource.Id.patientNameTextView);
+            _frozenWaveView = mainView.FindViewById<FrozenWaveView>(Resource.Id.frozenWaveView);
             _frozenWaveView.DoubleTapped += OnLocalRetrospectiveViewClicked;
-            _statusTextView = mainView.FindViewById<TextView>(2131230963);
-            _alarmBannerLayout = mainView.FindViewById<AlarmBannerLayout>(2131230960);
+            _statusTextView = mainView.FindViewById<TextView>(Resource.Id.statusCommunicatingTextView);
+            _alarmBannerLayout = mainView.FindViewById<AlarmBannerLayout>(Resource.Id.alarmBannerLayout);
             _alarmBannerLayout.SetBedSubscriber(bedSubscriberHandle.BedSubscriber);
             _alarmBannerLayout.IsLiveDataScreen = true;
 
@@ -160,7 +160,7 @@ namespace Zentevik.CareTouch.Android
                         mainView.SetBackgroundColor(Utils.GetAndroidColor(ColorHelper.AlarmsOnBlue));
                         return;
                     }
-                    mainView.SetBackgroundResource(2131034116);
+                    mainView.SetBackgroundResource(Resource.Color.background);
                 })
                 .DisposeWith(ViewModel.Disposables);
 
@@ -223,11 +223,11 @@ namespace Zentevik.CareTouch.Android
         
         public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
         {
-            inflater.Inflate(2131492871, menu);
+            inflater.Inflate(Resource.Menu.MenuLiveDataFragment, menu);
             // The previous menu item wrapper is released before the menu is inflated again on each
             // invalidation.
             _saveWavestripMenuItem?.Dispose();
-            _saveWavestripMenuItem = menu.FindItem(2131230961);
+            _saveWavestripMenuItem = menu.FindItem(Resource.Id.action_save);
             _saveWavestripMenuItem.SetVisible(ViewModel.IsSaveButtonVisible);
             _saveWavestripMenuItem.SetTitle(ViewModel.SaveWavestripHintText);
             base.OnCreateOptionsMenu(menu, inflater);
@@ -235,7 +235,7 @@ namespace Zentevik.CareTouch.Android
         
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            if (item.ItemId == 2131230961)
+            if (item.ItemId == Resource.Id.action_save)
             {
                 // Subscribe is needed because the command's observable only runs once it is
                 // subscribed to.
