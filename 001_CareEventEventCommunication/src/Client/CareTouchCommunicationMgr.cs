@@ -328,7 +328,7 @@ namespace CareEvent.EventCommunication.Client {
                 _sender.SendDataFailure += OnSendDataFailure;               
             }
 
-            var request = new EventLockdownAccessRequest(string.Empty, "Zentevik.CareTouch", 7.2);
+            var request = new EventLockdownAccessRequest(string.Empty, CareTouchInterfaceInfo.VendorName, CareTouchInterfaceInfo.ClientVersion);
             _sender.EnqueueMessage(request);
 
             _shouldNotifyDisconnectNotification = true;
