@@ -240,7 +240,7 @@ namespace CareEvent.EventCommunication.Client {
             try
             {
                 var result = tcpClient.BeginConnect(_hostname, _port, null, null);
-                connected = result.AsyncWaitHandle.WaitOne(8000, true);
+                connected = result.AsyncWaitHandle.WaitOne(EventDefinitions.ConnectSendSocketTimeout, true);
                 if (connected)
                 {
                     tcpClient.EndConnect(result);
@@ -265,7 +265,7 @@ namespace CareEvent.EventCommunication.Client {
                 NotifyDisconnectNotification(args);
                 return;
             }
-            tcpClient.TcpClient.SendTimeout = 8000;
+            tcpClient.TcpClient.SendTimeout = EventDefinitions.ConnectSendSocketTimeout;
 
             IMobileTcpCommunicator communicator = null;
             if (_isInitialAttemptSsl)
