@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.OS;
+using CareEvent.EventCommunication.Model;
 using Zentevik.CareTouch.Business;
 using Zentevik.CareTouch.InfoObjects;
 using Zentevik.Platform;
@@ -75,7 +76,7 @@ namespace Zentevik.CareTouch.Android
                         // used.
                         if (port == 0)
                         {
-                            port = 5280;
+                            port = EventDefinitions.DefaultServerPort;
                         }
 
                         ConnectionInfo newConnectionInfo = new ConnectionInfo
@@ -97,7 +98,7 @@ namespace Zentevik.CareTouch.Android
                     // used.
                     if (monitoringPort == 0)
                     {
-                        monitoringPort = 9101;
+                        monitoringPort = EventDefinitions.DefaultPatientMonitoringPort;
                     }
 
                     ConnectionConfigurationMgr.Instance.UpdatePatientMonitoringConnection(monitoringHostname, monitoringPort);
