@@ -379,13 +379,13 @@ namespace Zentevik.CareTouch.Android
                     // that is non-zero, the muted default below never applies during a call.
                     if (m_AudioMgr.Mode == Mode.InCall || m_AudioMgr.Mode == Mode.InCommunication)
                     {
-                        vibrate = 250;
+                        vibrate = EventDefinitions.DefaultVibrateDurationOnCall;
                     }
                     // A muted stream with no configured vibration still gets a 2000 ms buzz, so
                     // the alert is never silent and still.
                     if (isMutedMode && vibrate == 0)
                     {
-                        vibrate = 2000;
+                        vibrate = EventDefinitions.DefaultVibrateDuration;
                     }
                     DeviceHelper.VibrateEx(m_Vibrator, vibrate);
 
