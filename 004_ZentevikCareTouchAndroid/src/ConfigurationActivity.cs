@@ -73,7 +73,7 @@ namespace Zentevik.CareTouch.Android
             this.SetContentView(Resource.Layout.view_configuration);
 
             // Show progress dialog
-            _progressDialog = new ProgressDialogEx(this, 15000);
+            _progressDialog = new ProgressDialogEx(this, CEModel.EventDefinitions.EstablishConnectionPopupTimeout);
             _progressDialog.SetTitle(AppResx.ConfigurationActivityProgressDialogTitle);
             _progressDialog.SetMessage(AppResx.ConfigurationActivityProgressDialogDetails);
             _progressDialog.Dismissed += OnDialogDismissed;

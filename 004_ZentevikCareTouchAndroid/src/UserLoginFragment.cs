@@ -184,7 +184,7 @@ namespace Zentevik.CareTouch.Android
 
             // The connect timeout is 15 seconds. The ringtone dialog starts with 10 seconds and is
             // rearmed per request.
-            _connectProgressDialog = new ProgressDialogEx(BaseActivity, 15000);
+            _connectProgressDialog = new ProgressDialogEx(BaseActivity, CareTouchModel.EventDefinitions.EstablishConnectionPopupTimeout);
             _connectProgressDialog.SetTitle(AppResx.ConfigurationActivityProgressDialogTitle);
             _connectProgressDialog.SetMessage(AppResx.ConfigurationActivityProgressDialogDetails);
 
@@ -612,7 +612,7 @@ namespace Zentevik.CareTouch.Android
                 // Each file gets a fresh 60 second timeout, longer than the 10 seconds allowed for
                 // the initial sync request, because a single audio file can take much longer to
                 // arrive.
-                _ringtoneProgressDialog.RearmTimeout(60000);
+                _ringtoneProgressDialog.RearmTimeout(CareTouchModel.EventDefinitions.DownloadRingtoneTimeout);
 
                 var firstRingtone = _ringtonesToDownload[firstRingtoneId];
                 var progressTitleFormat = AppResx.IdentificationActivityUpdateRingtonesProgressTitle;
