@@ -433,8 +433,8 @@ namespace Zentevik.Platform
 
         public bool GetSnmpData(IPAddress deviceIp, Guid deviceId, List<SnmpVarBind> vbs, int timeoutInMs)
         {
-            // Uses the standard SNMP agent port, the same value as SnmpDefinitions.SnmpPort.
-            return GetSnmpData(new IPEndPoint(deviceIp, 161), deviceId, vbs, timeoutInMs);
+            // Uses the standard SNMP agent port.
+            return GetSnmpData(new IPEndPoint(deviceIp, SnmpDefinitions.SnmpPort), deviceId, vbs, timeoutInMs);
         }
 
         public bool GetSnmpData(IPEndPoint deviceEp, Guid deviceId, SnmpVarBind varbind, int timeoutInMs)
@@ -499,7 +499,7 @@ namespace Zentevik.Platform
 
         public bool GetSnmpTableData(IPAddress deviceIp, Guid deviceId, SnmpVarBind vb)
         {
-            return GetSnmpTableData(new IPEndPoint(deviceIp, 161), deviceId, vb);
+            return GetSnmpTableData(new IPEndPoint(deviceIp, SnmpDefinitions.SnmpPort), deviceId, vb);
         }
     }
 }
