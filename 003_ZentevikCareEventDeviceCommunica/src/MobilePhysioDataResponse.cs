@@ -382,7 +382,7 @@ namespace Zentevik.CareEvent.DeviceCommunication
             int charsLength = hex.Length;
             // Integer division, so a trailing odd character is ignored. Five hex characters give
             // two bytes.
-            int bytesLength = (int)(charsLength / 2);
+            int bytesLength = charsLength / 2;
             byte[] bytes = new byte[bytesLength];
 
             for (int i = 0; i < bytesLength; i++)

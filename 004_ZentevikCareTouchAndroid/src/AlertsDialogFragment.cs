@@ -467,7 +467,7 @@ namespace Zentevik.CareTouch.Android
             // The layout manager is detached before the RecyclerView and the manager are disposed.
             _alertRecyclerView.SetLayoutManager(null);
             _alertRecyclerView.Dispose();
-            _alertRecyclerView = (RecyclerView)null!;
+            _alertRecyclerView = null;
             _layoutManager.Dispose();
             _acknowledgeButton.Dispose();
             _waitResponseProgress.Dispose();
@@ -476,7 +476,7 @@ namespace Zentevik.CareTouch.Android
             _closeButton.Dispose();
             // Disposing the adapter also disposes every view holder it created.
             _adapter.Dispose();
-            _adapter = (AlertListAdapter)null!;
+            _adapter = null;
 
             base.OnDestroy();
         }

@@ -89,7 +89,7 @@ namespace Zentevik.CareTouch.Android
                 System.Buffer.BlockCopy(xmlData, 0, payload, 1, xmlData.Length);
                 var mimeType = "application/" + Context.PackageName;
                 byte[] mimeBytes = System.Text.Encoding.UTF8.GetBytes(mimeType);
-                return new NdefRecord((short)NdefRecord.TnfMimeMedia, mimeBytes, new byte[0], payload);
+                return new NdefRecord(NdefRecord.TnfMimeMedia, mimeBytes, new byte[0], payload);
             }
         }
 

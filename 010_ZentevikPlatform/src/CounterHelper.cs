@@ -12,7 +12,7 @@ namespace Zentevik.Platform
         {
             if (arg != byte.MaxValue)
             {
-                return (byte)(++arg);
+                return ++arg;
             }
             else
             {
@@ -24,7 +24,7 @@ namespace Zentevik.Platform
         {
             if (arg != short.MaxValue)
             {
-                return (short)(++arg);
+                return ++arg;
             }
             else
             {
@@ -39,7 +39,7 @@ namespace Zentevik.Platform
         {
             if (arg != ushort.MaxValue)
             {
-                return (ushort)(++arg);
+                return ++arg;
             }
             else
             {
