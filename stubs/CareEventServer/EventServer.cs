@@ -1,5 +1,5 @@
 // Stand-in for the hospital's CareEvent server: takes CareTouch clients on a plain TCP port (no SSL)
-// and answers the CareEvent protocol (shared/inventory/protocols.md) from its data file and its own
+// and answers the CareEvent protocol from its data file and its own
 // state, with the project's EventInfoParser, communicators, receiver, sender and message classes.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the hospital's Mobility server: takes CareTouch clients on a plain TCP port (no SSL) and serves
-// them the Mobility protocol (shared/inventory/protocols.md) from its users file, its recordings and its own
+// them the Mobility protocol from its users file, its recordings and its own
 // state: the monitored beds, each user's assigned beds and the saved wave strips.
 using System;
 using System.Collections.Generic;
