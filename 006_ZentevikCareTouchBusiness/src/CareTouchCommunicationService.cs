@@ -425,7 +425,7 @@ namespace Zentevik.CareTouch.Business
                 if (LogAuthenticationResult)
                 {
                     string authLog;
-                    if (ServerVersion >= 7.1)
+                    if (ServerVersion >= CareTouchInterfaceInfo.PIC_4_1)
                     {
                         authLog = _logMgr.GetFormattedLog("Authenticated against server over secure connection");
                     }
@@ -1011,7 +1011,7 @@ namespace Zentevik.CareTouch.Business
                     IsRunning = true;
                     // The transport is chosen from the last known server version, which is loaded
                     // from storage at construction and updated by each lockdown response.
-                    bool isSecure = (ServerVersion >= 7.1);
+                    bool isSecure = (ServerVersion >= CareTouchInterfaceInfo.PIC_4_1);
                     _communicationMgr = _commFactory.Create(connectionInfo.Hostname, connectionInfo.Port, isSecure);
 
                     _communicationMgr.MessageReceived += OnMessageReceived;
@@ -1102,7 +1102,7 @@ namespace Zentevik.CareTouch.Business
 				lock (_syncDataLock)
 				{
 					// All the full re-sync is disabled for Phone for 6.0. But, it is enabled for tablet
-					if (DeviceInfo.Platform != DevicePlatform.Android || ServerVersion >= 6.1)
+					if (DeviceInfo.Platform != DevicePlatform.Android || ServerVersion >= CareTouchInterfaceInfo.C0301InterfaceVersion)
 					{
 						if (!_provider.IsEventSyncScheduled())
 						{

@@ -260,7 +260,7 @@ namespace Zentevik.CareTouch.Business
             _commService.PatientEventsResponseReceived.Subscribe(OnPatientsEventsReceived).DisposeWith(HiddenStateDisposables);
             _commService.AuthenticationResponseReceived.Subscribe(OnAuthenticationResponseReceived).DisposeWith(HiddenStateDisposables);
             // Bed lookups need server 7.1 or later and only apply to the single-bed view.
-            if (EventDisplayMode == EventDisplayModes.ExactLocation && _commService.ServerVersion >= 7.1)
+            if (EventDisplayMode == EventDisplayModes.ExactLocation && _commService.ServerVersion >= CareTouchInterfaceInfo.PIC_4_1)
             {
                 _commService.BedInfoResponseReceived.Subscribe(OnBedInfoResponseReceived).DisposeWith(HiddenStateDisposables);
                 SendBedInfoRequest();
@@ -683,7 +683,7 @@ namespace Zentevik.CareTouch.Business
                 }
             }
             // Get the patient for the mobility bed
-            else if (_commService.ServerVersion >= 7.1)
+            else if (_commService.ServerVersion >= CareTouchInterfaceInfo.PIC_4_1)
             {
                 SendBedInfoRequest();
             }
@@ -710,7 +710,7 @@ namespace Zentevik.CareTouch.Business
 
             // Servers at 7.1 or later are asked for the bed's patient first. Older servers get the
             // events request directly.
-            if (_commService.ServerVersion >= 7.1)
+            if (_commService.ServerVersion >= CareTouchInterfaceInfo.PIC_4_1)
             {
                 SendBedInfoRequest();
             }

@@ -7,6 +7,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Zentevik.CareEvent.DeviceCommunication;
 using ReactiveUI;
+using CareEvent.EventCommunication.Client;
 using CareEvent.EventCommunication.Model;
 using Zentevik.Platform;
 using static System.StringComparison;
@@ -134,7 +135,7 @@ namespace Zentevik.CareTouch.Business
             }
 
             // Location settings, and so the Video tab, need server version 7.2 or later.
-            if (_commService.ServerVersion >= 7.2)
+            if (_commService.ServerVersion >= CareTouchInterfaceInfo.PIC_4_2)
             {
                 _commService.LocationSettingsResponseReceived
                     .Subscribe(OnLocationSettingsResponseReceived)
