@@ -126,7 +126,7 @@ namespace Zentevik.CareTouch.Business
                 
                 DelegateHelper.Fire(ConnectionStatusChanged, this, new ConnectionUpdateArgs(ConnectionStatuses.Open, ConnectionCloseReasons.Unknown, SocketError.SocketError, string.Empty));
 
-                var lockdownAccessResponse = new EventLockdownAccessResponse(string.Empty, 7.2, _demoDataMgr.GenerateChallenge(), new EventResult());
+                var lockdownAccessResponse = new EventLockdownAccessResponse(string.Empty, CareTouchInterfaceInfo.PIC_4_2, _demoDataMgr.GenerateChallenge(), new EventResult());
                 BroadcastReceivedMessage(lockdownAccessResponse);
             }
             else // ie: already connected but using demoMode to simulate response
