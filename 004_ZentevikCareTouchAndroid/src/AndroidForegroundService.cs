@@ -68,7 +68,7 @@ namespace Zentevik.CareTouch.Android
                                                .Build();
 
             // Enlist this instance of the service as a foreground service
-            StartForeground(1, note);
+            StartForeground(AndroidLocalNotificationMgr.CommunicationServiceCode, note);
         }
 
         public override IBinder OnBind(Intent intent)
