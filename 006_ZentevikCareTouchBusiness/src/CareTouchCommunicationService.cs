@@ -1271,7 +1271,7 @@ namespace Zentevik.CareTouch.Business
             }
             
             //is it notifiable
-            if (eventInfo.Priority == 0)
+            if (eventInfo.Priority == EventDefinitions.EventPriorityLow)
             {
                 _localNotificationMgr.CreateEventLocalNotification(eventInfo);
                 return;

@@ -862,7 +862,7 @@ namespace Zentevik.CareTouch.Business
             disconnectEvent.Text = AppResx.EventCommunicationServiceConnectionLostEventText;
             disconnectEvent.EventTime = DateTimeOffset.Now;
             disconnectEvent.Severity = EventSeverities.Emergency;
-            disconnectEvent.Priority = 2;
+            disconnectEvent.Priority = EventDefinitions.EventPriorityHigh;
             return disconnectEvent;
         }
     }
