@@ -69,7 +69,7 @@ namespace Zentevik.Platform
                     byte[] msg = null;
                     // 0xA5 (GetBulk) sends non-repeaters and max-repetitions in place of the error
                     // status and error index. Every other request type uses the standard layout.
-                    if (request == 0xA5)
+                    if (request == SnmpDefinitions.SnmpGetBulkRequest)
                     {
                         msg = EncodeBulkPdu(request, ref msgLength);
                     }
@@ -190,12 +190,12 @@ namespace Zentevik.Platform
             //  check to see if the packet is an SNMP V1 trap or SNMP v2 notification trap
             switch (_pduType)
             {
-                case 0xA4:
+                case SnmpDefinitions.SnmpV1Trap:
                     {
                         _isTrapV1 = true;
                         break;
                     }
-                case 0xA7:
+                case SnmpDefinitions.SnmpV2Trap:
                     {
                         _isTrapV2 = true;
                         break;
@@ -236,7 +236,7 @@ namespace Zentevik.Platform
                     }
                     // 0x40 is the IpAddress application tag. Any other tag at this point makes the
                     // v1 trap invalid.
-                    if (valueIdentifier != 0x40)
+                    if (valueIdentifier != SnmpDefinitions.SnmpIpAddressType)
                     {
                         return false;
                     }
@@ -297,7 +297,7 @@ namespace Zentevik.Platform
                     // A GetBulk PDU puts non-repeaters and max-repetitions where other PDUs put
                     // the error status and error index, so the two fields are read into different
                     // properties.
-                    if (_pduType == 0xA5)
+                    if (_pduType == SnmpDefinitions.SnmpGetBulkRequest)
                     {
                         //	read the non repeaters property
                         if (!ReadInt32(reader, ref remainingBytes, ref _nonRepeaters))
@@ -364,7 +364,7 @@ namespace Zentevik.Platform
                         vbLength = checked((ushort) (vbLength + tempLength));
                     }
                     //  write the header (sequence)
-                    WriteHeader(writer, 0x30, vbLength);
+                    WriteHeader(writer, SnmpDefinitions.SnmpSequence, vbLength);
                     writer.Write(vbArray, 0, vbLength);
                     length = checked((ushort) (memstream.Position));
                     return memstream.GetBuffer();
@@ -378,7 +378,7 @@ namespace Zentevik.Platform
             ushort length = 0;
             byte respType;
             ReadHeader(reader, out respType, ref remainingBytes, ref length);
-            if (respType != 0x30)
+            if (respType != SnmpDefinitions.SnmpSequence)
             {
                 return false;
             }
@@ -563,7 +563,7 @@ namespace Zentevik.Platform
                     byte[] msgBody = EncodeMessageBody(request, ref messageLength);
 
                     //	encode the body & create the sequence header
-                    WriteHeader(writer, 0x30, messageLength);
+                    WriteHeader(writer, SnmpDefinitions.SnmpSequence, messageLength);
                     writer.Write(msgBody, 0, messageLength);
                     // The returned array can be longer than the message, and only the first
                     // "length" bytes are to be sent.
@@ -601,7 +601,7 @@ namespace Zentevik.Platform
                     ushort headerLength = 0;
                     byte pduType;
                     ReadHeader(reader, out pduType, ref length, ref headerLength);
-                    if (pduType != 0x30)
+                    if (pduType != SnmpDefinitions.SnmpSequence)
                     {
                         return; //  the specified SNMP type cannot be decoded
                     }

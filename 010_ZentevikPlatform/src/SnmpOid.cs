@@ -46,7 +46,7 @@ namespace Zentevik.Platform
         private byte[] EncodeInt(int node)
         {
             byte[] encodeIntBytes;
-            if (node < 128)
+            if (node < SnmpDefinitions.SnmpByteHighBit)
             {
                 encodeIntBytes = new byte[] { (byte)node };
 
@@ -82,15 +82,15 @@ namespace Zentevik.Platform
 
         private bool IsOidValid(List<int> list)
         {
-            if (list.Count < 2)
+            if (list.Count < SnmpDefinitions.SnmpOidMinimumLength)
             {
                 return false;
             }
-            if ((list[0] < 0) || (list[0] > 2))
+            if ((list[0] < 0) || (list[0] > SnmpDefinitions.SnmpOidFirstNodeMaxValue))
             {
                 return false;
             }
-            if ((list[1] < 0) || (list[1] > 40))
+            if ((list[1] < 0) || (list[1] > SnmpDefinitions.SnmpOidSecondNodeMaxValue))
             {
                 return false;
             }
@@ -114,7 +114,7 @@ namespace Zentevik.Platform
                 return new byte[2];
             }
             int count = 0;
-            byte[] oidBytes = new byte[127];
+            byte[] oidBytes = new byte[SnmpDefinitions.SnmpOidMaxLength];
             // The first two arcs share one byte as first*40+second, so 1.3 becomes 43.
             oidBytes[count++] = (byte)((_oid[0] * 40) + _oid[1]);
             for (int i = 2; i < _oid.Length; i++)
@@ -257,11 +257,11 @@ namespace Zentevik.Platform
 
             while (i < buff.Length)
             {
-                if (buff[i] >= 128)
+                if (buff[i] >= SnmpDefinitions.SnmpByteHighBit)
                 {
                     byte[] b = new byte[5];
                     int j = 0;
-                    while (buff[i] >= 128)
+                    while (buff[i] >= SnmpDefinitions.SnmpByteHighBit)
                     {
                         b[j] = (byte)(buff[i] & ~(1 << 7));
                         j++;

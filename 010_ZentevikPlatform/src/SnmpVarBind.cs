@@ -100,7 +100,7 @@ namespace Zentevik.Platform
                     byte[] array = _oid.Encode();
                     byte[] array2 = _value.Encode();
                     ushort num = (ushort)(array.Length + array2.Length);
-                    new SnmpGetMessageParser().WriteHeader(binaryWriter, 48, num);
+                    new SnmpGetMessageParser().WriteHeader(binaryWriter, SnmpDefinitions.SnmpSequence, num);
                     binaryWriter.Write(array, 0, array.Length);
                     binaryWriter.Write(array2, 0, array2.Length);
                     length = (ushort)memoryStream.Position;
@@ -119,7 +119,7 @@ namespace Zentevik.Platform
             byte b = 0;
             SnmpGetMessageParser parser = new SnmpGetMessageParser();
             parser.ReadHeader(reader, out b, ref remainingBytes, ref num);
-            if ((int)b != 48)
+            if ((int)b != SnmpDefinitions.SnmpSequence)
             {
                 return false;
             }
@@ -128,7 +128,7 @@ namespace Zentevik.Platform
                 // Inside the sequence, the OID must come first with the BER OBJECT IDENTIFIER tag
                 // 6.
                 byte b2 = reader.ReadByte();
-                if ((int)b2 != 6)
+                if ((int)b2 != SnmpDefinitions.SnmpObjectIdentifier)
                 {
                     return false;
                 }
@@ -137,7 +137,7 @@ namespace Zentevik.Platform
                 byte b3 = reader.ReadByte();
                 // Only short-form lengths (0 to 127) are accepted for the OID. A byte of 128 or
                 // more would start a long-form length.
-                if (b3 >= 128)
+                if (b3 >= SnmpDefinitions.SnmpByteHighBit)
                 {
                     return false;
                 }
