@@ -173,7 +173,7 @@ namespace Zentevik.CareTouch.Android
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            ((AppCompatActivity)BaseActivity).SupportActionBar.Title = AppResx.AllBedsScreenTitle;
+            BaseActivity.SupportActionBar.Title = AppResx.AllBedsScreenTitle;
             var view = InflateWithLightTheme(Resource.Layout.content_all_beds, container);
             view.FindViewById<TextView>(Resource.Id.noSearchResultsText).Text = AppResx.ApplicationNoResult;
             _allBedsList = view.FindViewById<ExpandableListView>(Resource.Id.allBedsExpList);

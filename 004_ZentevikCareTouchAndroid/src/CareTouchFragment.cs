@@ -91,7 +91,7 @@ namespace Zentevik.CareTouch.Android
             AndroidX.AppCompat.Widget.Toolbar toolbarView = BaseActivity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
             var headerLayoutParams = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             toolbarView.AddView(CustomHeaderView, headerLayoutParams);
-            ((AppCompatActivity)BaseActivity).SupportActionBar.SetDisplayShowTitleEnabled(false);
+            BaseActivity.SupportActionBar.SetDisplayShowTitleEnabled(false);
         }
 
         protected void Dispose(IEnumerable<View> viewDisposables)
@@ -207,7 +207,7 @@ namespace Zentevik.CareTouch.Android
             {
                 AndroidX.AppCompat.Widget.Toolbar toolbarView = BaseActivity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
                 toolbarView.RemoveView(CustomHeaderView);
-                ((AppCompatActivity)BaseActivity).SupportActionBar.SetDisplayShowTitleEnabled(true);
+                BaseActivity.SupportActionBar.SetDisplayShowTitleEnabled(true);
                 // The header is disposed with the other views, after the delay.
                 Dispose(CustomHeaderView);
             }
@@ -277,8 +277,8 @@ namespace Zentevik.CareTouch.Android
                 // Setting the view model wires it to this activity's navigation and alerts;
                 // NavigationMgr must already exist.
                 _viewModel = value;
-                ((BaseViewModel)_viewModel).NavigationMgr = this.NavigationMgr;
-                ((BaseViewModel)_viewModel).AlertHandler = new AlertHandler(this);
+                _viewModel.NavigationMgr = this.NavigationMgr;
+                _viewModel.AlertHandler = new AlertHandler(this);
             }
         }
 
@@ -316,8 +316,8 @@ namespace Zentevik.CareTouch.Android
                 // Requires the fragment to be attached, since it reads the activity's navigation
                 // manager.
                 _viewModel = value;
-                ((BaseViewModel)_viewModel).NavigationMgr = this.BaseActivity.NavigationMgr;
-                ((BaseViewModel)_viewModel).AlertHandler = new AlertHandler(this.Activity); ;
+                _viewModel.NavigationMgr = this.BaseActivity.NavigationMgr;
+                _viewModel.AlertHandler = new AlertHandler(this.Activity); ;
             }
         }
 

@@ -70,7 +70,7 @@ namespace Zentevik.CareTouch.Android
             // create view model
             ViewModel = new ChangePasswordViewModel(argsModel);
 
-            ((AppCompatActivity)BaseActivity).SupportActionBar.Title = ViewModel.ScreenTitle;
+            BaseActivity.SupportActionBar.Title = ViewModel.ScreenTitle;
 
             // Labels and text come from the view model once at creation; they are not bound, so
             // later changes to these properties are not shown.

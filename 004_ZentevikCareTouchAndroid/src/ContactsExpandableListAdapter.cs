@@ -81,7 +81,7 @@ namespace Zentevik.CareTouch.Android
                 {
                     // The action mode is started only once and then reused, so repeated toggles
                     // only update its title.
-                    _actionMode = ((AndroidX.AppCompat.App.AppCompatActivity)_context.BaseActivity).StartSupportActionMode(_actionCallback);
+                    _actionMode = _context.BaseActivity.StartSupportActionMode(_actionCallback);
                 }
 
                 // The plural format is used only for two or more selected contacts.

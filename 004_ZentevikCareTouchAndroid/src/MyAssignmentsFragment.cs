@@ -49,7 +49,7 @@ namespace Zentevik.CareTouch.Android
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            ((AppCompatActivity) BaseActivity).SupportActionBar!.Title = AppResx.MyAssignmentsFragmentTitle;
+            BaseActivity.SupportActionBar!.Title = AppResx.MyAssignmentsFragmentTitle;
 
             View fragmentView = inflater.Inflate(Resource.Layout.my_assignment_fragment, container, false)!;
             _sectorList = fragmentView.FindViewById<RecyclerView>(Resource.Id.sector_list)!;

@@ -75,7 +75,7 @@ namespace Zentevik.CareTouch.Android
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            ((AppCompatActivity) BaseActivity).SupportActionBar!.Title = AppResx.MyBedsScreenTitleCareEvent;
+            BaseActivity.SupportActionBar!.Title = AppResx.MyBedsScreenTitleCareEvent;
 
             var view = inflater.Inflate(Resource.Layout.my_beds_fragment, container, false)!;
             _bedSectorList = view.FindViewById<RecyclerView>(Resource.Id.my_beds_list)!;

@@ -87,13 +87,13 @@ namespace Zentevik.CareTouch.Android
                 if (AuthenticationMgr.Instance.DelegateStatus == DelegationStatuses.Pending)
                 {
                     _delegateDetails.Text = ViewModel.MyStatusFragmentDelegateConfirmationDelegator;
-                    (_delegateActionButton1 as TextView).Text = ViewModel.MyStatusFragmentCancelDelegation;
+                    _delegateActionButton1.Text = ViewModel.MyStatusFragmentCancelDelegation;
                 }
                 else
                 {
                     _delegateDetails.Text = ViewModel.MyStatusFragmentDelegatedTo;
                     _delegateDetails.Click += OnDelegateFieldClicked;
-                    (_delegateActionButton1 as TextView).Text = ViewModel.MyStatusFragmentEndDelegation;
+                    _delegateActionButton1.Text = ViewModel.MyStatusFragmentEndDelegation;
                 }
 
                 // Both the pending and the confirmed outgoing delegation are ended the same way,
@@ -111,8 +111,8 @@ namespace Zentevik.CareTouch.Android
                 {
                     _delegateDetails.Text = ViewModel.MyStatusFragmentDelegateConfirmationDelegate;
                     _delegateDetails.Click += OnDelegateFieldClicked;
-                    (_delegateActionButton1 as TextView).Text = ViewModel.MyStatusFragmentDelegationRequestReject;
-                    (_delegateActionButton2 as TextView).Text = ViewModel.MyStatusFragmentDelegationRequestAccept;
+                    _delegateActionButton1.Text = ViewModel.MyStatusFragmentDelegationRequestReject;
+                    _delegateActionButton2.Text = ViewModel.MyStatusFragmentDelegationRequestAccept;
                     _delegateActionButton2.Click += OnDelegationRequestAccepted;
                     _delegateActionButton2.Visibility = ViewStates.Visible;
                 }
@@ -120,7 +120,7 @@ namespace Zentevik.CareTouch.Android
                 {
                     _delegateDetails.Text = ViewModel.MyStatusFragmentDelegatedBy;
                     _delegateDetails.Click += OnDelegateFieldClicked;
-                    (_delegateActionButton1 as TextView).Text = ViewModel.MyStatusFragmentCancelDelegation;
+                    _delegateActionButton1.Text = ViewModel.MyStatusFragmentCancelDelegation;
                 }
                 _delegateActionButton1.Click += OnDeleteDelegator;
                 _currentDelegate = new EventUser { Id = delegatorId, DisplayName = delegatorDisplayName };
@@ -129,7 +129,7 @@ namespace Zentevik.CareTouch.Android
             {		
                 _delegateDetails.Text = ViewModel.MyStatusFragmentNoDelegatesConfigured;
                 _delegateDetails.Click += OnDelegateFieldClicked;
-                (_delegateActionButton1 as TextView).Text = ViewModel.MyStatusFragmentDelegate;
+                _delegateActionButton1.Text = ViewModel.MyStatusFragmentDelegate;
                 // With no delegation in place, both the field and the button open the list of
                 // available delegates.
                 _delegateActionButton1.Click += OnDelegateFieldClicked;
@@ -261,15 +261,15 @@ namespace Zentevik.CareTouch.Android
             _displayNameView         = view.FindViewById<TextView>(Resource.Id.MyStatusFragmentDisplayName);
             _logoffButton             = view.FindViewById<Button>(Resource.Id.MyStatusFragmentLogoffButton);
 
-            (_logoffButton as TextView).Text = AppResx.MyStatusFragmentButtonLogoff; 
+            _logoffButton.Text = AppResx.MyStatusFragmentButtonLogoff; 
 
             var username = view.FindViewById<TextView>(Resource.Id.MyStatusFragmentTextViewUsername);
             username.Text = AppResx.MyStatusFragmentTitle;
 
             var availableRadioButton = view.FindViewById<RadioButton>(Resource.Id.MyStatusFragmentRadioButtonAvailable);
-            (availableRadioButton as TextView).Text = AppResx.MyStatusFragmentRadioButtonAvailable;   
+            availableRadioButton.Text = AppResx.MyStatusFragmentRadioButtonAvailable;   
             var busyRadioButton = view.FindViewById<RadioButton>(Resource.Id.MyStatusFragmentRadioButtonBusy);
-            (busyRadioButton as TextView).Text = AppResx.MyStatusFragmentRadioButtonBusy;
+            busyRadioButton.Text = AppResx.MyStatusFragmentRadioButtonBusy;
 
             var myDelegationHeader = view.FindViewById<TextView>(Resource.Id.MyStatusFragmentTextViewDelegationHeader);
             myDelegationHeader.Text = AppResx.MyStatusFragmentTextViewDelegationHeader;
@@ -322,7 +322,7 @@ namespace Zentevik.CareTouch.Android
 				value => value ? ViewStates.Visible : ViewStates.Gone)
 				.DisposeWith(ViewModel.Disposables);
 
-			(_logoffButton as TextView).Text = ViewModel.MyStatusFragmentButtonLogoff;
+			_logoffButton.Text = ViewModel.MyStatusFragmentButtonLogoff;
 
 			return view;
         }

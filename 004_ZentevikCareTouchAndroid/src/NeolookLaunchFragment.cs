@@ -21,7 +21,7 @@ namespace Zentevik.CareTouch.Android
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            ((AppCompatActivity)BaseActivity).SupportActionBar.Title = AppResx.MobileCaregiverFragmentTitle;
+            BaseActivity.SupportActionBar.Title = AppResx.MobileCaregiverFragmentTitle;
 
             View view = inflater.Inflate(Resource.Layout.fragment_neolook_launch, null);
             // The arguments bundle must carry the serialized patient view arguments under this

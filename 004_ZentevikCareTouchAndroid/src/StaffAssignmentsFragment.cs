@@ -50,7 +50,7 @@ namespace Zentevik.CareTouch.Android
 
         public override global::Android.Views.View OnCreateView(global::Android.Views.LayoutInflater inflater, global::Android.Views.ViewGroup container, global::Android.OS.Bundle savedInstanceState)
         {
-            ((AppCompatActivity)BaseActivity).SupportActionBar.Title = AppResx.StaffAssignmentsFragmentTitle;
+            BaseActivity.SupportActionBar.Title = AppResx.StaffAssignmentsFragmentTitle;
 
             var view = InflateWithLightTheme(Resource.Layout.staff_assignments_fragment_reactive, container);
 

@@ -75,7 +75,7 @@ namespace Zentevik.CareTouch.Android
 
         public override View? OnCreateView(LayoutInflater inflater, ViewGroup? container, Bundle? savedInstanceState)
         {
-            ((AppCompatActivity)BaseActivity).SupportActionBar.Title = _unit;
+            BaseActivity.SupportActionBar.Title = _unit;
 
             View? view = InflateWithLightTheme(Resource.Layout.UnitInfo_Fragment, container);
             _assignmentsList = view.FindViewById<RecyclerView>(Resource.Id.UnitInfo_Fragment_RecyclerView);

@@ -74,7 +74,7 @@ namespace Zentevik.iX.DependencyInjection
         {
             // ExecutionAndPublication runs the factory at most once, even when threads race on the
             // first Value. A factory exception is cached and rethrown on every later Value.
-            return new Lazy<TReturnType>(() => (TReturnType)function(),
+            return new Lazy<TReturnType>(() => function(),
                 LazyThreadSafetyMode.ExecutionAndPublication);
         }
 

@@ -50,7 +50,7 @@ namespace CareEvent.EventCommunication.Client
         {
             try
             {
-                resultingObject = (IJsonEventMessage)JsonConvert.DeserializeObject<T>(jsonStr);
+                resultingObject = JsonConvert.DeserializeObject<T>(jsonStr);
             }
             catch (Exception ex)
             {
