@@ -20,7 +20,7 @@ using ReactiveUI.AndroidX;
 
 namespace Zentevik.CareTouch.Android
 {
-    using Platform = global::Android.Widget;
+    using Widget = global::Android.Widget;
 
     /// <summary>
     /// Popup for choosing event filter and sort options. The apply and cancel buttons go to view
@@ -36,8 +36,8 @@ namespace Zentevik.CareTouch.Android
         RecyclerView _sortRecyclerView;
         LinearLayoutManager _sortLayoutManager;
 
-        Platform.Button _applyButton;
-        Platform.Button _cancelButton;
+        Widget.Button _applyButton;
+        Widget.Button _cancelButton;
         TextView _filterTitle;
 
         public EventFilterPopupFragment(SortFilterPopupArguments args, EventsViewModel eventsViewModel)
@@ -59,11 +59,11 @@ namespace Zentevik.CareTouch.Android
 
             _filterRecyclerView = view.FindViewById<RecyclerView>(Zentevik.CareTouch.Android.Resource.Id.filterTable);
             _sortRecyclerView = view.FindViewById<RecyclerView>(Zentevik.CareTouch.Android.Resource.Id.sortTable);
-            _applyButton = view.FindViewById<Platform.Button>(Zentevik.CareTouch.Android.Resource.Id.save_button);
-            _cancelButton = view.FindViewById<Platform.Button>(Zentevik.CareTouch.Android.Resource.Id.cancel_button);
-            _filterTitle = view.FindViewById<Platform.TextView>(Zentevik.CareTouch.Android.Resource.Id.filteredBy);
+            _applyButton = view.FindViewById<Widget.Button>(Zentevik.CareTouch.Android.Resource.Id.save_button);
+            _cancelButton = view.FindViewById<Widget.Button>(Zentevik.CareTouch.Android.Resource.Id.cancel_button);
+            _filterTitle = view.FindViewById<Widget.TextView>(Zentevik.CareTouch.Android.Resource.Id.filteredBy);
 
-            var sortTitle = view.FindViewById<Platform.TextView>(Zentevik.CareTouch.Android.Resource.Id.sortingBy);
+            var sortTitle = view.FindViewById<Widget.TextView>(Zentevik.CareTouch.Android.Resource.Id.sortingBy);
 
             _sortLayoutManager = new LinearLayoutManager(Activity);
             _sortRecyclerView.SetAdapter(_sortAdapter);

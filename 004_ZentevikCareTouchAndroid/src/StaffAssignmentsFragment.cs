@@ -18,7 +18,7 @@ using ReactiveUI;
 
 namespace Zentevik.CareTouch.Android
 {
-    using Platform = global::Android.Widget;
+    using Widget = global::Android.Widget;
 
     /// <summary>
     /// Screen for reviewing, clearing and saving staff assignments. The adapter and view model live
@@ -62,7 +62,7 @@ namespace Zentevik.CareTouch.Android
             // Get the UI views
             _assignmentsList = view.FindViewById<RecyclerView>(Resource.Id.assignments_table);
 
-            _progressBar = view.FindViewById<Platform.ProgressBar>(Resource.Id.progress_indicator);
+            _progressBar = view.FindViewById<Widget.ProgressBar>(Resource.Id.progress_indicator);
             _errorMessageView = view.FindViewById<TextView>(Resource.Id.error_message);
 
             // init the layout manager and the adapter
