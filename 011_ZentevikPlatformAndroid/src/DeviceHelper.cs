@@ -158,21 +158,21 @@ namespace Zentevik.Platform.Android
 #pragma warning restore CA1422
         }
 
-        public static bool StartScanEx(this WifiManager wifiManger)
+        public static bool StartScanEx(this WifiManager wifiManager)
         {
-            return wifiManger.StartScanEx(out _);
+            return wifiManager.StartScanEx(out _);
         }
 
         /// <summary>
         /// Exceptions thrown by StartScan are returned through ex with a result of false instead of
         /// being raised.
         /// </summary>
-        public static bool StartScanEx(this WifiManager wifiManger, out Exception ex)
+        public static bool StartScanEx(this WifiManager wifiManager, out Exception ex)
         {
             ex = null;
             try
             {
-                return wifiManger.StartScan();
+                return wifiManager.StartScan();
             }
             catch (Exception e)
             {
