@@ -84,10 +84,10 @@ namespace Zentevik.CareTouch.Android
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            EventSortListViewHolder eslvh = new EventSortListViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.assignment_list_column_row, parent, false));
+            EventSortListViewHolder viewHolder = new EventSortListViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.assignment_list_column_row, parent, false));
             // Tracked here because RecyclerView does not dispose holders itself.
-            _disposables.Add(eslvh);
-            return eslvh;
+            _disposables.Add(viewHolder);
+            return viewHolder;
         }
 
         protected override void Dispose(bool disposing)
