@@ -2,6 +2,7 @@ using Zentevik.Platform;
 using System;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
+using CareEvent.EventCommunication.Model;
 
 namespace CareEvent.EventCommunication.Client
 {
@@ -14,7 +15,7 @@ namespace CareEvent.EventCommunication.Client
         /// 12582912 bytes is 12 × 1024 × 1024, i.e. 12 MiB. It is passed to the block receiver as
         /// the largest message block it accepts.
         /// </summary>
-        private const int MaxMsgSize = 12582912;
+        private const int MaxMsgSize = EventDefinitions.MaxAcceptedMessageSize;
 
         private readonly TcpClientWrapper _client;
         private readonly string _hostname;

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Zentevik.Platform;
+using CareEvent.EventCommunication.Model;
 
 namespace CareEvent.EventCommunication.Client
 {
@@ -12,7 +13,7 @@ namespace CareEvent.EventCommunication.Client
         /// <summary>
         /// 12 × 1024 × 1024 bytes, the largest message block the receiver accepts.
         /// </summary>
-        private const int MaxMsgSize = 12582912;
+        private const int MaxMsgSize = EventDefinitions.MaxAcceptedMessageSize;
 
         private readonly TcpClientWrapper _client;
 
