@@ -107,7 +107,7 @@ namespace Foundation.Tests
         }
 
         /// <summary>
-        /// The first commit has the manager side only; this agent answers get and get-next from
+        /// Zentevik.Platform has the manager side only; this agent answers get and get-next from
         /// an SnmpDataCache over the manager's own UDP loop.
         /// </summary>
         private sealed class LoopbackAgent : SnmpMgr
