@@ -1,6 +1,6 @@
 // Stand-in for the hospital's Mobility server: the message blocks as the app's Mobility client frames them,
 // [int32 little-endian length, header included][flag byte: 1 encrypted, 2 JSON][body], read with the client's
-// own formatter (its key and decryption) and the 003 messages' XML and JSON forms.
+// own formatter (its key and decryption) and the Zentevik.CareEvent.DeviceCommunication messages' XML and JSON forms.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -3,7 +3,7 @@
 // Settings (an option wins over its environment variable):
 //   --host  / CARETOUCH_MOBILITY_HOST   address to listen on, default 127.0.0.1
 //   --port  / CARETOUCH_MOBILITY_PORT   port, default 5290
-//   --data                              the recordings folder, default DemoXMLFiles beside the program (006's files)
+//   --data                              the recordings folder, default DemoXMLFiles beside the program (Zentevik.CareTouch.Business's files)
 //   --users                             the users file, default users.json beside the program
 // The message key is CARETOUCH_MOBILITY_KEY, read by the app's own Mobility formatter here as in the app.
 using System;

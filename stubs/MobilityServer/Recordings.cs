@@ -1,5 +1,5 @@
 // Stand-in for the hospital's Mobility server: the recorded monitoring data it replays, read from its data folder
-// (by default the app's Mobility demo files, 006 Resources/DemoXMLFiles): the unit named in GetMyBedsResponse.xml
+// (by default the app's Mobility demo files, Zentevik.CareTouch.Business/Resources/DemoXMLFiles): the unit named in GetMyBedsResponse.xml
 // and, for each bed, VitalsResponse.<bed>.<n>.xml, n = 1 the patient update, 2 the physio configuration, 3 onward
 // the physio data (waves, numerics, alarms).
 using System;

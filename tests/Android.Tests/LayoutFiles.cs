@@ -9,8 +9,8 @@ using Android.Views;
 namespace Android.Tests
 {
     /// <summary>
-    /// Reads 011's layout files as a host would: each element becomes the widget of that name and
-    /// android:id="@+id/x" takes 011's Resource.Id.x.
+    /// Reads Zentevik.Platform.Android's layout files as a host would: each element becomes the widget of that name and
+    /// android:id="@+id/x" takes Zentevik.Platform.Android's Resource.Id.x.
     /// </summary>
     internal sealed class LayoutFiles : IHostResources
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace CareEvent.Tests
 {
     /// <summary>
-    /// 001's CareTouchCommunicationMgr against the CareEvent server stand-in over loopback.
+    /// CareEvent.EventCommunication's CareTouchCommunicationMgr against the CareEvent server stand-in over loopback.
     /// </summary>
     [Collection(ServerCollection.Name)]
     public class ClientServerTests
