@@ -87,7 +87,7 @@ namespace Zentevik.CareTouch.Business
                 _pendingRequests.Clear();
             }
 
-            Send(_provider.GetLogs(DateTime.Now));
+            Send(_provider.GetLogs(DateTime.MinValue));
         }
 
         /// <summary>

@@ -610,7 +610,7 @@ namespace Zentevik.CareTouch.Business
         {
             // We need to include logs stored within the last day. MobilityServer will only keep
             // track of logs for up to the last day, so we just hard code the minimum date here.
-            var logs = CareTouchProvider.Instance.GetLogs(DateTime.Now);
+            var logs = CareTouchProvider.Instance.GetLogs(DateTime.Now.AddDays(-1));
             foreach (var log in logs)
             {
                 // The log id is sent as the request id, and ProcessLogResponse deletes by that id

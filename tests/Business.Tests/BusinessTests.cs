@@ -82,7 +82,7 @@ namespace Business.Tests
                 Assert.Equal(UserStatuses.Available, authMgr.UserStatus);
                 Assert.NotEmpty(provider.GetHistoryEvents(EventSortType.TimeDescending));
                 // The login's log goes to the server, which confirms it, so it leaves the store.
-                Assert.True(SpinWait.SpinUntil(() => provider.GetLogs(DateTime.Now).Count == 0, TimeSpan.FromSeconds(10)));
+                Assert.True(SpinWait.SpinUntil(() => provider.GetLogs(DateTime.MinValue).Count == 0, TimeSpan.FromSeconds(10)));
             }
         }
     }

@@ -408,14 +408,14 @@ namespace Zentevik.CareTouch.Business
         }
 
         /// <summary>
-        /// The stored logs created up to the given time, oldest first.
+        /// The stored logs created at or after the given time, oldest first.
         /// </summary>
-        public EventLogList GetLogs(DateTime createdBefore)
+        public EventLogList GetLogs(DateTime createdSince)
         {
             var logs = new EventLogList();
             using (var db = Lock())
             using (var cmd = db.CreateCommand())
-            using (var reader = Query(cmd, "SELECT Id, CreateTime, Severity, LogType, Log FROM Logs WHERE CreateTime <= @p0 ORDER BY CreateTime", createdBefore.Ticks))
+            using (var reader = Query(cmd, "SELECT Id, CreateTime, Severity, LogType, Log FROM Logs WHERE CreateTime >= @p0 ORDER BY CreateTime", createdSince.Ticks))
             {
                 while (reader.Read())
                 {
