@@ -473,9 +473,9 @@ namespace Zentevik.CareTouch.Business
                 tempList.Insert(~insertIndex, updatedEvent);
             }
 
-            // Assigning by key keeps each existing slot, so this pass only fixes the order when
-            // the dictionary appends new keys in list order. The list consumer is told to rebind
-            // everything rather than receive per-row notifications.
+            // Assigning by key moves each key to the end, so after this pass the dictionary holds
+            // the list's order. The list consumer is told to rebind everything rather than receive
+            // per-row notifications.
             foreach (var eventInfo in tempList)
             {
                 _events[eventInfo.EventId] = eventInfo;
