@@ -75,12 +75,12 @@ namespace Business.Tests
 
                 // As the all-beds screen does: the new assigned set goes out, and the app asks for the beds again.
                 var bed3 = unit.Value.Single(x => x.Bed.Label == "Bed3").Bed.Id;
-                var unassigned = service.BedListReceivedSubject.Skip(1).FirstAsync().ToTask();
+                var unassigned = service.BedListReceivedSubject.Where(x => x.AssignedBeds.Count == 5).FirstAsync().ToTask();
                 service.SetNewAssignedBeds(new StringList(unit.Value.Select(x => x.Bed.Id).Where(x => x != bed3)));
                 await unassigned.WaitAsync(Timeout);
                 Assert.Equal(new[] { "Bed1", "Bed2", "Bed4", "Bed5", "Bed6" }, MyBedLabels(service));
 
-                var assigned = service.BedListReceivedSubject.Skip(1).FirstAsync().ToTask();
+                var assigned = service.BedListReceivedSubject.Where(x => x.AssignedBeds.Count == 6).FirstAsync().ToTask();
                 service.SetNewAssignedBeds(new StringList(unit.Value.Select(x => x.Bed.Id)));
                 await assigned.WaitAsync(Timeout);
                 Assert.Equal(6, MyBedLabels(service).Length);
