@@ -94,7 +94,7 @@ namespace Zentevik.Platform
                         _udpClient = new UdpClient(AddressFamily.InterNetwork);
                         _udpClient.Client.SetSocketOption(
                             SocketOptionLevel.Socket,
-                            SocketOptionName.IpTimeToLive,
+                            SocketOptionName.ReuseAddress,
                             true);
                         _udpClient.Client.Bind(_endpoint);
                     }
