@@ -55,13 +55,7 @@ namespace Zentevik.Platform
 
         public void Add(KeyValuePair<TKey, TValue> kvp)
         {
-            lock (_lock1)
-            {
-                if (_reverse.ContainsKey(kvp.Value))
-                    throw new ArgumentException("An item with the same value has already been added.");
-                _forward.Add(kvp.Key, kvp.Value);
-                _reverse.Add(kvp.Value, kvp.Key);
-            }
+            Add(kvp.Key, kvp.Value);
         }
 
         #endregion
