@@ -213,7 +213,7 @@ namespace Zentevik.CareTouch.Android
             }
             
             // If we dispose the views immediately then we can get a null reference exception during animations.
-            // Instead we dispose them after a delay (See #68310)
+            // Instead we dispose them after a delay
             CompositeDisposable views;
             lock (_lock)
             {
@@ -229,7 +229,7 @@ namespace Zentevik.CareTouch.Android
             base.OnDestroy();
 
             // If we dispose the deisposables immediately then we can get a null reference exception during animations.
-            // Instead we dispose them after a delay (See #68310)
+            // Instead we dispose them after a delay
             StartDisposeTimer(DisposeAllDisposables, null);
         }
 
