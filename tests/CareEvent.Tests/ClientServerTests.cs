@@ -50,11 +50,20 @@ namespace CareEvent.Tests
             {
                 first.Dispose();
                 client.WaitForStatus(ConnectionStatuses.Disconnected);
+                // A Connected subscriber may send at once: the session key is already set.
+                client.Mgr.ConnectionStatusChanged += (sender, args) =>
+                {
+                    if (args.Status == ConnectionStatuses.Connected)
+                    {
+                        client.Mgr.SendMessage(new EventSettingsRequest("onConnected"));
+                    }
+                };
 
                 using (var second = new EventServer(new ServerData(), ServerFixture.Key))
                 {
                     second.Start("127.0.0.1", first.Port);
                     client.Expect<EventLockdownAccessResponse>();
+                    client.Expect<EventSettingsResponse>(r => r.RequestId == "onConnected");
                     client.Mgr.SendMessage(new EventSettingsRequest("again"));
                     client.Expect<EventSettingsResponse>(r => r.RequestId == "again");
                 }

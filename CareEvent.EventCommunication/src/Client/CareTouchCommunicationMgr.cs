@@ -161,9 +161,9 @@ namespace CareEvent.EventCommunication.Client {
                             .IsOneOf(EventResults.Success, EventResults.ServerMaximumCapacityExceeded) &&
                         response.ServerVersion >= 3.0)
                     {
+                        _sessionKey = _dataFormatter.GetSessionKey(response.Challenge);
                         DelegateHelper.Fire(ConnectionStatusChanged, this,
                             new ConnectionUpdateArgs(ConnectionStatuses.Connected));
-                        _sessionKey = _dataFormatter.GetSessionKey(response.Challenge);
                     }
                     break;
                 case EventMessages.EventPingResponse:
