@@ -301,39 +301,46 @@ namespace CareEvent.EventCommunication.Model
 
         /// <summary>
         /// Expects to be positioned on a single Institution element and always returns a list of
-        /// one. It calls ReadStartElement unconditionally and leaves the reader just past the element.
+        /// one. It works for both &lt;Institution/&gt; and &lt;Institution&gt;...&lt;/Institution&gt;,
+        /// and leaves the reader just past the element.
         /// </summary>
         public static EventInstitutionList ParseInstitutions(XmlReader reader)
         {
             var institutions = new EventInstitutionList();
             var eventInstitution = new EventInstitution(reader.GetAttribute(EventDefinitions.EventInstitutionName) ?? string.Empty);
 
-            reader.ReadStartElement(EventDefinitions.EventInstitution);
-
-            while (reader.NodeType != XmlNodeType.EndElement)
+            // An empty element has no end tag, so ReadStartElement is only called when content
+            // exists.
+            if (!reader.IsEmptyElement)
             {
-                switch (reader.Name)
+                reader.ReadStartElement(EventDefinitions.EventInstitution);
+
+                while (reader.NodeType != XmlNodeType.EndElement)
                 {
-                    case EventDefinitions.EventAlias:
-                        // Institution aliases are written with EventAliasName. Both constants
-                        // currently equal "Name", so the same attribute is read here.
-                        var aliasName = reader.GetAttribute(EventDefinitions.EventInstitutionName) ?? string.Empty;
-                        eventInstitution.Aliases.Add(aliasName);
-                        reader.Read();
-                        break;
+                    switch (reader.Name)
+                    {
+                        case EventDefinitions.EventAlias:
+                            // Institution aliases are written with EventAliasName. Both constants
+                            // currently equal "Name", so the same attribute is read here.
+                            var aliasName = reader.GetAttribute(EventDefinitions.EventInstitutionName) ?? string.Empty;
+                            eventInstitution.Aliases.Add(aliasName);
+                            reader.Read();
+                            break;
 
-                    case EventDefinitions.EventZone:
-                        var zone = ParseEventZone(reader);
-                        eventInstitution.Zones.Add(zone);
-                        break;
+                        case EventDefinitions.EventZone:
+                            var zone = ParseEventZone(reader);
+                            eventInstitution.Zones.Add(zone);
+                            break;
 
-                    default:
-                        reader.Skip();
-                        break;
+                        default:
+                            reader.Skip();
+                            break;
+                    }
                 }
             }
 
-            // Consumes the Institution end tag, so the caller's loop moves on to the next sibling.
+            // Consumes the Institution end tag or the self-closing element, so the caller's loop
+            // moves on to the next sibling.
             reader.Read();
             institutions.Add(eventInstitution);
 

@@ -164,14 +164,15 @@ namespace CareEvent.Tests
                 return institution;
             }
 
-            var bedInfo = new BedInfoResponse("1") { Institutions = { Institution("North"), Institution("South") } };
+            // An institution with nothing in it is written as an empty element.
+            var bedInfo = new BedInfoResponse("1") { Institutions = { Institution("North"), new EventInstitution("East"), Institution("South") } };
             var unitInfo = new UnitInfoResponse("1") { Institutions = { Institution("North"), Institution("South") } };
 
             var bedInfoRead = (BedInfoResponse)_parser.GetEventObject(_parser.GetEventObjectBinary(bedInfo, false), out _);
             var unitInfoRead = (UnitInfoResponse)_parser.GetEventObject(_parser.GetEventObjectBinary(unitInfo, false), out _);
-            Assert.Equal(new[] { "North", "South" }, bedInfoRead.Institutions.Select(i => i.Name));
+            Assert.Equal(new[] { "North", "East", "South" }, bedInfoRead.Institutions.Select(i => i.Name));
             Assert.Equal(new[] { "North", "South" }, unitInfoRead.Institutions.Select(i => i.Name));
-            Assert.Equal("Nurse South", bedInfoRead.Institutions[1].Zones.Single().Locations.Single().Roles.Single().UserList.Single().DisplayName);
+            Assert.Equal("Nurse South", bedInfoRead.Institutions[2].Zones.Single().Locations.Single().Roles.Single().UserList.Single().DisplayName);
         }
     }
 }
