@@ -312,14 +312,12 @@ namespace CareEvent.EventCommunication.Model
                                 if ( reader.Name == "RecipientId" )
                                 {
                                     temp = new Guid( reader.ReadElementContentAsString() );
+                                    _recipients.Add( temp );
                                 }
                                 else
                                 {
                                     reader.Skip();
                                 }
-
-                                // A non-RecipientId child still adds Guid.Empty to the recipients.
-                                _recipients.Add( temp );
                             }
                         }
                         // Consumes the RecipientIds end tag, or the self-closing element itself.

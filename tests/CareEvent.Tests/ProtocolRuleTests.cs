@@ -114,6 +114,10 @@ namespace CareEvent.Tests
             Assert.Equal(delegator, update.Delegator.Id);
             Assert.Equal(UserStatuses.Busy, update.UserStatus);
 
+            var recipient = Guid.NewGuid();
+            var chat = (ChatMessage)Read("<Message v=\"1.0\"><RecipientIds><Note/><RecipientId>" + recipient + "</RecipientId></RecipientIds></Message>");
+            Assert.Equal(new[] { recipient }, chat.Recipients);
+
             var topology = (TopologyResponse)Read("<TopologyResponse v=\"1.2\" RequestId=\"1\"><Institution Name=\"North\"><Alias Name=\"N\"/>" +
                 "<Zone Name=\"ICU\"><Bed Label=\"ICU-1\"/><Alias Name=\"I\"/><Bed Label=\"ICU-2\"/></Zone><Zone Name=\"Ward\"/></Institution>" +
                 "<Institution Name=\"South\"/></TopologyResponse>");
