@@ -131,9 +131,9 @@ namespace Zentevik.CareTouch.Business
                 // running sweep.
                 if (_activeWaveRenderingEngines.Count == 0)
                 {
-                    var waveSegmentWidth = WaveSegmentWidthPhone;
+                    var waveSegmentWidth = _deviceHelper.IsLargeScreenDevice() ? WaveSegmentWidthTablet : WaveSegmentWidthPhone;
                     // For example, 326 ppi * 12.5 mm / 25.4 gives about 160.4 pixels per
-                    // one-second segment.
+                    // one-second segment on a handset.
                     _standardPixelsPerWaveSegment = _deviceHelper.GetPixelsPerInch() * waveSegmentWidth / MmPerInch;
                     _currentSweepIntervalDetails = new WaveSweepIntervalDetails();
                     _globalSweepPostion = 0;

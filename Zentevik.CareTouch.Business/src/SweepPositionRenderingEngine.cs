@@ -18,6 +18,7 @@ namespace Zentevik.CareTouch.Business
         
         private const int SlowWaveRate = 4;
         private const float WaveSegmentWidth = 12.5f; // This value is in mm.
+        private const float WaveSegmentWidthTablet = 25; // This value is in mm.
         private const float MmPerInch = 25.4f;
 
         private readonly double _pixelsPerStandardWaveSegment;
@@ -228,9 +229,9 @@ namespace Zentevik.CareTouch.Business
         {
             _globalSweepSync = globalSweepSync;
             _waveDataMgr = waveData;
-            // Screen pixels for one 12.5 mm segment. For example, 160 ppi gives 160 × 12.5 / 25.4
-            // ≈ 78.7 px.
-            _pixelsPerStandardWaveSegment = deviceHelper.GetPixelsPerInch() * WaveSegmentWidth / MmPerInch;
+            // Screen pixels for one 12.5 mm segment, or 25 mm on a tablet, the same width the
+            // global sweep uses. For example, 160 ppi gives 160 × 12.5 / 25.4 ≈ 78.7 px.
+            _pixelsPerStandardWaveSegment = deviceHelper.GetPixelsPerInch() * (deviceHelper.IsLargeScreenDevice() ? WaveSegmentWidthTablet : WaveSegmentWidth) / MmPerInch;
         }
 
         public void Activate()

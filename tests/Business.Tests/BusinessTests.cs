@@ -204,7 +204,9 @@ namespace Business.Tests
 
         public bool StartVoiceCall(string number) => false;
 
-        public bool IsLargeScreenDevice() => false;
+        public bool IsLargeScreen { get; set; }
+
+        public bool IsLargeScreenDevice() => IsLargeScreen;
 
         public float GetPixelsPerInch() => 160;
     }

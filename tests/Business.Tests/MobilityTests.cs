@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Text;
 using System.Threading;
@@ -209,6 +211,42 @@ namespace Business.Tests
             var alerts = new List<MobileAlert> { none, oldYellow, red, newYellow };
             alerts.Sort(new MobileAlertComparer());
             Assert.Equal(new[] { red, newYellow, oldYellow, none }, alerts);
+        }
+
+        [Fact]
+        public void ATabletSweepsTwentyFiveMillimetresASecondInStepWithItsTrace()
+        {
+            var tablet = new TestDeviceInfoHelper { IsLargeScreen = true };
+            var feed = new WaveFeed();
+            var snippets = new BlockingCollection<WaveSnippetToRender>();
+            using (var sync = new GlobalWaveSweepSync(tablet))
+            using (var engine = new SweepPositionRenderingEngine(feed, sync, tablet))
+            {
+                engine.WaveSweepPositionUpdated.Subscribe(snippets.Add);
+                engine.Activate();
+                var wave = new MobileWave { WaveAttributes = { new MobileWaveAttribute() } };
+                wave.WaveSegments.Add(new MobileWaveSegment { WaveSamples = new MobileUshortCollection(new ushort[250]) });
+                feed.Updates.OnNext(new SingleWavePhysioDataUpdate { AllManagedWaves = new[] { wave, wave } });
+
+                // The first snippet is drawn on activation, the next on the sweep's first tick.
+                Assert.True(snippets.TryTake(out var first, TimeSpan.FromSeconds(5)));
+                Assert.True(snippets.TryTake(out var next, TimeSpan.FromSeconds(5)));
+                Assert.Equal(160 * 25 / 25.4, next.PixelsPerSegment, 3);
+                Assert.Equal(next.PixelsToDraw, next.GlobalSweepPosition - first.GlobalSweepPosition, 3);
+            }
+        }
+
+        private class WaveFeed : ISingleWavePhysioDataMgr
+        {
+            public Subject<SingleWavePhysioDataUpdate> Updates { get; } = new Subject<SingleWavePhysioDataUpdate>();
+
+            public IObservable<SingleWavePhysioDataUpdate> PhysioDataAvailable => Updates;
+
+            public List<MobileWave> AllManagedWaves { get; } = new List<MobileWave>();
+
+            public void Dispose()
+            {
+            }
         }
 
         /// <summary> A manager whose messages stay in memory, fed replies as the server writes them. </summary>
