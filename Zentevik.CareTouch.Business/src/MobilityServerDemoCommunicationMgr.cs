@@ -249,10 +249,6 @@ namespace Zentevik.CareTouch.Business
                             else if (message.Type == MobileDeviceRequests.SubscribeToBedsRequest)
                             {
                                 MobileSubscribeToBedsRequest request = (MobileSubscribeToBedsRequest)message;
-                                // The response is built before the subscription changes are
-                                // applied, so it lists the beds that were streaming before this
-                                // request.
-                                response = ConstructResponseXMLFilePath(filePath, _temporaryResponseXml);
 
                                 foreach (MobileSubscriptionInfo bedSubscription in request.BedSubscriptions)
                                 {
@@ -274,6 +270,10 @@ namespace Zentevik.CareTouch.Business
                                         streamer.Start();
                                     }                                  
                                 }
+
+                                // The response is built after the subscription changes are
+                                // applied, so it lists the beds streaming after this request.
+                                response = ConstructResponseXMLFilePath(filePath, _temporaryResponseXml);
                             }
                             else if (message.Type == MobileDeviceRequests.AssignBedsRequest)
                             {

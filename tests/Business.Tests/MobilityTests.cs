@@ -65,6 +65,22 @@ namespace Business.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ADemoSubscribeRepliesWithTheBedItStartsStreaming()
+        {
+            MobilityTestSetup.UseTemporaryStore();
+            using (var mgr = new MobilityServerDemoCommunicationMgr("nurse", string.Empty, new TestDeviceInfoHelper(), ImmediateScheduler.Instance))
+            {
+                var replies = new List<MobileSubscribeToBedsResponse>();
+                mgr.ResponseMessageReceived.OfType<MobileSubscribeToBedsResponse>().Subscribe(replies.Add);
+                mgr.Start();
+                var bed = new MobileSubscriptionInfo { BedId = "d4489686-9874-4393-a968-8e26d31a4454", DataTypes = MobileDataFormats.AlertsAndNumerics };
+
+                Assert.True(mgr.SendMessage(new MobileSubscribeToBedsRequest { BedSubscriptions = { bed } }));
+                Assert.Equal(new[] { bed.BedId }, replies.Single().Results.Select(x => x.ResultSubject));
+            }
+        }
     }
 
     public class MobilityLiveConnectionTests
