@@ -92,9 +92,9 @@ namespace Zentevik.CareTouch.Business
             this._commands = commands;
             this._authMgr = authMgr;
 
-            UpdateUnit(unit, institutionName);
-
             ItemId = unit.Id;
+
+            UpdateUnit(unit, institutionName);
 
             // DisposeMany disposes each role item when it leaves the cache, including removals
             // made by UpdateRoles.

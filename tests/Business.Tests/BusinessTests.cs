@@ -51,6 +51,52 @@ namespace Business.Tests
                 Assert.True(dismissed);
             }
         }
+
+        [Fact]
+        public void AUnitRolesAssignAllNamesItsUnit()
+        {
+            var commands = new RecordingAssignmentsCommands();
+            using (var provider = new CareTouchProvider(Path.Combine(Path.GetTempPath(), $"caretouch-units-{Guid.NewGuid():N}.db")))
+            {
+                var unit = new AssignmentUnit { Id = "unit-1", Name = "ICU", UnitRoles = { new AssignmentUnitRole { Id = "role-1", Name = "Nurse" } } };
+                var viewModel = new UnitAssignmentItemViewModel(unit, "General", commands, new AuthenticationMgr(ImmediateScheduler.Instance, provider));
+
+                viewModel.RoleItemsCollection.Single().AssignAllCommand.Execute().Subscribe();
+
+                Assert.Equal(new[] { "unit-1" }, commands.UnitIds);
+            }
+        }
+
+        private class RecordingAssignmentsCommands : IBaseStaffAssignmentsViewModelCommands
+        {
+            public List<string> UnitIds { get; } = new List<string>();
+
+            public void SetRoleAsAssigned(string roleId, string unitId) => UnitIds.Add(unitId);
+
+            public void ToggleUnitExpand(string unitId, bool requestLocations)
+            {
+            }
+
+            public void ClearUnitAssignments(string unitId, string unitName)
+            {
+            }
+
+            public void NavitateToUnitInfo(string unit, string institution)
+            {
+            }
+
+            public void NavitateToBedInfo(SinglePatientViewArguments args)
+            {
+            }
+
+            public void NavitateToMyStatus()
+            {
+            }
+
+            public void FavoriteAllBedsInUnit(string unitId)
+            {
+            }
+        }
     }
 
     public class DemoModeTests
