@@ -110,7 +110,7 @@ namespace Zentevik.CareTouch.Business
                     // the up-sampled wave is emitted at its own rate.
                     if (needDownSampling)
                     {
-                        WaveFrequencyConverter.FrequencyDownConvert(newWave, q, WaveFrequencyConversionResult, TargetFrequency);
+                        WaveFrequencyConverter.FrequencyDownConvert(newWave, q, nextWave.WaveSegments[0].PacePulseSamples, WaveFrequencyConversionResult, TargetFrequency);
                     }
                     isAnyWaveUpSampled = true;
                 }

@@ -10,6 +10,7 @@ namespace Zentevik.CareTouch.Business
             ref ushort baseComparisonSample, 
             MobileWave wave, 
             Queue<ushort> nextChunkComparisonSamples, 
+            List<ushort> nextChunkPacePulseSamples, 
             WaveFrequencyConversionResult prevChunkFreqConversionResult, 
             out bool isExpanded, out ushort acceptedSampleFromNextChunk,
             ushort numberOfSamples)
@@ -50,6 +51,7 @@ namespace Zentevik.CareTouch.Business
                     wave, 
                     currentChunkPts, 
                     nextChunkComparisonSamples, 
+                    nextChunkPacePulseSamples, 
                     out var wasNextChunkExpanded, 
                     numberOfSamples);
 
@@ -440,6 +442,7 @@ namespace Zentevik.CareTouch.Business
             MobileWave wave,
             int waveSampleCounter,
             Queue<ushort> nextChunkComparisonSamples,
+            List<ushort> nextChunkPacePulseSamples,
             out bool wasNextChunkExpanded,
             int numberOfSamples)
         {
@@ -476,8 +479,8 @@ namespace Zentevik.CareTouch.Business
                     tmpSample.CandidateWaveSample = nextChunkComparisonSamples.Dequeue();
                     tmpSample.OrderIdentifier = orderIdentifier;
                     // The pace lookup uses ii, which is a position inside the next chunk's group,
-                    // against this wave's pace list.
-                    var isPacedPulse = wave.WaveSegments[0].PacePulseSamples.Contains((ushort)ii);
+                    // against the next chunk's pace list.
+                    var isPacedPulse = nextChunkPacePulseSamples.Contains((ushort)ii);
                     tmpSample.PacedPulse = isPacedPulse;
                     comparisonCandidates.Add(tmpSample);
 
@@ -716,7 +719,7 @@ namespace Zentevik.CareTouch.Business
             return result;
         }
 
-        public static void FrequencyDownConvert(MobileWave wave, Queue<ushort> nextChunkComparisonSamples, WaveFrequencyConversionResult prevChunkFreqConversionResult, float targetFrequency)
+        public static void FrequencyDownConvert(MobileWave wave, Queue<ushort> nextChunkComparisonSamples, List<ushort> nextChunkPacePulseSamples, WaveFrequencyConversionResult prevChunkFreqConversionResult, float targetFrequency)
         {
             // The group size is the target period divided by this wave's period. For example, a
             // target of 4 over a period of 2 gives 2 input samples per output sample. The cast
@@ -728,6 +731,7 @@ namespace Zentevik.CareTouch.Business
                 ref prevChunkBaseComparisonSample, 
                 wave, 
                 nextChunkComparisonSamples, 
+                nextChunkPacePulseSamples, 
                 prevChunkFreqConversionResult, 
                 out var isExpanded,
                 out var acceptedSampleFromNextChunk,

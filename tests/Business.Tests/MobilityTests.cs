@@ -252,6 +252,20 @@ namespace Business.Tests
             }
         }
 
+        [Fact]
+        public void DownConversionTakesTheLookAheadPaceFlagsFromTheNextChunk()
+        {
+            // Two input samples per output; this chunk is paced at 0 and the next chunk is not.
+            var wave = new MobileWave();
+            wave.WaveSegments.Add(new MobileWaveSegment { SamplePeriod = 2, WaveSamples = new MobileUshortCollection(new ushort[] { 100, 100, 120, 80 }), PacePulseSamples = { 0 } });
+            var result = new WaveFrequencyConversionResult();
+
+            WaveFrequencyConverter.FrequencyDownConvert(wave, new Queue<ushort>(new ushort[] { 100, 100 }), new List<ushort>(), result, 4);
+
+            Assert.False(result.PreviouslyAcceptedSample.PacedPulse);
+            Assert.Equal(new ushort[] { 100, 120 }, wave.WaveSegments[0].WaveSamples.Samples);
+        }
+
         private class WaveFeed : ISingleWavePhysioDataMgr
         {
             public Subject<SingleWavePhysioDataUpdate> Updates { get; } = new Subject<SingleWavePhysioDataUpdate>();
