@@ -39,6 +39,15 @@ namespace Zentevik.CareTouch.Business
             return _connection.CreateCommand();
         }
 
+        /// <summary>
+        /// With singleTransaction set, commits all work done through this wrapper. Work not
+        /// committed by the time of Dispose is rolled back.
+        /// </summary>
+        public void Commit()
+        {
+            _sqliteTransaction.Commit();
+        }
+
         protected virtual void Dispose(bool disposing)
         {
             // A second Dispose must not exit the monitor again.
@@ -48,16 +57,9 @@ namespace Zentevik.CareTouch.Business
                 {
                     if (_sqliteTransaction != null)
                     {
-                        // With singleTransaction set, all work done through this wrapper is committed
-                        // together at Dispose.
-                        try
-                        {
-                            _sqliteTransaction.Commit();
-                        }
-                        finally
-                        {
-                            _sqliteTransaction.Dispose();
-                        }
+                        // Disposing a transaction that Commit did not complete rolls it back, so
+                        // an exception inside the using block leaves none of its work behind.
+                        _sqliteTransaction.Dispose();
                     }
                 }
                 finally

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Concurrency;
 using CareEvent.EventCommunication.Model;
+using Microsoft.Data.Sqlite;
 using Xunit;
 using Zentevik.CareTouch.Business;
 using Zentevik.CareTouch.InfoObjects;
@@ -168,6 +169,40 @@ namespace Business.Tests
                 settingsMgr.SetSortOrder("patient", "bed", new System.Collections.Generic.List<uint> { 2, 1 }, PatientPhysioSettingType.Waves);
 
                 Assert.Equal(new uint[] { 2, 1 }, provider.GetPatientPhysioSettings().Single().OrderedPhysioIds);
+            }
+        }
+
+        [Fact]
+        public void AnExceptionInsideASingleTransactionLeavesNoneOfItsWrites()
+        {
+            using (var connection = new SqliteConnection("Data Source=:memory:"))
+            {
+                connection.Open();
+                var sharedLock = new object();
+                using (var cmd = connection.CreateCommand())
+                {
+                    cmd.CommandText = "CREATE TABLE Items (Value INTEGER)";
+                    cmd.ExecuteNonQuery();
+                }
+
+                // The second write fails, so the block is left by its exception without a Commit.
+                Assert.Throws<SqliteException>(() =>
+                {
+                    using (var db = new LockedSqliteConnection(connection, sharedLock, true))
+                    using (var cmd = db.CreateCommand())
+                    {
+                        cmd.CommandText = "INSERT INTO Items VALUES (1)";
+                        cmd.ExecuteNonQuery();
+                        cmd.CommandText = "INSERT INTO Missing VALUES (2)";
+                        cmd.ExecuteNonQuery();
+                    }
+                });
+
+                using (var cmd = connection.CreateCommand())
+                {
+                    cmd.CommandText = "SELECT COUNT(*) FROM Items";
+                    Assert.Equal(0L, cmd.ExecuteScalar());
+                }
             }
         }
     }

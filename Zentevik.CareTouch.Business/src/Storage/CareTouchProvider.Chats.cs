@@ -110,6 +110,7 @@ namespace Zentevik.CareTouch.Business
                     WriteConversation(cmd, message.ConversationId, userIds, false);
                 }
                 WriteMessage(cmd, message);
+                db.Commit();
             }
             return isKnownConversation;
         }
@@ -126,6 +127,7 @@ namespace Zentevik.CareTouch.Business
                 {
                     WriteMessage(cmd, message);
                 }
+                db.Commit();
             }
         }
 
@@ -155,6 +157,7 @@ namespace Zentevik.CareTouch.Business
                 {
                     Execute(cmd, "UPDATE ChatMessages SET Status = @p0 WHERE Id = @p1", (int)status, messageId);
                 }
+                db.Commit();
             }
         }
 
@@ -164,6 +167,7 @@ namespace Zentevik.CareTouch.Business
             using (var cmd = db.CreateCommand())
             {
                 WriteMessageUpdate(cmd, messageUpdate);
+                db.Commit();
             }
         }
 
@@ -197,6 +201,7 @@ namespace Zentevik.CareTouch.Business
                     WriteMessageUpdate(cmd, messageUpdate);
                 }
                 WriteSetting(cmd, LastMessageSequenceIdKey, -1);
+                db.Commit();
             }
             return unreadMessages;
         }
@@ -227,6 +232,7 @@ namespace Zentevik.CareTouch.Business
                 var userIds = groupDetails.Users.Select(x => x.Id).ToList();
                 userIds.Add(currentUserId);
                 WriteConversation(cmd, groupDetails.GroupId, userIds, false);
+                db.Commit();
             }
         }
 

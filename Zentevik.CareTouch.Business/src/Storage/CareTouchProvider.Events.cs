@@ -91,6 +91,7 @@ namespace Zentevik.CareTouch.Business
                     WriteEvent(cmd, eventInfo);
                     storedIds.Add(eventInfo.EventId);
                 }
+                db.Commit();
             }
             RaiseDataChanged(DatabaseUpdateTypes.Update, storedIds);
         }
@@ -121,6 +122,7 @@ namespace Zentevik.CareTouch.Business
                 }
                 WriteSetting(cmd, LastEventSequenceIdKey, -1);
                 WriteSetting(cmd, EventSyncKey, false);
+                db.Commit();
             }
             RaiseDataChanged(DatabaseUpdateTypes.Update, storedIds);
             return currentEvents;
@@ -219,6 +221,7 @@ namespace Zentevik.CareTouch.Business
                         changedIds.Add(eventId);
                     }
                 }
+                db.Commit();
             }
             if (changedIds.Count != 0)
             {

@@ -71,6 +71,7 @@ namespace Zentevik.CareTouch.Business
             using (var cmd = db.CreateCommand())
             {
                 Execute(cmd, Schema);
+                db.Commit();
             }
         }
 
@@ -117,6 +118,7 @@ namespace Zentevik.CareTouch.Business
                 {
                     WriteSetting(cmd, setting.Key.ToString(), setting.Value);
                 }
+                db.Commit();
             }
         }
 
@@ -189,6 +191,7 @@ namespace Zentevik.CareTouch.Business
             {
                 WriteSetting(cmd, PatientMonitoringHostKey, hostname);
                 WriteSetting(cmd, PatientMonitoringPortKey, port);
+                db.Commit();
             }
         }
 
@@ -347,6 +350,7 @@ namespace Zentevik.CareTouch.Business
             {
                 var sequenceId = CurrentSequenceId(cmd) + 1;
                 WriteSetting(cmd, SequenceIdKey, sequenceId);
+                db.Commit();
                 return sequenceId;
             }
         }
@@ -367,6 +371,7 @@ namespace Zentevik.CareTouch.Business
             {
                 Execute(cmd, "DELETE FROM Events; DELETE FROM ChatMessages; DELETE FROM Conversations; DELETE FROM Settings WHERE Name IN (@p0, @p1, @p2)",
                     LastEventSequenceIdKey, LastMessageSequenceIdKey, EventSyncKey);
+                db.Commit();
             }
             RaiseDataChanged(DatabaseUpdateTypes.Delete, null);
         }
@@ -381,6 +386,7 @@ namespace Zentevik.CareTouch.Business
             using (var cmd = db.CreateCommand())
             {
                 WriteUsers(cmd, users);
+                db.Commit();
             }
         }
 
