@@ -61,6 +61,8 @@ namespace Zentevik.CareEvent.DeviceCommunication
 			reader.ReadStartElement();
 			// RequestId must be the first child, or ReadElementString throws XmlException.
 			string requestId = reader.ReadElementString("RequestId");
+			// Whitespace after RequestId is passed over, so Result is found in indented XML too.
+			reader.MoveToContent();
 			var result = new MobileResult();
 
 			// Result is optional. Without it the response carries a default MobileResult.

@@ -179,6 +179,8 @@ namespace Zentevik.CareEvent.DeviceCommunication
 
             // RequestId must be the first child of the root.
             var requestId = reader.ReadElementString("RequestId");
+            // Whitespace after RequestId is passed over, so Result is found in indented XML too.
+            reader.MoveToContent();
 
             var result = new MobileResult();
             // Result is optional. When the next node is not Result, the default MobileResult is

@@ -230,6 +230,21 @@ namespace Business.Tests
         }
 
         [Fact]
+        public void IndentedRepliesKeepTheirResult()
+        {
+            XmlReader Indented(string root)
+            {
+                var xml = "<" + root + " v=\"1.0\">\n  <RequestId>1</RequestId>\n  <Result ResultCode=\"1030\"/>\n</" + root + ">";
+                return XmlReader.Create(new StringReader(xml));
+            }
+
+            Assert.Equal(MobileResultCodes.InvalidSesssionKey, MobileRestoreSessionResponse.FromXml(Indented("RestoreSessionResponse")).Result.ResultCode);
+            Assert.Equal(MobileResultCodes.InvalidSesssionKey, MobileAuthenticationResponse.FromXml(Indented("AuthenticationResponse")).Result.ResultCode);
+            Assert.Equal(MobileResultCodes.InvalidSesssionKey, MobileAcknowledgeAlarmResponse.FromXml(Indented("AcknowledgeAlarmResponse")).Result.ResultCode);
+            Assert.Equal(MobileResultCodes.InvalidSesssionKey, MobileIdentificationResponse.FromXml(Indented("IdentificationResponse")).Result.ResultCode);
+        }
+
+        [Fact]
         public void ATabletSweepsTwentyFiveMillimetresASecondInStepWithItsTrace()
         {
             var tablet = new TestDeviceInfoHelper { IsLargeScreen = true };
