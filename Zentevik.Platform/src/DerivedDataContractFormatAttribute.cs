@@ -67,9 +67,8 @@ namespace Zentevik.Platform
         /// </summary>
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {
-            // The set may be the cached instance itself, so UnionWith adds these known types to
-            // the cache entry for this type as well.
-            var knownTypesCollection = DerivedDataContractHelper.CalculateReferencedTypes(type);
+            // A copy of the cached set, so the known types added here stay with this serializer.
+            var knownTypesCollection = new HashSet<Type>(DerivedDataContractHelper.CalculateReferencedTypes(type));
 
             if (knownTypes != null)
             {
@@ -81,7 +80,7 @@ namespace Zentevik.Platform
 
         public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
         {
-            var knownTypesCollection = DerivedDataContractHelper.CalculateReferencedTypes(type);
+            var knownTypesCollection = new HashSet<Type>(DerivedDataContractHelper.CalculateReferencedTypes(type));
 
             if (knownTypes != null)
             {
@@ -195,6 +194,10 @@ namespace Zentevik.Platform
                 }
             }
 
+            // Types already known are not passed on, or a type holding a nested type derived from
+            // itself would be found again on every pass.
+            missedTypes.ExceptWith(referencedTypes);
+
             if (missedTypes.Count != 0)
             {
                 // Recursion stops once a pass finds nothing new; each pass only looks one
@@ -302,8 +305,8 @@ namespace Zentevik.Platform
                 HashSet<Type> knownTypesForType;
                 if (_typeCache.TryGetValue(type, out knownTypesForType))
                 {
-                    // The same set instance is returned to every caller, so changes made by a
-                    // caller show up for later callers too.
+                    // The same set instance is returned to every caller; callers copy it before
+                    // adding to it.
                     return knownTypesForType;
                 }
 

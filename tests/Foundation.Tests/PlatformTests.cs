@@ -5,6 +5,7 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.ServiceModel.Description;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -436,6 +437,27 @@ namespace Foundation.Tests
             using (var streams = PackageHelper.GetDataStreams(zip, new StringList { "logs/a.txt" }))
                 Assert.Equal("short", Encoding.ASCII.GetString(((MemoryStream)streams["logs/a.txt"]).ToArray()));
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void DerivedKnownTypesIncludeNestedSubclassesAndStayOutOfTheCache()
+        {
+            var known = DerivedDataContractHelper.CalculateReferencedTypes(typeof(Shape));
+            Assert.Contains(typeof(Shape.Circle), known);
+
+            var behavior = new DerivedDataContractSerializerOperationBehavior(new OperationDescription("Draw", new ContractDescription("Canvas")));
+            behavior.CreateSerializer(typeof(Shape), "Shape", "urn:test", new List<Type> { typeof(Guid) });
+            Assert.DoesNotContain(typeof(Guid), DerivedDataContractHelper.CalculateReferencedTypes(typeof(Shape)));
+        }
+    }
+
+    /// <summary> A serializable type that nests a type derived from itself. </summary>
+    [Serializable]
+    public class Shape
+    {
+        [Serializable]
+        public class Circle : Shape
+        {
         }
     }
 }
