@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -134,6 +135,34 @@ namespace Android.Tests
 
             Assert.Equal(0, result);
             Assert.Equal("session-1", output.GetString("sessionUuid"));
+        }
+
+        [Fact]
+        public void GetUserCredentialsBundleSendsThePlainJavaListsFieldNames()
+        {
+            var remote = new FieldsBinder();
+            var proxy = new IMdaIdentityServiceStub.Proxy(remote);
+
+            Assert.Equal(0, proxy.GetUserCredentialsBundle(new JavaList { "username" }, null));
+            Assert.Equal(new[] { "username" }, remote.Fields);
+        }
+
+        /// <summary>
+        /// A remote identity service that keeps the field names asked for and returns no bundle.
+        /// </summary>
+        private sealed class FieldsBinder : Binder
+        {
+            public IList<string> Fields { get; private set; }
+
+            protected override bool OnTransact(int code, Parcel data, Parcel reply, int flags)
+            {
+                data.EnforceInterface("com.imprivata.imda.sdk.aidl.IMdaIdentityService");
+                Fields = data.CreateStringArrayList();
+                reply.WriteNoException();
+                reply.WriteLong(0);
+                reply.WriteInt(0);
+                return true;
+            }
         }
 
         /// <summary>

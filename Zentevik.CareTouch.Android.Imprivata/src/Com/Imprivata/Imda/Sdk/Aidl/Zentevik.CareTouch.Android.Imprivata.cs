@@ -605,10 +605,15 @@ namespace Com.Imprivata.Imda.Sdk.Aidl
 				Android.OS.Parcel _data = Android.OS.Parcel.Obtain();
 				Android.OS.Parcel _reply = Android.OS.Parcel.Obtain();
 				long _result;
+				// A JavaList holds objects, so the field names are copied to strings, as in
+				// GetUserCredentials.
+				var list = new System.Collections.Generic.List<string>();
+				foreach (var fld in credentialFields)
+					list.Add(fld.ToString());
 				try
 				{
 					_data.WriteInterfaceToken(IMdaIdentityServiceStub.descriptor);
-					_data.WriteStringList((System.Collections.Generic.IList<string>)credentialFields);
+					_data.WriteStringList(list);
 					if ((credentials != null))
 					{
 						_data.WriteInt(1);
