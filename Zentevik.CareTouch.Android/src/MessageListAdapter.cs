@@ -357,12 +357,12 @@ namespace Zentevik.CareTouch.Android
 		}
 
 		/// <summary>
-		/// Clears all messages from the collection and disposes the view holders
+		/// Clears all messages from the collection and the content shown in the view holders
 		/// </summary>
 		public void Clear(bool notifyDataSetChanged = true)
 		{
-			// Holders are kept in _viewHolders so their bitmaps can be released here and in
-			// Dispose.
+			// Holders are kept in _viewHolders so their bitmaps can be released here. The
+			// RecyclerView may bind them again, so they stay tracked until Dispose disposes them.
 			foreach (var holder in _viewHolders)
 			{
 				var contentView = holder.GetView<FrameLayout>(Resource.Id.contentView);
@@ -373,11 +373,8 @@ namespace Zentevik.CareTouch.Android
 				}
 
 				contentView.RemoveAllViews();
-
-				holder.Dispose();
 			}
 
-			_viewHolders.Clear();
 			_messages.Clear();
 
 			if (notifyDataSetChanged)
