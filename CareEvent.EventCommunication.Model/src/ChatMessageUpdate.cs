@@ -316,14 +316,12 @@ namespace CareEvent.EventCommunication.Model
                                     if ( reader.Name == "MessageId" )
                                     {
                                         id = new Guid( reader.ReadElementContentAsString() );
+                                        _messageIds.Add( id );
                                     }
                                     else
                                     {
                                         reader.Skip();
                                     }
-                                    // A non-MessageId child still adds Guid.Empty, so the list can
-                                    // hold empty entries.
-                                    _messageIds.Add( id );
                                 }
                             }
                             reader.Read();

@@ -117,6 +117,8 @@ namespace CareEvent.Tests
             var recipient = Guid.NewGuid();
             var chat = (ChatMessage)Read("<Message v=\"1.0\"><RecipientIds><Note/><RecipientId>" + recipient + "</RecipientId></RecipientIds></Message>");
             Assert.Equal(new[] { recipient }, chat.Recipients);
+            var statusUpdate = (ChatMessageUpdate)Read("<MessageStatusUpdate v=\"1.0\"><MessageIds><Note/><MessageId>" + recipient + "</MessageId></MessageIds></MessageStatusUpdate>");
+            Assert.Equal(new[] { recipient }, statusUpdate.MessageIds);
 
             var topology = (TopologyResponse)Read("<TopologyResponse v=\"1.2\" RequestId=\"1\"><Institution Name=\"North\"><Alias Name=\"N\"/>" +
                 "<Zone Name=\"ICU\"><Bed Label=\"ICU-1\"/><Alias Name=\"I\"/><Bed Label=\"ICU-2\"/></Zone><Zone Name=\"Ward\"/></Institution>" +
