@@ -324,6 +324,9 @@ namespace Zentevik.CareTouch.Business
                             && !isSslError
                             && (patientUpdate == null || patientUpdate.Patient.Bed.Status.Value == MobileBedStates.mbsOpen);
                     })
+                // The service's values change on its own thread and this subscriber's on the main
+                // thread; setting IsLoading on the main thread keeps the two from deadlocking.
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .ToPropertyEx(this, x => x.IsLoading)
                 .DisposeWith(_disposables);
         }
